@@ -1,0 +1,15 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Common.Data.Entities.GameContext
+{
+    /// <summary>
+    /// Lookup row that gives a ban its Name and the Message text.
+    /// </summary>
+    public class AccountBanReason
+    {
+        [Key]
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Message { get; set; }
+    }
+}

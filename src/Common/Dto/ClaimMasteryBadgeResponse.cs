@@ -1,0 +1,7 @@
+namespace Common.Dto;
+
+public class ClaimMasteryBadgeResponse : BaseResponse
+{
+    public CharacterMasteryCloudData CharacterMastery { get; set; }
+    public InventoryChanges InventoryChanges { get; set; }
+}

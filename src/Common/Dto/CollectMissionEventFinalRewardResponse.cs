@@ -1,0 +1,7 @@
+namespace Common.Dto;
+
+public class CollectMissionEventFinalRewardResponse : BaseResponse
+{
+    public MissionEventCloudData MissionEvent { get; set; }
+    public InventoryChanges InventoryChanges { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace Common.Dto;
+
+public class CollectMissionEventMissionRewardResponse : BaseResponse
+{
+    public MissionEventMissionCloudData MissionEventMission { get; set; }
+    public InventoryChanges InventoryChanges { get; set; }
+}

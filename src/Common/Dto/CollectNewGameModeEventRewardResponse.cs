@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Common.Dto;
+
+public class CollectNewGameModeEventRewardResponse : BaseResponse
+{
+    public List<ItemAmount> InventoryDelta { get; set; }
+    public GameModeEventCloudData GameModeEvent { get; set; }
+}

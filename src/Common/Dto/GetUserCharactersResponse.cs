@@ -1,0 +1,10 @@
+namespace Common.Dto;
+using VerkoSdk.VerkoClient;
+
+/// <summary>
+/// Character records come from the VerkoSdk client types.
+/// </summary>
+public class GetUserCharactersResponse : BaseResponse
+{
+    public List<NFTCharacterData> Characters { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Common.Dto;
+
+public class JoinChallengeEventResponse : BaseResponse
+{
+    public ChallengeEventCloudData ChallengeEvent { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Common.Dto;
+
+public class SendGameLogResponse : BaseResponse
+{
+}

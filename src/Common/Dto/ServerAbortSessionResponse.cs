@@ -1,0 +1,9 @@
+namespace Common.Dto
+{
+    /// <summary>
+    /// No payload.
+    /// </summary>
+    public class ServerAbortSessionResponse : BaseResponse
+    {
+    }
+}

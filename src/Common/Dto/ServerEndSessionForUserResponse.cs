@@ -1,0 +1,8 @@
+namespace Common.Dto
+{
+    /// <summary>
+    /// No payload.
+    /// </summary>
+    public class ServerEndSessionForUserResponse : BaseResponse
+    { }
+}

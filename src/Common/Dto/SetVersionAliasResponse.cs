@@ -1,0 +1,6 @@
+namespace Common.Dto;
+
+public class SetVersionAliasResponse : BaseResponse
+{
+    
+}

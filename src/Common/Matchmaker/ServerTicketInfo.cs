@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Common.Data.Entities.GameContext;
+using Common.Dto;
+using Common.Dto.Matchmaker;
+using Common.Services;
+
+namespace Common.Matchmaker
+{
+    /// <summary>
+    /// The ticket DTOs below hold no logic; TicketId is declared non-null but is only initialised
+    /// with the null-forgiving operator, so a caller must set it.
+    /// </summary>
+    [Serializable]
+    public class ServerTicketInfo
+    {
+        public MatchmakerTicketStateEnum State { get; set; }
+        public string TicketId { get; set; } = null!;
+        public bool Expired { get; set; }
+    }
+
+    [Serializable]
+    public class ShortTicketInfo
+    {
+        public HostedPhotonSession? Session { get; set; }
+        public MatchmakerTicketStateEnum State { get; set; }
+        public string TicketId { get; set; } = null!;
+        public bool Expired { get; set; }
+    }
+
+    /// <summary>
+    /// Weight is stored as given; this class does not check its range or normalise it.
+    /// </summary>
+    [Serializable]
+    public class HostProviderPreference
+    {
+        public EnumHostingProvider Provider { get; set; }
+        public double Weight { get; set; }
+    }
+
+    /// <summary>
+    /// Orders candidate rooms best first: clearly lower regional ping, then preferred hosting
+    /// provider, then rating or power closeness to the player, then more active tickets.
+    /// </summary>
+    public class PhotonRoomComparer(
+        RoomSelectionPolicy policy,
+        List<RegionPingResult> regionPingMap,
+        List<MatchmakerTicketRedisModel> tickets,
+        int playerMmr,
+        decimal playerPower,
+        int regAveragePingCompTreshold,
+        MatchmakingTicketOrderingTypeEnum orderingType) : IComparer<PhotonGameRoom>
+    {
+        public int Compare(PhotonGameRoom? x, PhotonGameRoom? y)
+        {
+            // A null room sorts after any real room, so nulls fall to the end of the list.
+            if (x == null)
+                return 1;
+            if (y == null)
+                return -1;
+
+            // Ping only decides between rooms in different host regions; rooms in the same region
+            // go straight to provider ordering.
+            if (regionPingMap?.Count > 0 && x.HostRegion != y.HostRegion)
+            {
+                var xp = regionPingMap.Where(xx => xx.Succeeded && x.PhotonRegion == xx.BeaconSession.PhotonRegion && x.HostRegion == xx.BeaconSession.HostingRegion);
+                var yp = regionPingMap.Where(yy => yy.Succeeded && y.PhotonRegion == yy.BeaconSession.PhotonRegion && y.HostRegion == yy.BeaconSession.HostingRegion);
+                // Only succeeded pings for the same Photon region and hosting region count; with
+                // none, the room has no ping value.
+                var xl = xp.Count() > 0 ? xp.Average(a => a.Ping90Ms) : (double?)null;
+                var yl = yp.Count() > 0 ? yp.Average(cl => cl.Ping90Ms) : (double?)null;
+
+                // Differences within the threshold count as a tie: with a threshold of 20,
+                // averages of 80 ms and 95 ms fall through to the provider check, while 80 and 110
+                // order by ping.
+                if (xl.HasValue && yl.HasValue && Math.Abs(xl.Value - yl.Value) > regAveragePingCompTreshold)
+                    return xl.Value.CompareTo(yl.Value);
+
+                // A room with a measured ping beats one the player could not reach or did not
+                // probe.
+                if (xl.HasValue && !yl.HasValue)
+                    return -1;
+                if (!xl.HasValue && yl.HasValue)
+                    return 1;
+            }
+
+            // Lower ordinal means more preferred, so a smaller value sorts earlier.
+            var xprpr = policy.GetPreferredProviderOrd(x.HostingProvider);
+            var yppr = policy.GetPreferredProviderOrd(y.HostingProvider);
+            var ppr = xprpr.CompareTo(yppr);
+            if (ppr != 0)
+                return ppr;
+
+            int _xa = MatchmakingUtilService.GetRoomActiveTickets(x, tickets).Count;
+            int _ya = MatchmakingUtilService.GetRoomActiveTickets(y, tickets).Count;
+            
+            // Rooms without active tickets sort last; when both have none, x is reported as
+            // greater either way, which is not symmetric.
+            if (_xa == 0)
+                return 1;
+            if (_ya == 0)
+                return -1;
+            
+            switch (orderingType)
+            {
+                case MatchmakingTicketOrderingTypeEnum.MMR:
+                {
+                    var xr = MatchmakingUtilService.GetRoomRating(x, tickets);
+                    var yr = MatchmakingUtilService.GetRoomRating(y, tickets);
+                    // The room whose rating is closer to the player's MMR comes first; for a
+                    // player at 1500, room ratings 1480 and 1550 give distances 20 and 50.
+                    var rd = Math.Abs(xr - playerMmr).CompareTo(Math.Abs(yr - playerMmr));
+                    if (rd != 0)
+                        return rd;
+                    break;
+                }
+                case MatchmakingTicketOrderingTypeEnum.POWER:
+                {
+                    var p = MatchmakingUtilService.GetRoomAveragePower(x, tickets);
+                    var pc = MatchmakingUtilService.GetRoomAveragePower(y, tickets);
+                    var pd = Math.Abs(p - playerPower).CompareTo(Math.Abs(pc - playerPower));
+                    if (pd != 0)
+                        return pd;
+                    break;
+                }
+            }
+            
+            // On a full tie the busier room wins, since the arguments are swapped to sort
+            // descending.
+            return _ya.CompareTo(_xa);
+        }
+    }
+}

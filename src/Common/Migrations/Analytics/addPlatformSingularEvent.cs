@@ -1,0 +1,33 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+
+#nullable disable
+
+namespace Common.Migrations.Analytics
+{
+    /// <inheritdoc />
+    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(SingularContext.AnalyticsContext))]
+    [Migration("20240129081602_addPlatformSingularEvent")]
+    public partial class addPlatformSingularEvent : Migration
+    {
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            // Nullable so rows already in SingularEvents stay valid without a default; existing
+            // events read back with a null Platform.
+            migrationBuilder.AddColumn<string>(
+                name: "Platform",
+                table: "SingularEvents",
+                type: "text",
+                nullable: true);
+        }
+
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            // Dropping the column discards every stored Platform value; reapplying Up restores the
+            // column but not the data.
+            migrationBuilder.DropColumn(
+                name: "Platform",
+                table: "SingularEvents");
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace WelsaLor.Migrations;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+public partial class HostRegionInServerLogs : Migration {
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace WelsaLor.Migrations
+{
+    /// <inheritdoc />
+    public partial class InboxWidening : Migration
+    {
+    }
+}
