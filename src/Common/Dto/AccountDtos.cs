@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace Common.Dto;
 using Common.Dto.Player;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace Common.Dto;
 

@@ -1,5 +1,5 @@
 using VerkoSdk.ApiModels;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 using Common.Dto.GameData;
 
 namespace Common.Dto

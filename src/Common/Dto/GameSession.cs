@@ -1,7 +1,5 @@
 using System;
-using Common.Data.Entities.MatchmakingContext;
-using Common.Matchmaker.Skirmish;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace Common.Dto {
     [Serializable]

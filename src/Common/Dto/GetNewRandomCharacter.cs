@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common.Dto.Store;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace Common.Dto {
     /// <summary>

@@ -1,4 +1,4 @@
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 using Common.Dto.Player;
 
 namespace Common.Dto

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.Data.Entities.MatchmakingContext;
 
 namespace Common.Dto {
     public class GetRegionBeaconsResponse : BaseResponse {

@@ -67,3 +67,25 @@ public class WeaponChanges
   public int LevelDelta { get; set; }
   public decimal WearDelta { get; set; }
 }
+
+/// <summary>
+/// Why an arena score was granted. No member is referenced in this code; the values are set by
+/// the game server that reports the session.
+/// </summary>
+public enum ScoreType
+{
+}
+
+/// <summary>
+/// Why an XP reward was granted; values come from the game server.
+/// </summary>
+public enum XPRewardType
+{
+}
+
+/// <summary>
+/// Why an arena crown reward was granted; values come from the game server.
+/// </summary>
+public enum ArenaCrownRewardType
+{
+}

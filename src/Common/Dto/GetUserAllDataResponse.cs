@@ -1,4 +1,4 @@
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 using Common.Data.Entities;
 using Common.Dto.Event;
 

@@ -1,5 +1,5 @@
 namespace Common.Dto;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 /// <summary>
 /// Character records come from the VerkoSdk client types.

@@ -1,4 +1,4 @@
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace Common.Dto;
 

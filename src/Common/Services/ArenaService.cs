@@ -7,7 +7,7 @@ using Common.Dto;
 using Common.Dto.GameData;
 using Common.Dto.Arena;
 using Common.Dto.Store;
-using Common.Dto.GameData.Arena;
+using static Common.Dto.GameData.Arena;
 using WelsaLor.Data.Entities;
 using Common.Data.Entities;
 
@@ -506,7 +506,7 @@ namespace Common.Services
             var runCount = dailyRunCount ?? 0;
             var constants = await gameDataService.GetConstants();
             var currentRunCount = runCount;
-            if (await dbContext.CharacterBorrow.Include(x => x.Lendign).FirstOrDefaultAsync(x => x.AccountId == accountId && x.Lendign.NftId == character.InternalId && (x.Lendign.State == (int)LendingState.InUse || x.Lendign.State == (int)LendingState.Expired)) != null)
+            if (await dbContext.CharacterBorrow.Include(x => x.Lendign).FirstOrDefaultAsync(x => x.AccountId == accountId && x.Lendign.NftId == character.InternalId && (x.Lendign.State == (int)VerkoSdk.EnumLendingOfferState.Lended || x.Lendign.State == (int)VerkoSdk.EnumLendingOfferState.Finished)) != null)
             {
                 // For a borrowed character that is in use or expired, only battles in this arena
                 // count toward the cap.
@@ -568,7 +568,7 @@ namespace Common.Services
                 Score = 0,
                 Trophies = 0,
                 Crown = 0,
-                MatchResult = (int)MatchResult.InProgress,
+                MatchResult = (int)MatchResult.None,
                 CharacterBorrowType = characterBorrowType,
             };
 

@@ -5,7 +5,7 @@ using Common.Abstraction.Services;
 using Common.Data.Entities;
 using Common.Dto;
 using Common.Dto.Character;
-using Common.Dto.GameData.Arena;
+using static Common.Dto.GameData.Arena;
 using Common.Dto.Store;
 using Common.Services;
 using Microsoft.EntityFrameworkCore;
@@ -15,7 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using VerkoSdk.ApiModels.GameEconomy;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 using static Common.Dto.Store.StoreServiceDto;
 
 namespace Common.Services
@@ -157,7 +157,7 @@ namespace Common.Services
             });
             storeServiceDto.MissionParameters.AddScore("meta_character_upgrade_count", 1);
             storeServiceDto.MissionParameters.AddScore("meta_character_upgrade_to_level", newLevel.Level);
-            storeServiceDto.BurnItemMultipliers = burnMultipliers.Select(x => new ItemMultiplier(x.Key, x.Value, useMinMultiplier: true)).ToList();
+            storeServiceDto.BurnItemMultipliers = burnMultipliers.Select(x => new ItemMultiplier(x.Key, x.Value, needToConvertInteger: true)).ToList();
             var storeResult = await storeService.ManageUserResources(storeServiceDto);
             if (storeResult.IsError())
             {
@@ -577,13 +577,13 @@ namespace Common.Services
 
             CharacterTalent characterTalent = null;
             var learnedTalents = await dbContext.CharacterTalents.Where(x =>
-                x.CharacterId == characterInfoResponse.Data.Character.CharacterId &&
+                x.CharacterId == characterInfoResponse.Data.CharacterId &&
                 x.Level < maxTalentLevel &&
                 talentIds.Contains(x.TalentId))
                 .ToListAsync();
 
             var cappedTalents = await dbContext.CharacterTalents.Where(x =>
-                x.CharacterId == characterInfoResponse.Data.Character.CharacterId &&
+                x.CharacterId == characterInfoResponse.Data.CharacterId &&
                 x.Level >= maxTalentLevel &&
                 talentIds.Contains(x.TalentId))
                 .ToListAsync();
@@ -661,7 +661,7 @@ namespace Common.Services
             // transaction.
             await dbContext.SaveChangesAsync();
             var newTalent = dbContext.CharacterTalents.Where(x =>
-                x.CharacterId == characterInfoResponse.Data.Character.CharacterId &&
+                x.CharacterId == characterInfoResponse.Data.CharacterId &&
                 x.TalentId == talentDataId).FirstOrDefault()?.
                     CreateCloudData(characterInfoResponse.Data.Character.InternalId);
 

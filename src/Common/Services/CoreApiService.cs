@@ -1,6 +1,5 @@
 using Azure.Messaging.ServiceBus;
 using WelsaLor.Data;
-using WelsaLor.Service.Models;
 using Common.Abstraction.Services;
 using Common.Data.Entities;
 using Common.Dto.SessionInfo;
@@ -51,16 +50,16 @@ namespace Common.Services
                 }
 
                 weapon.Nonce = model.data.nonce;
-                // Default outcome: an empty receiver marks the weapon CompletionFailed, otherwise
-                // Completed. The branches below may overwrite Status.
-                weapon.Status = string.IsNullOrEmpty(model.data.receiver) ? EnumNftWeaponStatus.CompletionFailed : EnumNftWeaponStatus.Completed;
+                // Default outcome: an empty receiver leaves the weapon Pending, otherwise it becomes
+                // a WorkableNft. The branches below may overwrite Status.
+                weapon.Status = string.IsNullOrEmpty(model.data.receiver) ? EnumNftWeaponStatus.Pending : EnumNftWeaponStatus.WorkableNft;
                 weapon.AccountId = model.data.receiver;
 
-                // A failed message of any method other than "mint" is recorded as BurnFailed, and
-                // the owner is cleared.
+                // A failed message of any method other than "mint" is recorded as CorruptedOnBurn,
+                // and the owner is cleared.
                 if (!model.success)
                 {
-                    weapon.Status = model.method == "mint" ? EnumNftWeaponStatus.MintFailed : EnumNftWeaponStatus.BurnFailed;
+                    weapon.Status = model.method == "mint" ? EnumNftWeaponStatus.CorruptedOnMint : EnumNftWeaponStatus.CorruptedOnBurn;
                     weapon.AccountId = null;
                 }
                 else if (model.method == "burn")
@@ -81,8 +80,8 @@ namespace Common.Services
                 }
                 else if (model.method == "mint")
                 {
-                    // A successful mint keeps the Completed or CompletionFailed status set above
-                    // and only forwards the weapon's data.
+                    // A successful mint keeps the WorkableNft or Pending status set above and only
+                    // forwards the weapon's data.
                     await SendDataToXoxnoAndLorlatra(weapon);
                 }
                 else

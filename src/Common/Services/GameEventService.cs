@@ -2,7 +2,6 @@ using WelsaLor.Data;
 using WelsaLor.Data.Entities;
 using WelsaLor.Services;
 using Common.Abstraction.Services;
-using Common.Client.Helpers;
 using Common.Data.Entities;
 using Common.Dto;
 using Common.Dto.GameData;

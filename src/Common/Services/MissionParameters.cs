@@ -1,5 +1,6 @@
-using Common.Dto.GameData.Characters;
-using Common.Dto.GameData.Mission;
+using Common.Dto.GameData;
+using static Common.Dto.GameData.Characters;
+using static Common.Dto.GameData.Mission;
 using VerkoSdk;
 
 namespace Common.Services;
@@ -40,7 +41,7 @@ public class MissionParameters
     /// Every requirement left null or empty on the mission is ignored; any set requirement must
     /// match exactly (ordinal, case-sensitive) or the mission fails.
     /// </summary>
-    public bool IsGood(Data missionData)
+    public bool IsGood(Mission.Data missionData)
     {
         if (!string.IsNullOrEmpty(missionData.ResChType))
         {

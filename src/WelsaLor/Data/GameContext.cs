@@ -72,6 +72,30 @@ namespace WelsaLor.Data
         public DbSet<HomeScreenImpression> HomeScreenImpressions { get; set; }
         public DbSet<PlayerGamesCount> PlayerGamesCount { get; set; }
         public DbSet<CharacterTalent> CharacterTalents { get; set; }
+        public DbSet<CharacterTalentTier> CharacterTalentTiers { get; set; }
+
+        /// <summary>
+        /// Lend records per account, built from the borrows: the lender's side (no BorrowerId) and
+        /// the borrower's side (no LenderId), each with the borrow's loan window and the offer's
+        /// state and claim dates.
+        /// </summary>
+        public IQueryable<RepositoryLend> RepositoryLends =>
+            (from b in CharacterBorrow
+             join c in Characters on b.Lendign.NftId equals c.InternalId
+             select new RepositoryLend
+             {
+                 CharacterId = c.Id, UtcLended = b.UtcStart, UtcLoanEnd = b.UtcEnd, State = (VerkoSdk.EnumLendingOfferState)b.Lendign.State,
+                 LenderId = b.Lendign.LenderId, BorrowerId = null, LendClaimDate = b.Lendign.LendClaimDate,
+                 LendClaimableListDate = b.Lendign.LendClaimableListDate, LendClaimableDate = b.Lendign.LendClaimableDate
+             })
+            .Concat(from b in CharacterBorrow
+             join c in Characters on b.Lendign.NftId equals c.InternalId
+             select new RepositoryLend
+             {
+                 CharacterId = c.Id, UtcLended = b.UtcStart, UtcLoanEnd = b.UtcEnd, State = (VerkoSdk.EnumLendingOfferState)b.Lendign.State,
+                 LenderId = null, BorrowerId = b.AccountId, LendClaimDate = b.Lendign.LendClaimDate,
+                 LendClaimableListDate = b.Lendign.LendClaimableListDate, LendClaimableDate = b.Lendign.LendClaimableDate
+             });
         public DbSet<BattlePass> BattlePass { get; set; }
         public DbSet<BattlePassDailyMission> BattlePassDailyMissions { get; set; }
         public DbSet<GameModeEvent> GameModeEvents { get; set; }
@@ -205,6 +229,7 @@ namespace WelsaLor.Data
                 x.CharacterId,
                 x.TalentId
             });
+            mb.Entity<CharacterTalentTier>().HasKey(x => new { x.CharacterId, x.Perk2Tier });
 
             
             mb.Entity<AccountArena>().ToTable($"{nameof(AccountArenas)}");

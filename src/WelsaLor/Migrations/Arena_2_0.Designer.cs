@@ -1,6 +1,4 @@
 using WelsaLor.Data;
-using WelsaLor.Quest;
-using WelsaLor.Storefront.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;

@@ -5,9 +5,8 @@ using Common;
 using Common.Abstraction.Services;
 using Common.Data.Entities.GameContext;
 using Common.Dto;
-using Common.Dto.GameData.Characters;
+using static Common.Dto.GameData.Characters;
 using WelsaLor.Data;
-using Common.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -1003,7 +1002,7 @@ public class CharacterService : ICharacterService {
         }
 
         return await dbContext.CharacterTalents.Where(x=> x.CharacterId == accountCharacter.CharacterId &&
-                x.MinimumTier <= talentTier).Select(x => x.CreateCloudData()).ToListAsync();
+                x.MinimumTier <= talentTier).Select(x => x.CreateCloudData(accountCharacter.Character.InternalId)).ToListAsync();
     }
 
     /// <summary>

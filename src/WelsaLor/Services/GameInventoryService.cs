@@ -1,6 +1,5 @@
 using AutoMapper;
 using WelsaLor.Data;
-using WelsaLor.ServiceModels.Account;
 using Common;
 using Common.Abstraction.Services;
 using Common.Dto;
@@ -52,7 +51,7 @@ namespace WelsaLor.Services
             var gameItems = await gameDataService.GetGameItems();
             // An empty or null category means no filter, so every game item is returned.
             if (!string.IsNullOrEmpty(category))
-                gameItems = gameItems.Where(x => x.Category == category);
+                gameItems = gameItems.Where(x => x.Category == category).ToList();
 
             var data = gameItems.Select(x => new ItemShortDto
             {
@@ -88,7 +87,7 @@ namespace WelsaLor.Services
             var gameData = await gameDataService.GetGameItems();
             // An empty or null category means no filter. The item ids gathered here limit both the
             // internal and the on-chain queries.
-            if (!string.IsNullOrEmpty(category)) gameData = gameData.Where(x => x.Category == category);
+            if (!string.IsNullOrEmpty(category)) gameData = gameData.Where(x => x.Category == category).ToList();
             var itemIds = gameData.Select(x => x.ItemID).ToList();
             var result = gameContext.AccountItems
                 .Where(x => x.AccountId == userId && itemIds.Contains(x.ItemId) && x.Quantity > 0)
@@ -267,7 +266,7 @@ namespace WelsaLor.Services
         }
 
         public async Task<OperationResult<List<PoolItemAmountDto>>> GetRandomPoolItemsByPoolName(
-            string rewardPoolId, int iterations, int amountMultiplier)
+            string rewardPoolId, int iterations, int amountMultiplier = 1)
         {
             var returnData = new OperationResult<List<PoolItemAmountDto>>();
 
@@ -294,7 +293,7 @@ namespace WelsaLor.Services
                     // example:
                     // | 90% common | eatSultan | 2   | 10000 |
                     // Guarantee at least 10000 CRT from eatSultanoid crafting table
-                    case PoolRngMethodEnum.EachItemRoll:
+                    case PoolRngMethodEnum.RollEach:
                         returnData = await RollEachPoolItem(poolItems, iterations, amountMultiplier);
                         break;
                     // Pools with weighted % chance to be rewarded - 'chance' for each item is the summ of 'chance' columns
@@ -430,7 +429,7 @@ namespace WelsaLor.Services
                 switch (poolRewardTypeResult.Data)
                 {
                     // child Pool
-                    case PoolRewardTypeEnum.Reward_Pool:
+                    case PoolRewardTypeEnum.Pool:
                         // The rolled amount is passed on as the child pool's multiplier, so each
                         // child reward is scaled by it. The child pool can nest further, since
                         // this calls back into GetRandomPoolItemsByPoolName.

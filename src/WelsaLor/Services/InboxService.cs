@@ -2,7 +2,7 @@ using Common;
 using Common.Data.Entities;
 using Common.Dto;
 using Common.Dto.GameData;
-using Common.Dto.GameData.Arena;
+using static Common.Dto.GameData.Arena;
 using Common.Dto.Store;
 using WelsaLor.Data;
 using Microsoft.EntityFrameworkCore;

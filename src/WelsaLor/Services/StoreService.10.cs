@@ -1,16 +1,11 @@
 using System.Security.Cryptography;
 using WelsaLor.Helpers;
-using WelsaLor.Helpers.Extensions;
-using WelsaLor.Helpers.Mapper;
-using WelsaLor.Helpers.Security;
 using Common;
 using Common.Data.Entities;
-using Common.Data.Entities.Enums;
 using Common.Data.Entities.GameContext;
 using Common.Dto;
-using Common.Dto.GameData.EventCalendar;
+using static Common.Dto.GameData.EventCalendar;
 using Common.Dto.Store;
-using Common.Store;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -23,8 +18,8 @@ namespace WelsaLor.Services;
 
 public partial class StoreService
 {
-  public async Task<BaseResponse<List<GameItemsDto>>> RewardItems(IEnumerable<GameItemNameAmountDto> rewardItems,
-    string accountId, string description = null)
+  public async Task<BaseResponse<List<GameItemsDto>>> RewardItems(string accountId, string description,
+    IEnumerable<GameItemNameAmountDto> rewardItems)
   {
     var response = new BaseResponse<List<GameItemsDto>> { Data = new List<GameItemsDto>() };
 
@@ -35,7 +30,7 @@ public partial class StoreService
 
       // Names missing from the game item data drop out of the join and are neither granted nor
       // reported.
-      var joinedItems = rewardItems.Join(gameItems, x => x.item_name, x => x.Id, (item, gameItem) => new { item, gameItem });
+      var joinedItems = rewardItems.Join(gameItems, x => x.item_name, x => x.ItemID, (item, gameItem) => new { item, gameItem });
 
       // Left join against BlockchainItems: a name with no row gets a null TokenType and is granted
       // to the inventory.
@@ -46,7 +41,7 @@ public partial class StoreService
         {
           ItemId = x.Joined.item.item_name,
           TokenType = dbItem?.TokenType,
-          Name = x.Joined.gameItem.Name,
+          Name = x.Joined.gameItem.NameID,
           Quantity = x.Joined.item.amount
         });
 
@@ -146,7 +141,7 @@ public partial class StoreService
     var formatEnergyRegenerationHours = eventSetups.Data.FirstOrDefault(x =>
       x.StatType == "event_battlepass_token_energy_regeneration_amount");
     // VIP subscribers and premium-pass holders use the paid cap, everyone else the base cap.
-    var maxEnergySetup = battlePass.Account.HasVIPSubscription() || battlePass.IsPremiumPass()
+    var maxEnergySetup = battlePass.Account.HasVIPSubscription() || battlePass.HasOneOfThePremiumPass()
       ? eventSetups.Data.FirstOrDefault(x =>
         x.StatType == "event_battlepass_token_energy_paid_max")
       : eventSetups.Data.FirstOrDefault(x =>

@@ -1,23 +1,10 @@
 using Common;
-using Common.Caching;
-using Common.Configuration;
 using Common.Data.Entities;
 using Common.Dto;
 using Common.Dto.Store;
-using Common.Dto.SyncDataDto;
-using Common.Dto.Web;
-using Common.Models;
-using Common.Models.UserSummaryToRedis;
-using Common.ServiceBusMessages;
 using Common.Services;
-using Common.Services.Notifications;
-using Common.Services.ServiceBus;
-using Common.Services.ServicesHelper;
 using Google.Apis.AndroidPublisher.v3.Data;
 using Google.Apis.Auth.OAuth2.Responses;
-using GoogleServices.Services.AndroidPublisher;
-using Http.HttpTools.Extensions;
-using Http.HttpTools.Models;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -27,7 +14,6 @@ using Newtonsoft.Json;
 using RedLockNet;
 using RedLockNet.SERedis;
 using StackExchange.Redis;
-using StackExchangeExtensions;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography.X509Certificates;
 using VerkoSdk;
@@ -35,9 +21,6 @@ using VerkoSdk.ApiModels;
 using VerkoSdk.Game.Data.Entities.GameEntities;
 using VerkoSdk.LibraryModel;
 using GameMap = VerkoSdk.ApiModels.GameMap;
-using GameMapDto = Common.Dto.GameMapDto;
-using GameMapResourceNode = Common.Dto.GameMapResourceNode;
-using Lock = Locks.Lock;
 
 namespace WelsaLor.Services
 {

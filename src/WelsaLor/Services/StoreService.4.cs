@@ -4,17 +4,9 @@ using Common.Data;
 using Common.Data.Entities;
 using Common.Data.Entities.GameContext;
 using Common.Dto;
-using Common.Dto.GameContext;
-using Common.Dto.Guest;
 using Common.Dto.Player;
 using Common.Dto.Store;
-using Common.Dto.Store.PriceSource;
-using Common.Dto.Tag;
-using Common.Events;
-using Common.Extensions;
 using Common.Services;
-using Common.Services.AppSettings;
-using Common.Services.GameData;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Logging;
@@ -26,11 +18,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using VerkoSdk;
 using VerkoSdk.ApiModels;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace WelsaLor.Services
 {
-    public class StoreService
+    public partial class StoreService
     {
         private async Task<BaseResponse<InventoryChanges>> InternalManageUserResources(StoreServiceDto itemsData)
         {
@@ -243,13 +235,13 @@ namespace WelsaLor.Services
                     // re-rewarded here so a partial burn leaves the inventory as it was before the
                     // call.
                     if (burnResult.Data.Count > 0) await RewardItems(itemsData.AccountId, itemsData.Description, burnResult.Data); //try to rollback state
-                    FailTransaction(itemsData, EnumOperationType.Burn, itemsData.Description, null,
+                    FailTransaction(itemsData, EnumOperationType.ItemPayment, itemsData.Description, null,
                         burnResult.GetErrorMessage(),
                         toBurn.Items.ToArray());
                     logger.LogWarning($"{itemsData.Description}, tx:{itemsData.Transaction.OId} error for {itemsData.AccountId} while trying to burn items. Internal message: {burnResult.GetErrorMessage()}");
                     return new BaseResponse<InventoryChanges> { ErrorCode = burnResult.ErrorCode, MessageParameters = burnResult.MessageParameters };
                 }
-                AddItemOperations(itemsData, EnumOperationType.Burn, itemsData.Description, null,
+                AddItemOperations(itemsData, EnumOperationType.ItemPayment, itemsData.Description, null,
                     toBurn.Items.ToArray());
                 result.ItemsDelta.AddRange(toBurn.Items.Select(x => new ItemAmount
                 {
@@ -280,7 +272,7 @@ namespace WelsaLor.Services
                     // Partial rewards are burnt back first, then the mirror request undoes the
                     // earlier burns.
                     if (burnResult.Data.Count > 0) await BurnItems(itemsData.AccountId, itemsData.Description, burnResult.Data); //try to rollback state
-                    FailTransaction(itemsData, EnumOperationType.Reward, itemsData.Description, null,
+                    FailTransaction(itemsData, EnumOperationType.ItemReward, itemsData.Description, null,
                         burnResult.GetErrorMessage(),
                         toReward.Items.ToArray());
                     logger.LogWarning($"{itemsData.Description}, tx:{itemsData.Transaction.OId} error for {itemsData.AccountId} while trying to reward items. Internal message: {burnResult.GetErrorMessage()}");
@@ -290,7 +282,7 @@ namespace WelsaLor.Services
                     await InternalManageUserResources(itemsDataOnRollback);
                     return new BaseResponse<InventoryChanges> { ErrorCode = burnResult.ErrorCode, MessageParameters = burnResult.MessageParameters };
                 }
-                AddItemOperations(itemsData, EnumOperationType.Reward, itemsData.Description, null,
+                AddItemOperations(itemsData, EnumOperationType.ItemReward, itemsData.Description, null,
                     toReward.Items.ToArray());
                 result.ItemsDelta.AddRange(toReward.Items.Select(x => new ItemAmount
                 {
@@ -391,13 +383,13 @@ namespace WelsaLor.Services
                     // Weapons dismantled before the failure are rewarded again, rebuilt from their
                     // stored data.
                     if (burnedWeapons.Data.Count > 0) await RewardWeapons(itemsData.AccountId, burnedWeapons.Data.Select(x => new RewardDismantleWeaponDto(x)).ToList()); //try to rollback state
-                    FailTransaction(itemsData, EnumOperationType.Dismantle, itemsData.Description, null,
+                    FailTransaction(itemsData, EnumOperationType.BurnWeapon, itemsData.Description, null,
                         burnedWeapons.GetErrorMessage(), burnedWeapons.Data.Select(GameWeaponDto.GetGameWeaponDto).ToArray());
                     logger.LogWarning($"{itemsData.Description}, tx:{itemsData.Transaction.OId} error for {itemsData.AccountId} while trying to burn weapons. Internal message: {burnedWeapons.ErrorCode}");
                     await InternalManageUserResources(itemsDataOnRollback);
                     return new BaseResponse<InventoryChanges> { ErrorCode = burnedWeapons.ErrorCode, MessageParameters = burnedWeapons.MessageParameters };
                 }
-                AddItemOperations(itemsData, EnumOperationType.Dismantle, itemsData.Description, null,
+                AddItemOperations(itemsData, EnumOperationType.BurnWeapon, itemsData.Description, null,
                     burnedWeapons.Data.Select(x => GameWeaponDto.GetGameWeaponDto(x)).ToArray());
                 result.DismantledWeapon = burnedWeapons.Data.Select(x => x.ToDismantledWeapon()).ToList();
                 // The original reward requests are stored, not the dismantled weapons, so a

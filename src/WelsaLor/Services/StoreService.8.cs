@@ -7,7 +7,7 @@ using Common.Dto.GameData;
 using VerkoSdk.ApiModels.GameEconomy;
 using VerkoSdk.ApiModels.GameEconomy.Responses;
 using VerkoSdk.Enums;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace WelsaLor.Services;
 
@@ -81,7 +81,7 @@ public partial class StoreService
                 result.Add(new ShopTotalSupplyCloudData
                 {
                     StoreItemId = shopData.StoreItemID,
-                    PurchaseCount = rows.Sum(x => x.PurchasesCount),
+                    TotalPurchaseCount = rows.Sum(x => x.PurchasesCount),
                 });
             }
         }

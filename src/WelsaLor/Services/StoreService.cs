@@ -5,20 +5,13 @@ using Common.Data.Entities;
 using Common.Data.Entities.GameContext;
 using Common.Dto;
 using Common.Dto.GameData;
-using Common.Dto.Messaging;
-using Common.Dto.Messaging.Consumer.Shop;
 using Common.Dto.Singular;
 using Common.Dto.Store;
-using Common.Events.Domain.Store;
-using Common.Events.Messaging.Store;
-using Common.Exceptions;
 using Common.Services;
 using Common.Services.IapValidator;
 using Common.Services.Singular;
 using Flurl;
-using WelsaLor.Controllers.Allocation;
 using WelsaLor.Data;
-using WelsaLor.Data.DataModels.Store;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Configuration;
@@ -106,7 +99,7 @@ namespace WelsaLor.Services
 
             // A missing result or any status other than Valid is treated as an error, even if the
             // validator itself reported success.
-            if (validateReceiptResult.Data == null || validateReceiptResult.Data.Status != EnumReceiptValidationStatus.Valid)
+            if (validateReceiptResult.Data == null || (EnumReceiptValidationStatus)validateReceiptResult.Data.Status != EnumReceiptValidationStatus.Successful)
             {
                 validateReceiptResult.IsError = true;
             }
@@ -293,7 +286,7 @@ namespace WelsaLor.Services
                     if (iapValidatorService == null)
                     {
                         logger.LogError($"[ManageStoreServicePrice] Unknown platform: {enumPlatform}");
-                        iapTx.Status = EnumReceiptValidationStatus.UnknownPlatform;
+                        iapTx.Status = (int)EnumReceiptValidationStatus.UnknownPlatform;
                     }
                     else
                     {
@@ -301,7 +294,7 @@ namespace WelsaLor.Services
                         var iapValidationStatus = await iapValidatorService.IsValid(price.Receipt);
 
                         iapTx.ExternalTransactionId = iapExternalTxId;
-                        iapTx.Status = iapValidationStatus;
+                        iapTx.Status = (int)iapValidationStatus;
                     }
 
                     // The transaction is stored before the status check so rejected receipts are
@@ -309,7 +302,7 @@ namespace WelsaLor.Services
                     await dbContext.IAPTransactions.AddAsync(iapTx);
                     await dbContext.SaveChangesAsync();
 
-                    if (iapTx.Status != EnumReceiptValidationStatus.Valid)
+                    if ((EnumReceiptValidationStatus)iapTx.Status != EnumReceiptValidationStatus.Successful)
                     {
                         logger.LogError($"[ManageStoreServicePrice] receipt receipt invalid, status - {iapTx.Status}, userId - {storeServiceDto.AccountId}" +
                             $"\nreceipt data - {price.Receipt}" +

@@ -5,6 +5,7 @@ using Common;
 using Common.Abstraction.Services;
 using Common.Data.Entities;
 using Common.Dto;
+using DynamicData = Common.Dto.DynamicData;
 using Common.Dto.GameData;
 using Common.Dto.Store;
 using Common.Services;
@@ -638,6 +639,17 @@ namespace WelsaLor.Services
 
             return ret.Values.ToList();
         }
+
+        /// <summary>
+        /// Combines a stat with a star-level bonus by the stacking type that the Stats table gives
+        /// the stat: "Multiplicative" scales the value by the bonus (100 with 1.1 gives 110), any
+        /// other type adds the bonus (100 with 5 gives 105). An int stat stays an int, dropping the
+        /// fraction.
+        /// </summary>
+        private static int Add(int current, decimal delta, string stackingType) => (int)Add((decimal)current, delta, stackingType);
+
+        private static decimal Add(decimal current, decimal delta, string stackingType) =>
+            string.Equals(stackingType, "Multiplicative", StringComparison.OrdinalIgnoreCase) ? current * delta : current + delta;
 
 
         /// <summary>

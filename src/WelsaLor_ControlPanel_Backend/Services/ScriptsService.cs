@@ -4,7 +4,7 @@ using Common;
 using Common.Abstraction.Services;
 using Common.Data.Entities;
 using Common.Dto;
-using Common.Dto.GameData.Weapon;
+using static Common.Dto.GameData.Weapon;
 using Common.Dto.Store;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;

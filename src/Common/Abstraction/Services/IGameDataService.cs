@@ -1,11 +1,11 @@
 using Common.Dto.GameData;
 using Common.Dto;
-using Common.Dto.GameData.Store;
+using static Common.Dto.GameData.Store;
 using Weapon = Common.Dto.GameData.Weapon;
-using Common.Dto.GameData.Characters;
-using Common.Dto.GameData.Player;
-using Common.Dto.GameData.Lootboxes;
-using Common.Dto.GameData.Arena;
+using static Common.Dto.GameData.Characters;
+using static Common.Dto.GameData.Player;
+using static Common.Dto.GameData.Lootboxes;
+using static Common.Dto.GameData.Arena;
 using Gadgets = Common.Dto.GameData.Gadgets;
 using Mission = Common.Dto.GameData.Mission;
 
@@ -16,7 +16,7 @@ using Common.Data;
 using Common.Dto.Event;
 using Common.Repositories;
 using System.Data.Common;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 public interface IGameDataService
 {

@@ -3,7 +3,6 @@ using Common.Dto;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
-using static WelsaLor.Functions.Extensions.OperationExtension;
 
 namespace Common.Data.Entities
 {

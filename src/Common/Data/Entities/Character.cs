@@ -1,7 +1,7 @@
 using WelsaLor.Data;
 using System.ComponentModel.DataAnnotations;
 using VerkoSdk;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace Common.Data.Entities;
 
@@ -40,6 +40,11 @@ public class Character
     public string Perk1 { get; set; }
     
     public string Perk2 { get; set; }
+
+    /// <summary>
+    /// Tier of Perk2; with CharacterTalentTiers it gives the talent tier of the character.
+    /// </summary>
+    public int Perk2TierId { get; set; }
     
     [Obsolete]
     public int Perk1Value { get; set; }
@@ -98,7 +103,7 @@ public class Character
     /// Queries the context directly, so it sees the stored talents rather than the loaded
     /// CharacterTalents list.
     /// </summary>
-    public List<NFTStat> GetNftDynamicDataStats(GameContext gameContext)
+    public List<NFTStat> GetNftDynamicDataStats(WelsaLor.Data.GameContext gameContext)
     {
         return gameContext.CharacterTalents.Where(x => x.CharacterId == Id)
             .Select(x=>new NFTStat

@@ -1,6 +1,6 @@
 using Common.Dto;
 using System.ComponentModel.DataAnnotations.Schema;
-using VerkoSdk.VerkoClient;
+using static VerkoSdk.VerkoClient;
 
 namespace Common.Data.Entities;
 

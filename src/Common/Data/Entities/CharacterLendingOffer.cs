@@ -20,6 +20,12 @@ namespace Common.Data.Entities
         public int State { get; set; }
         
         public string LenderId { get; set; }
+
+        public DateTime? LendClaimDate { get; set; }
+
+        public DateTime? LendClaimableListDate { get; set; }
+
+        public DateTime? LendClaimableDate { get; set; }
         
         /// <summary>
         /// Borrows made against this offer.

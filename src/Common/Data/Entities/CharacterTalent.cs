@@ -14,6 +14,11 @@ namespace Common.Data.Entities
         
         public int Level { get; set; }
 
+        /// <summary>
+        /// Lowest talent tier at which the talent is shown.
+        /// </summary>
+        public int MinimumTier { get; set; }
+
         public DateTime ChangeDate { get; set; }
 
         /// <summary>

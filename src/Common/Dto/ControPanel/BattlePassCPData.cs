@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using Common.Dto.Database.GameData.BattlePass;
 
 namespace Common.Dto.ControPanel;
 

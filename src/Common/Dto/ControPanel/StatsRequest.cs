@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using Common.Enums;
 
 namespace Common.Dto.ControPanel;
 

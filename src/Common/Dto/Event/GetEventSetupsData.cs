@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Common.Dto.GameData.EventCalendar;
+using static Common.Dto.GameData.EventCalendar;
 
 namespace Common.Dto.Event;
 

@@ -1,5 +1,3 @@
-using Common.Dto.Database.GameData;
-using Common.Enums;
 
 namespace Common.Dto.GameData;
 

@@ -1,7 +1,7 @@
 #nullable enable
 using System;
 using System.Collections.Generic;
-using Common.Dto.GameData.EventCalendar;
+using static Common.Dto.GameData.EventCalendar;
 
 namespace Common.Dto.GameData;
 

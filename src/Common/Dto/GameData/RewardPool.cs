@@ -1,4 +1,3 @@
-using Common.Dto.Database.GameData;
 
 namespace Common.Dto.GameData;
 

@@ -1,5 +1,4 @@
 using System;
-using Common.Dto.Database.GameData;
 
 namespace Common.Dto.GameData;
 

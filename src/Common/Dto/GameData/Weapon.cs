@@ -1,6 +1,4 @@
 using System;
-using Common.Dto.Database.GameData;
-using Common.Enums;
 using Newtonsoft.Json;
 
 namespace Common.Dto.GameData;

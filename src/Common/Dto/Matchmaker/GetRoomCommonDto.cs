@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Common.Data.Entities;
+using GameContext = Common.Data.Entities.GameContext;
 using Common.Matchmaker;
 
 namespace Common.Dto.Matchmaker

@@ -1,5 +1,4 @@
 using Common.Data.Entities.GameContext;
-using Common.Data.Entities.OAuth;
 
 namespace Common.Dto.ReportWorkers;
 

@@ -1,4 +1,3 @@
-using Common.Utils;
 
 namespace Common.Dto.Singular;
 

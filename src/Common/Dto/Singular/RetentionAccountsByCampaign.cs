@@ -1,4 +1,3 @@
-using Common.Utils;
 using CsvHelper.Configuration.Attributes;
 
 namespace Common.Dto.Singular;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Common.Dto;
 using Common.Dto.Matchmaker;
-using Common.Options;
 using GeoCoordinatePortable;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;

@@ -9,7 +9,7 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.AndroidPublisher.v3;
 using Google.Apis.Services;
 using Newtonsoft.Json;
-using IAPValidator;
+using static IAPValidator;
 
 namespace Common.Services.IapValidator
 {

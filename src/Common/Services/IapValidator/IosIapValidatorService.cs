@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
-using IAPValidator;
+using static IAPValidator;
 using Common.Dto.AppStore;
 
 namespace Common.Services.IapValidator

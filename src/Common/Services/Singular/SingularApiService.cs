@@ -1,4 +1,5 @@
 using Common.Dto.Singular;
+using SingularReportResponse = Common.Dto.Singular.SingularReportResponse;
 using Flurl.Http;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

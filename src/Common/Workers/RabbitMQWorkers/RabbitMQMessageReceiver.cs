@@ -105,13 +105,13 @@ namespace Common.Workers.RabbitMQWorkers
                 weapon.Nonce = model.data.nonce;
                 // This is the default for a successful event. Each method branch below overrides
                 // it, except mint, which keeps it.
-                weapon.Status = string.IsNullOrEmpty(model.data.receiver) ? EnumNftWeaponStatus.WorkableNft : EnumNftWeaponStatus.Pending;
+                weapon.Status = string.IsNullOrEmpty(model.data.receiver) ? EnumNftWeaponStatus.Pending : EnumNftWeaponStatus.WorkableNft;
                 weapon.AccountId = model.data.receiver;
                 if (!model.success)
                 {
                     weapon.Status = model.method == "mint" 
-                        ? EnumNftWeaponStatus.MintError 
-                        : EnumNftWeaponStatus.WithdrawalError;
+                        ? EnumNftWeaponStatus.CorruptedOnMint 
+                        : EnumNftWeaponStatus.CorruptedOnBurn;
                     // A failed mint or withdrawal clears the owner. The error status depends only
                     // on whether the method is "mint".
                     weapon.AccountId = null;

@@ -31,4 +31,12 @@ namespace Common.Data.Entities.GameContext
         public string? FreeText { get; set; }
         public DateTime UtcCreated { get; set; }
     }
+
+    /// <summary>
+    /// Kind of admin change to a character; the control panel that writes this table defines the
+    /// values, and no member is referenced in this code.
+    /// </summary>
+    public enum ManageNftHistoryActionTypeEnum
+    {
+    }
 }

@@ -3,7 +3,6 @@ namespace Common.Data.Entities.GameContext;
 using Common;
 using Common.Dto.Matchmaker;
 using Common.Matchmaker;
-using Common.Utils;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,7 +1,6 @@
 namespace Common.Data.Entities.GameContext;
 
 using System.ComponentModel.DataAnnotations;
-using Verko.Analytics.DataAccess;
 
 /// <summary>
 /// Records each client network start attempt along with its platform, host region, IP geography and

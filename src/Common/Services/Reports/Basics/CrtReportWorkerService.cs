@@ -1,7 +1,6 @@
 using WelsaLor.Data;
 using Common.Data;
 using Common.Data.Entities;
-using Common.Data.Enums;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;

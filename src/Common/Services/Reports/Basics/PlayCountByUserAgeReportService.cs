@@ -1,8 +1,8 @@
 using Common.Dto.Player;
 using Common.Dto.ReportWorkers;
 using Common.Services.ReportWorkers;
+using WelsaLor.Data;
 using Google.Apis.Sheets.v4.Data;
-using Common.Services.Analytic;
 using Microsoft.EntityFrameworkCore;
 using static Common.Services.ReportWorkers.CommonReportService;
 

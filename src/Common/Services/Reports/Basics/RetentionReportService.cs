@@ -1,6 +1,5 @@
 using Common.Abstraction.Services;
 using Common.Data.Entities.GameContext;
-using Common.Dto.GoogleSheet;
 using Common.Dto.ReportWorkers;
 using Common.Services.ReportWorkers;
 using Microsoft.EntityFrameworkCore;

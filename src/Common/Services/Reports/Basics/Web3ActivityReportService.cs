@@ -253,7 +253,7 @@ public class Web3ActivityReportService
                 
             r.CrownsSpent = await contextReadonly.PlayerPurchases.Where(x => x.Date == date && 
                     x.Item == "Crown" &&
-                    x.OperationType == 2)
+                    x.OperationType == EnumOperationType.ItemPayment)
                 .SumAsync(x => x.PurchasesAmount);
                 
                 

@@ -5,10 +5,8 @@ using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using WelsaLor.Data;
 using Common.Data.Entities;
-using Common.Dto.BattleSimulation;
 using Common.Dto.ReportWorkers;
 using Common.Services;
-using Common.Services.Records;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System;
@@ -22,7 +20,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using WelsaLor.Data.Entities;
-using Common.Dto.Records;
 
 namespace Common.Services.Reports.Basics;
 

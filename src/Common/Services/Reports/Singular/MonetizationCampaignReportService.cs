@@ -2,9 +2,7 @@ using System;
 
 namespace Common.Services.Reports.Singular;
 
-using Infrastructs.Helpers.ContextExtensions;
 using Google.Apis.Sheets.v4.Data;
-using ServiceReportModels;
 using ReportWorkers;
 using WelsaLor.Data;
 

@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using WelsaLor.Data;
 using static Common.Services.ReportWorkers.CommonReportService;
 using Common.Services.ReportWorkers;
-using Common.Data.Enums;
 using Common.Data;
 using Common.Data.Entities.GameContext;
 using Common.SingularContext;

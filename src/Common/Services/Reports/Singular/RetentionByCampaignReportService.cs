@@ -131,17 +131,17 @@ namespace Common.Services.Reports.Singular
                 // AppendReportValues writes them to.
                 RetentionAccountsByCampaign reportRow = new RetentionAccountsByCampaign
                 {
-                    Date = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<DateOnly>(row, 0),
+                    Date = DateOnly.Parse(row[0].ToString()),
                     Source = row[1].ToString(),
                     Campaign = row[2].ToString(),
-                    PaidInstalls = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 3),
-                    TutorialCompletion = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 4),
-                    PracticeMatchCompletion = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 5),
-                    BotMatchesCompletion = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 6),
-                    D1Retention = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 7),
-                    D3Retention = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 8),
-                    D7Retention = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 9),
-                    D30Retention = AnalyticsReportsServiceGoogleSheetHelper.ConvertFromSpreadsheet<int>(row, 10),
+                    PaidInstalls = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 3),
+                    TutorialCompletion = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 4),
+                    PracticeMatchCompletion = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 5),
+                    BotMatchesCompletion = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 6),
+                    D1Retention = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 7),
+                    D3Retention = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 8),
+                    D7Retention = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 9),
+                    D30Retention = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 10),
                 };
 
                 reportRows.Add(reportRow);

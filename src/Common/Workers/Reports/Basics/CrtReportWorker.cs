@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Common.Dto.Session;
 using Common.Services.Reports.Basics;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,0 +1,8 @@
+namespace Common.Dto.Worker;
+
+/// <summary>
+/// Marks the typed form of a worker's WorkerState.ConfigJson.
+/// </summary>
+public interface IWorkerConfig
+{
+}

@@ -1,0 +1,5 @@
+namespace Common.Services;
+
+public interface IGameEventService
+{
+}

@@ -1,0 +1,5 @@
+namespace WelsaLor.Services;
+
+public interface ICharacterService
+{
+}
