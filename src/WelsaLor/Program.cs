@@ -1,14 +1,26 @@
 using System.Diagnostics;
 using System.Threading.Channels;
+using Common;
+using Common.Abstraction.Services;
 using Common.Data;
 using Common.Dto.Context;
+using Common.Dto.GameData.GameDataVersioning;
+using Common.Repositories;
+using Common.Services;
+using Common.Services.HealthChecks;
+using Common.Services.HostingProviderServices;
+using Common.Services.IapValidator;
+using Common.Services.Singular;
 using Common.SingularContext;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Diagnostics.HealthChecks;
 using RedLockNet.SERedis;
 using RedLockNet.SERedis.Configuration;
 using StackExchange.Redis;
+using VerkoSdk;
 using WelsaLor.Data;
 using WelsaLor.Helpers;
+using WelsaLor.Services;
 
 var builder = WebApplication.CreateBuilder(args);
 var services = builder.Services;
@@ -28,12 +40,59 @@ services.AddMemoryCache();
 services.AddHttpContextAccessor();
 services.AddAutoMapper(typeof(SessionAutoMapper));
 
+// The game-economy and blockchain client (stubs/VerkoSdk): one instance keeps its state.
+services.AddSingleton<VerkoClient>();
+
 // API call timing: the middleware below writes one record per request, FunctionsQueueWorker
 // aggregates them into FunctionsStopwatchStats.
 var functionsChannel = Channel.CreateUnbounded<FunctionsDto>();
 services.AddSingleton(functionsChannel.Reader);
 services.AddSingleton(functionsChannel.Writer);
 services.AddHostedService<FunctionsQueueWorker>();
+
+// Game data: requests read their version from the X-Version header; code outside a request
+// (workers, health checks) uses this API's worker state.
+services.AddSingleton<GameDataRepository>();
+services.AddScoped<IGameDataService>(sp => sp.GetRequiredService<IHttpContextAccessor>().HttpContext != null
+    ? ActivatorUtilities.CreateInstance<CantinaApiGameData>(sp)
+    : ActivatorUtilities.CreateInstance<DefaultServiceGameData>(sp, EnumWorkerName.CantinaApi));
+services.AddScoped(sp => (GameDataService)sp.GetRequiredService<IGameDataService>());
+
+// Store and what it needs.
+services.AddScoped<StoreService>();
+services.AddScoped<CurrExchangeService>();
+services.AddScoped<IAPValidator>();
+services.AddSingleton<SingularApiService>();
+services.AddSingleton<AppStoreServiceApiProvider>();
+services.AddSingleton<IIapValidatorService, AndroidIapValidatorService>();
+services.AddSingleton<IIapValidatorService, IosIapValidatorService>();
+
+// Characters, weapons, inventory, inbox, missions, live events and arena.
+services.AddScoped<GameInventoryService>();
+services.AddScoped<CharacterService>();
+services.AddScoped<CharacterPropsService>();
+services.AddScoped<WeaponService>();
+services.AddScoped<InboxService>();
+services.AddScoped<MissionService>();
+services.AddScoped<GameEventService>();
+services.AddScoped<ArenaService>();
+services.AddScoped<GameSettingService>();
+
+// Matchmaking and hosting providers (resolved by their concrete types).
+services.AddSingleton<RedisConvertService>();
+services.AddSingleton<MatchmakingUtilService>();
+services.AddSingleton<HostingProviderLocalService>();
+services.AddSingleton<HostingProviderPlayfabService>();
+services.AddSingleton<HostingProviderGameyeService>();
+
+// Weapon-NFT events and the outbound NFT feeds.
+services.AddScoped<SbSenderService>();
+
+// Analytics reports.
+services.AddSingleton<AnalyticsUtilService>();
+
+services.AddHealthChecks().AddCheck<GameDataHealthCheck>("gamedata");
+services.AddSingleton<IHealthCheckPublisher, HealthCheckPublisher>();
 
 var app = builder.Build();
 
@@ -43,6 +102,21 @@ using (var scope = app.Services.CreateScope())
     scope.ServiceProvider.GetRequiredService<GameContext>().Database.EnsureCreated();
     scope.ServiceProvider.GetRequiredService<GameDataContext>().Database.EnsureCreated();
     scope.ServiceProvider.GetRequiredService<AnalyticsContext>().Database.EnsureCreated();
+}
+
+// The worker states of this API version, from its current (or newest) game-data versions.
+using (var scope = app.Services.CreateScope())
+{
+    try
+    {
+        var gameDataService = scope.ServiceProvider.GetRequiredService<IGameDataService>();
+        await gameDataService.CreateWorkersIfNotExists(configuration.GetValue<string>("API_VERSION"),
+            gameDataService.GameDataVersion, gameDataService.LocalizationVersion);
+    }
+    catch (Exception e)
+    {
+        app.Logger.LogWarning($"No game version for this API version yet, no worker states created: {e.Message}");
+    }
 }
 
 app.Use(async (context, next) =>
@@ -66,6 +140,8 @@ app.Use(async (context, next) =>
         });
     }
 });
+
+app.MapHealthChecks("/health");
 
 app.Run();
 

@@ -46,8 +46,25 @@ namespace Common.Repositories
         /// </summary>
         private ConcurrentDictionary<string, bool> cacheKeys;
 
-        public static readonly Func<GameContext, string, GameDataVersionRec> CompiledVersionsQuery;
-        public static readonly Func<GameContext, string, string, GameDataVersionRec> CompiledWorkerStateQuery;
+        /// <summary>
+        /// The game-data and localization versions of a build's GameVersions row; null when no row
+        /// matches.
+        /// </summary>
+        public static readonly Func<GameContext, string, GameDataVersionRec> CompiledVersionsQuery =
+            EF.CompileQuery((GameContext gameContext, string build) => gameContext.GameVersions
+                .Where(x => x.Version == build)
+                .Select(x => new GameDataVersionRec(x.GameDataVersion, x.LocalizationVersion))
+                .FirstOrDefault());
+
+        /// <summary>
+        /// The game-data and localization versions of a worker's WorkerStates row for an API
+        /// version; null when no row matches.
+        /// </summary>
+        public static readonly Func<GameContext, string, string, GameDataVersionRec> CompiledWorkerStateQuery =
+            EF.CompileQuery((GameContext gameContext, string workerName, string apiVersion) => gameContext.WorkerStates
+                .Where(x => x.WorkerName == workerName && x.ApiVersion == apiVersion)
+                .Select(x => new GameDataVersionRec(x.GameDataVersion, x.LocalizationVersion))
+                .FirstOrDefault());
 
         public GameDataRepository(IMemoryCache cache, IConnectionMultiplexer redis, IConfiguration config, ILogger<GameDataRepository> logger)
         {

@@ -258,7 +258,7 @@ public abstract class GameDataService : IGameDataService
                 // tied to the given data and localization versions.
                 gameContext.WorkerStates.Add(new WorkerState(x, EnumWorkerSeverity.NoMonitor,
                     new DateTime(0, DateTimeKind.Utc), 0,
-                    0, gameDataVersion, localizationVersion));
+                    0, gameDataVersion, localizationVersion) { ApiVersion = apiVersion });
             }
 
             // Pending rows are written synchronously here, even though the rest of the method is
