@@ -12,6 +12,7 @@ using Common.Services.HostingProviderServices;
 using Common.Services.IapValidator;
 using Common.Services.Singular;
 using Common.SingularContext;
+using Common.Workers.RabbitMQWorkers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Diagnostics.HealthChecks;
 using RedLockNet.SERedis;
@@ -87,6 +88,9 @@ services.AddSingleton<HostingProviderGameyeService>();
 
 // Weapon-NFT events and the outbound NFT feeds.
 services.AddScoped<SbSenderService>();
+services.AddSingleton<LorlatraRabbitMQService>();
+services.AddScoped<CoreApiService>();
+services.AddHostedService<RabbitMQMessageReceiver>();
 
 // Analytics reports.
 services.AddSingleton<AnalyticsUtilService>();

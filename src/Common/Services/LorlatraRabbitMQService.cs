@@ -52,15 +52,12 @@ namespace Common.Services
         private string rabbitUri;
         private string queueName;
         public Microsoft.Extensions.Logging.ILogger<LorlatraRabbitMQService> logger { get; }
-        public IGameDataService gameDataService { get; }
         private List<LorlatraQueueNftMessage> messages = new List<LorlatraQueueNftMessage>();
 
         public LorlatraRabbitMQService(Microsoft.Extensions.Logging.ILogger<LorlatraRabbitMQService> logger,
-            Microsoft.Extensions.Configuration.IConfiguration configuration,
-            IGameDataService gameDataService)
+            Microsoft.Extensions.Configuration.IConfiguration configuration)
         {
             this.logger = logger;
-            this.gameDataService = gameDataService;
             // Any failure in setup is swallowed, so the service still constructs and later sends
             // fail inside SendMessages' catch and are only logged.
             try

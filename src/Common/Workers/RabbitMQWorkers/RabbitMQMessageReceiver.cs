@@ -27,7 +27,6 @@ namespace Common.Workers.RabbitMQWorkers
     public class RabbitMQMessageReceiver : BackgroundService
     {
         public readonly ILogger<RabbitMQMessageReceiver> logger;
-        public readonly IGameDataService gameDataService;
         public readonly LorlatraRabbitMQService lorlatraRabbitMQ;
         private IConnection connection;
         private IModel channel;
@@ -37,7 +36,7 @@ namespace Common.Workers.RabbitMQWorkers
         private readonly VerkoClient verkoClient;
 
         public RabbitMQMessageReceiver(IServiceScopeFactory scopeFactory, ILogger<RabbitMQMessageReceiver> logger, IConfiguration configuration, 
-            IGameDataService gameDataService, VerkoClient verkoClient, LorlatraRabbitMQService lorlatraRabbitMQ)
+            VerkoClient verkoClient, LorlatraRabbitMQService lorlatraRabbitMQ)
         {
             // If connecting fails, every field stays null, including verkoClient, and ExecuteAsync
             // then returns without consuming.
@@ -54,7 +53,6 @@ namespace Common.Workers.RabbitMQWorkers
 
                 this.scopeFactory = scopeFactory;
                 this.logger = logger;
-                this.gameDataService = gameDataService;
                 this.verkoClient = verkoClient;
                 this.lorlatraRabbitMQ = lorlatraRabbitMQ;
             }
