@@ -252,11 +252,11 @@ public class IAPValidator
         HttpWebRequest request;
         if (isProduction)
         {
-            request = (HttpWebRequest)WebRequest.Create("https://buy.itunes.apple.com/verifyReceipt");
+            request = (HttpWebRequest)WebRequest.Create(config.GetValue("AppleVerifyReceipt:ProductionUrl", "https://buy.itunes.apple.com/verifyReceipt"));
         }
         else
         {
-            request = (HttpWebRequest)WebRequest.Create("https://sandbox.itunes.apple.com/verifyReceipt");
+            request = (HttpWebRequest)WebRequest.Create(config.GetValue("AppleVerifyReceipt:SandboxUrl", "https://sandbox.itunes.apple.com/verifyReceipt"));
         }
         string requestString = toSend;
         var data = Encoding.ASCII.GetBytes(requestString);

@@ -55,7 +55,13 @@ namespace Common.Services.IapValidator
         {
             using var ecdsa = ECDsa.Create();
             ecdsa.ImportFromPem(config.GetValue<string>("AppStoreServiceApi:Token:PrivateKey"));
-            var key = new ECDsaSecurityKey(ecdsa) { KeyId = config.GetValue<string>("AppStoreServiceApi:Token:KeyId") };
+            // Signature providers are not cached: a cached one would keep this call's ECDsa, which is
+            // disposed when the call ends, and fail the next token.
+            var key = new ECDsaSecurityKey(ecdsa)
+            {
+                KeyId = config.GetValue<string>("AppStoreServiceApi:Token:KeyId"),
+                CryptoProviderFactory = new CryptoProviderFactory { CacheSignatureProviders = false }
+            };
             var issuedAt = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             var payload = new JwtPayload
             {
