@@ -146,10 +146,10 @@ public class ScriptsService
             {
                 // Next(n) returns 0 to n-1, so any index drawn is valid for a non-empty list.
                 var weapon = weaponsFiltered[random.Next(weaponsFiltered.Count)];
-                // Each granted weapon starts at level 1 with zero wear and XP.
+                // Each granted weapon is one copy at level 1 with zero wear and XP.
                 request.ToReward.Weapons.Add(new GameWeaponDto
                 {
-                    item_name = weapon.ID, Level = 1, Wear = 0, XP = 0
+                    item_name = weapon.ID, amount = 1, Level = 1, Wear = 0, XP = 0
                 });
             }
             // Every weapon goes in one request, so the grant is recorded as a single transaction.
