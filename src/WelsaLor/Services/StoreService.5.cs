@@ -38,7 +38,7 @@ public partial class StoreService
             Status      = EnumOperationStatus.Success,
             Type        = opType,
             Result      = resultData
-        });
+        }).ToList();
         dto.Operations.AddRange(operations);
         return operations;
     }
@@ -157,7 +157,7 @@ public partial class StoreService
                 else
                 {
                     var newAccountCharacter = await characterService.CreateIfNotExists(accountId, changeCharacter.Id, allowedStatuses);
-                    if (newAccountCharacter == null)
+                    if (newAccountCharacter.IsError())
                     {
                         var errMessage = $"accountId: {accountId}, characterId: {changeCharacter.Id}";
                         logger.LogWarning($"UpdateCharacterToken. No account character found. {errMessage}");
