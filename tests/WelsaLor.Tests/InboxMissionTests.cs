@@ -144,4 +144,137 @@ public class InboxMissionTests
         Assert.Equal(5m, await program.Quantity(accountId, "Gem"));
         Assert.Equal(0m, await program.Quantity(other, "Gem"));
     }
+
+    [Fact]
+    public async Task SystemMessagesCarryTheirParametersAndBattlePassRewardsAreClaimable()
+    {
+        var version = await program.AddTables(LiveSeed.Items("Gem", "Gold"), LiveSeed.RewardPools(("bpTierPool", "Gold", 3)));
+        var accountId = await program.NewAccount();
+        using var scope = await program.GameScope(version);
+        var inbox = scope.Service<InboxService>();
+        var eventId = LiveSeed.Id("bp-");
+
+        await inbox.SendBattlePassEndedMessage(accountId, new EventCalendar { EventID = eventId }, 4, true,
+            new List<BattlePassPool> { new() { RewardPoolID = "bpTierPool" }, new() { RewardPoolID = "bpTierPool" } },
+            new List<GameItemsDto> { new() { item_name = "Gem", amount = 2 } });
+        await inbox.SendArenaEndedMessage(accountId, new Arena.Leaderboard { RewardPoolID = "arenaPool" }, 5, "first", "second", null);
+        await inbox.SendRewardLockStateChangedMessage(true, 5400);
+
+        var messages = (await inbox.GetAccountInboxMessages(accountId)).Where(x => x.Sender != InboxMessageSenderType.RewardsSender || x.Params[0] == "1").ToList();
+        var battlePass = Assert.Single(messages, x => x.Sender == InboxMessageSenderType.BattlePass);
+        Assert.Equal(new[] { eventId, "4", "1" }, battlePass.Params);
+        Assert.Equal((eventId, "4", "1"), (battlePass.Param1, battlePass.Param2, battlePass.Param3));
+        Assert.Equal(3, battlePass.Rewards.Count);
+        var arena = Assert.Single(messages, x => x.Sender == InboxMessageSenderType.Arena);
+        Assert.Equal(new[] { "first", "second", null, "5", "arenaPool" }, arena.Params);
+        Assert.Null(arena.Rewards);
+        // The lock message reaches every account, with the unlock lag in whole hours.
+        Assert.Contains(messages, x => x.Sender == InboxMessageSenderType.RewardsSender && x.TitleLocId == "Inbox_rewards_distribution_lock_started_title");
+        var otherAccount = await program.NewAccount();
+        Assert.Contains(await inbox.GetInboxMessages(otherAccount), x => x.Sender == InboxMessageSenderType.RewardsSender);
+
+        // Each tier pool row rolls once, the extra reward comes as an item.
+        await inbox.ClaimInboxMessages(accountId, new List<int> { battlePass.Id, arena.Id });
+        Assert.Equal((2m, 6m), (await program.Quantity(accountId, "Gem"), await program.Quantity(accountId, "Gold")));
+    }
+
+    [Fact]
+    public async Task MissionScoresProgressMissionEventsAndDailyMissionsAndRewardsAreCollectedOnce()
+    {
+        const string missionHeader = "CategoryID,MissionID,MissionTypeID,Target,TargetReachType,SortIndex,ParentMissionID,RewardPoolID,ResChType,ResChRaceID,ResChNFTOnly,ResWpType,ResWpClass,ResWpCollectionID,ResGameModeID,ResEventType";
+        string me = LiveSeed.Id("me-"), meHigh = LiveSeed.Id("meh-"), bp = LiveSeed.Id("bp-"), challenge = LiveSeed.Id("ch-");
+        var version = await program.AddTables(LiveSeed.Items("Gold", "Gem"),
+            LiveSeed.RewardPools(("missionPool", "Gold", 7), ("finalPool", "Gem", 9), ("dailyPool", "Gem", 1)),
+            LiveSeed.Table(Mission.Data.TableName, missionHeader,
+                "meCat,m1,ingame_kill,3,sum,1,,missionPool,,,,,,,,",
+                "meCat,m2,ingame_kill,1,highest,2,m1,missionPool,,,,,,,arena,",
+                "bpCat,d1,ingame_kill,2,sum,1,,dailyPool,,,,,,,,",
+                "bpCat,d2,ingame_win_match,1,sum,1,,dailyPool,,,,,,,,"),
+            LiveSeed.Table(EventCalendar.TableName, LiveSeed.EventHeader,
+                LiveSeed.Event("MissionEvent", me), LiveSeed.Event("MissionEvent", meHigh, minCareer: 1000),
+                LiveSeed.Event("BattlePass", bp), LiveSeed.Event("ChallengeEvent", challenge)));
+        await program.SetEventSetups(version, me, ("event_missions_missionCategory", "meCat"), ("event_missions_finalRewardPoolID", "finalPool"));
+        await program.SetEventSetups(version, meHigh, ("event_missions_missionCategory", "meCat"));
+        await program.SetEventSetups(version, bp, ("event_battlepass_quests_dailymissions_missionCategoryID", "bpCat"),
+            ("event_battlepass_quests_dailymissions_count", "2"), ("event_battlepass_quests_dailymissions_count_free", "1"), ("event_battlepass_token_energy_max", "10"));
+        var accountId = await program.NewAccount();
+        var premium = await program.NewAccount();
+        await program.WithGame(db => { db.BattlePass.Add(new BattlePass { AccountId = premium, EventId = bp, PremiumFlag = 4 }); return db.SaveChangesAsync(); });
+
+        using var scope = await program.GameScope(version);
+        var missions = scope.Service<MissionService>();
+        var events = scope.Service<GameEventService>();
+        MissionParameters Score(string gameMode, params (string Type, int Score)[] scores)
+        {
+            var parameters = new MissionParameters { GameModeID = gameMode };
+            foreach (var (type, score) in scores) parameters.AddScore(type, score);
+            return parameters;
+        }
+        async Task<Dictionary<string, int>> EventMissions(string acc) =>
+            (await missions.GetMissionEventMissions(acc)).ToDictionary(x => x.MissionID, x => x.Score);
+        var collect = (string mission) => events.CollectMissionEventMissionReward(accountId, new() { EventId = me, MissionId = mission });
+        var final = () => events.CollectMissionEventFinalReward(accountId, new() { EventId = me });
+
+        // m2 asks for the arena mode and waits for its parent m1 to be rewarded.
+        await missions.AddMissionScore(accountId, "ingame_kill", 2);
+        Assert.Equal(new Dictionary<string, int> { ["m1"] = 2 }, await EventMissions(accountId));
+        await missions.AddMissionScore(accountId, Score("arena", ("ingame_kill", 2)));
+        Assert.Equal(new Dictionary<string, int> { ["m1"] = 4, ["m2"] = 0 }, await EventMissions(accountId));
+        Assert.Equal(me, Assert.Single(await missions.GetMissionEvents(accountId)).EventId);
+        Assert.Equal("SR_MissionEvent_NotAllMissionRewarded", (await final()).ErrorCode);
+        Assert.True((await collect("m2")).IsError());
+        Assert.False((await collect("m1")).IsError());
+        Assert.True((await collect("m1")).IsError());
+        Assert.Equal(7m, await program.Quantity(accountId, "Gold"));
+        await missions.AddMissionScore(accountId, Score("arena", ("ingame_kill", 2)));
+        Assert.Equal(new Dictionary<string, int> { ["m1"] = 4, ["m2"] = 2 }, await EventMissions(accountId));
+        Assert.False((await collect("m2")).IsError());
+        var finalReward = await final();
+        Assert.True(finalReward.MissionEvent.IsRewarded);
+        Assert.Equal("SR_MissionEvent_FinalRewardAlreadyRewarded", (await final()).ErrorCode);
+        Assert.Equal((14m, 9m), (await program.Quantity(accountId, "Gold"), await program.Quantity(accountId, "Gem")));
+
+        // Battle-pass daily missions: the day's two missions, of which a player without a
+        // premium pass progresses only the first.
+        var daily = Assert.Single(await missions.GetBattlePassDailyMissions(), x => x.EventId == bp);
+        Assert.Equal(new[] { "d1", "d2" }, daily.MissionIds.Order());
+        await missions.AddMissionScore(premium, Score(null, ("ingame_kill", 2), ("ingame_win_match", 1)));
+        Assert.Equal(2, (await missions.GetUserBattlePassDailyMissions(premium)).Count(x => x.Score > 0));
+        await missions.AddMissionScore(accountId, Score(null, ("ingame_kill", 2), ("ingame_win_match", 1)));
+        var freeDaily = Assert.Single(await missions.GetUserBattlePassDailyMissions(accountId));
+        Assert.Equal(daily.MissionIds[0], freeDaily.MissionID);
+
+        // Challenge events are joined once.
+        Assert.Equal(challenge, Assert.Single(await missions.GetActualChallengeEventDatas()).EventID);
+        Assert.False((await events.JoinChallengeEvent(accountId, new() { EventId = challenge })).IsError());
+        Assert.True((await events.JoinChallengeEvent(accountId, new() { EventId = challenge })).IsError());
+        Assert.Equal(0, (await missions.GetChallengeEvent(accountId, challenge)).Score);
+    }
+
+    [Fact]
+    public async Task MasteryBadgeRaisesTheLevelOnlyWhenEveryMissionOfTheLevelIsDone()
+    {
+        var version = await program.AddTables(
+            LiveSeed.Table(Characters.Masteries.TableName, "CharacterType,Level,MissionID,LevelReq", "chA,1,k1,1", "chA,1,k2,1", "chA,2,k3,5"),
+            LiveSeed.Table(Mission.Data.TableName, "CategoryID,MissionID,MissionTypeID,Target,TargetReachType,SortIndex,ParentMissionID,RewardPoolID,ResChType,ResChRaceID,ResChNFTOnly,ResWpType,ResWpClass,ResWpCollectionID,ResGameModeID,ResEventType",
+                "mastery,k1,ingame_kill,5,sum,1,,,,,,,,,,", "mastery,k2,ingame_win_match,2,sum,1,,,,,,,,,,", "mastery,k3,ingame_kill,9,sum,1,,,,,,,,,,"));
+        var accountId = await program.NewAccount();
+        var characterId = LiveSeed.Id("char-");
+        using var scope = await program.GameScope(version);
+        var missions = scope.Service<MissionService>();
+
+        (await missions.GetOrCreateCharacterMasteryMission(accountId, characterId, "k1")).Score = 5;
+        (await missions.GetOrCreateCharacterMasteryMission(accountId, characterId, "k2")).Score = 1;
+        await scope.Service<GameContext>().SaveChangesAsync();
+        Assert.Equal("SR_DataOrServiceError", (await missions.ClaimMasteryBadge(accountId, characterId)).ErrorCode);
+        Assert.Equal(1, Assert.Single(await missions.GetCharacterMasteries(accountId)).MasteryLevel);
+
+        (await missions.GetOrCreateCharacterMasteryMission(accountId, characterId, "k2")).Score = 2;
+        await scope.Service<GameContext>().SaveChangesAsync();
+        var claimed = await missions.ClaimMasteryBadge(accountId, characterId);
+        Assert.Equal(2, claimed.CharacterMastery.MasteryLevel);
+        Assert.Equal(2, Assert.Single(await missions.GetCharacterMasteries(accountId)).MasteryLevel);
+        var listed = await missions.GetCharacterMasteryMissions(accountId, new List<VerkoSdk.VerkoClient.NFTCharacterData> { new() { Id = characterId } });
+        Assert.Equal(new[] { "k1", "k2" }, listed.Select(x => x.MissionID).Order());
+    }
 }
