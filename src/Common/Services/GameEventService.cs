@@ -1416,19 +1416,6 @@ namespace Common.Services
                 };
             }
             
-            var item = new AccountTransactionParams(eventId, eventData.EventSetupID, $"{index}", typeStr);
-            var store = new StoreServiceDto(accountId, null, "Daily login reward", EnumTransactionType.DailyLoginReward, EnumPlatform.All, item, false);
-            store.RewardPools.Add(new StoreServiceDto.RewardPool(data.RewardID, 1));
-            var storeResult = await storeService.ManageUserResources(store);
-            if (storeResult.IsError())
-            {
-                return new()
-                {
-                    ErrorCode = storeResult.ErrorCode,
-                    MessageParameters = storeResult.MessageParameters
-                };
-            }
-
             var ids = isPaid ? accountDailyLogin.CollectedPaidRewards : accountDailyLogin.CollectedFreeRewards;
             if (ids == null)
             {
@@ -1441,6 +1428,19 @@ namespace Common.Services
                 return new()
                 {
                     ErrorCode = "SR_CollectDailyLoginRewardAlreadyCollected"
+                };
+            }
+
+            var item = new AccountTransactionParams(eventId, eventData.EventSetupID, $"{index}", typeStr);
+            var store = new StoreServiceDto(accountId, null, "Daily login reward", EnumTransactionType.DailyLoginReward, EnumPlatform.All, item, false);
+            store.RewardPools.Add(new StoreServiceDto.RewardPool(data.RewardID, 1));
+            var storeResult = await storeService.ManageUserResources(store);
+            if (storeResult.IsError())
+            {
+                return new()
+                {
+                    ErrorCode = storeResult.ErrorCode,
+                    MessageParameters = storeResult.MessageParameters
                 };
             }
 
