@@ -560,7 +560,7 @@ namespace Common.Services
 
             var battle = new ArenaBattle()
             {
-                ArenaId = arena.Id,
+                Arena = arena,
                 BattleId = currentRunCount + 1,
                 ChangeTime = dateTime,
                 CharacterId = character.InternalId,
