@@ -529,7 +529,7 @@ public class CharacterService : ICharacterService {
         }
 
         var nftData = new VerkoSdk.VerkoClient.NFTCharacterData {
-                IsNft = false,
+                IsNft = character.IsNft,
                 Level = character.Level,
                 Id = character.InternalId,
                 Genesis = false,

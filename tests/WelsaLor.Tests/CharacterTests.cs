@@ -1,0 +1,219 @@
+using Common;
+using Common.Data.Entities;
+using Common.Data.Entities.GameContext;
+using Common.Dto.GameData;
+using Common.Services;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using VerkoSdk;
+using VerkoSdk.ApiModels.GameEconomy.Responses;
+using WelsaLor.Services;
+using static Common.Dto.GameData.Arena;
+using static Common.Dto.GameData.Characters;
+using static VerkoSdk.VerkoClient;
+
+namespace WelsaLor.Tests;
+
+[Collection("Program")]
+public class CharacterTests
+{
+    private readonly ProgramFixture program;
+
+    public CharacterTests(ProgramFixture program) => this.program = program;
+
+    private static List<NFTAttribute> Traits(string rarity, string species) => new()
+    {
+        new() { trait_type = "Rarity Class", value = rarity }, new() { trait_type = "Species", value = species },
+        new() { trait_type = "Perk 1", value = "EagleEye" }, new() { trait_type = "Perk 2", value = "IronFist" }
+    };
+
+    /// <summary>
+    /// An owner with the free character Knight (unlocked) and two Gold Ape NFTs on the chain, the
+    /// second lent to a borrower; the lend is also recorded in the lending tables with its offer.
+    /// Game data: character infos, levels and level stats, skins, talents, arena ranks, prices
+    /// paid in Gem, reward pools and items.
+    /// </summary>
+    private async Task<World> Seed(int nftTokens = 0)
+    {
+        var knight = GameSeed.Id("Knight");
+        var w = new World(await program.AddTables(
+                GameSeed.Table<GameItem>(new { ItemID = "Gem", Category = "Currency" }, new { ItemID = "Coin", Category = "Currency" },
+                    new { ItemID = "RaceToken_Ape", Category = "RaceTokens" }, new { ItemID = "RaceToken_Universal", Category = "RaceTokens" },
+                    new { ItemID = "RaceToken_Reward", Category = "RaceTokens" }),
+                GameSeed.Table<Infos2>(new { ID = knight, Rarity = "None", Species = "Human", RaceTokenID = "RaceToken_Human", TalentID = "Perk_Knight" },
+                    new { ID = "NFT_Ape_Gold", Rarity = "Gold", Species = "Ape", RaceTokenID = "RaceToken_Ape", IsNFT = true }),
+                GameSeed.Table<LevelsInfo>(new { Level = 1 },
+                    new { Level = 2, RequiredTokens = 10, FreeCharacterPriceID = "FreeLvl", NFTCharacterPriceID = "NftLvl", RewardPoolID = "LvlReward" },
+                    new { Level = 3, RequiredTokens = 10, FreeCharacterPriceID = "FreeLvl", NFTCharacterPriceID = "NftLvl", RewardPoolID = "LvlReward" }),
+                GameSeed.Table<LevelsStat>(new { ID = "NFT_Ape_Gold", Level = 1, Health = 100, CrownEarnRate = 1m },
+                    new { ID = "NFT_Ape_Gold", Level = 2, Health = 120, TalentPoints = 1, CrownEarnRate = 1.5m },
+                    new { ID = "NFT_Ape_Gold", Level = 3, Health = 150, TalentPoints = 2, CrownEarnRate = 2m },
+                    new { ID = knight, Level = 1 }, new { ID = knight, Level = 2 }),
+                GameSeed.Table<Skins>(new { CharacterType = knight, SkinID = "Red" }, new { CharacterType = knight, SkinID = "Blue" },
+                    new { CharacterType = knight, SkinID = "Future", VisibleStartDate = DateTime.UtcNow.AddDays(5).ToString("o") }),
+                GameSeed.Table<Talent>(new { ID = "Strength", Category = 1 }, new { ID = "Speed", Category = 2 }),
+                GameSeed.Table<TalentUpgrade>(new { LearnCount = 1, FreePriceID = "FreeTalent", NFTPriceID = "NftTalent" },
+                    new { LearnCount = 2, FreePriceID = "FreeTalent", NFTPriceID = "NftTalent" },
+                    new { LearnCount = -1, FreePriceID = "FreeTalent", NFTPriceID = "NftReset" }),
+                GameSeed.Table<NFTRanks>(new { RankIndex = 1, MinTrophy = 0, MaxTrophy = 99 }, new { RankIndex = 2, MinTrophy = 100, MaxTrophy = 300 }),
+                GameSeed.Table<ConstantsDto>(new { Key = "character_talent_max_level", Value = 3 }, new { Key = "character_talent_max_category_to_learn", Value = 1 }),
+                GameSeed.Table<Prices>(new { ID = "FreeLvl", PriceType = "item", ItemID = "Gem", Amount = 1 },
+                    new { ID = "NftLvl", PriceType = "item", ItemID = "Gem", Amount = 4 },
+                    new { ID = "FreeTalent", PriceType = "item", ItemID = "Gem", Amount = 1 },
+                    new { ID = "NftTalent", PriceType = "item", ItemID = "Gem", Amount = 2 },
+                    new { ID = "NftReset", PriceType = "item", ItemID = "Gem", Amount = 3 }),
+                GameSeed.Table<RewardPool>(new { ID = "LvlReward", RNGMethod = "roll_each", RewardType = "item", RewardID = "Coin", AmountMin = 5, AmountMax = 5, Chance = 100 })),
+            await program.Account(), await program.Account(), await program.Account(), knight,
+            new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Ape", Level = 1, CharacterToken = nftTokens, ImageURL = "img", Attributes = Traits("Gold", "Ape") },
+            new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Lent Ape", Level = 2, Attributes = Traits("Gold", "Ape") });
+
+        var verko = program.Get<VerkoClient>();
+        verko.AddNftCharacter(w.Owner, w.Nft);
+        verko.AddNftCharacter(w.Owner, w.Lent);
+        verko.SetNftBorrower(w.Lent.Id, w.Borrower);
+        verko.SetLendingOffer(EnumLendingOfferState.Lended, w.Owner, new LendingOffer { Price = 5, PayEarnings = 0.3m, LoanEnds = DateTime.UtcNow.AddDays(1) });
+        await program.WithGame(db =>
+        {
+            foreach (var (id, traits) in new[] { (knight, Traits("None", "Human")), (w.Nft.Id, w.Nft.Attributes), (w.Lent.Id, w.Lent.Attributes) })
+                db.CharactersDatas.Add(new CharactersData { CharacterId = id, Name = id + " name", AttributesJson = JsonConvert.SerializeObject(traits), IsEnabled = true, Dna = "dna" });
+            var offer = new CharacterLendingOffer { NftId = w.Lent.Id, LenderId = w.Owner, State = (int)EnumLendingOfferState.Lended, LendClaimDate = DateTime.UtcNow.AddDays(2) };
+            db.CharacterBorrow.Add(new CharacterBorrow { Lendign = offer, AccountId = w.Borrower, UtcStart = DateTime.UtcNow.AddHours(-1), UtcEnd = DateTime.UtcNow.AddDays(1) });
+            db.AccountItems.Add(new AccountItem { AccountId = w.Owner, ItemId = "Gem", Quantity = 20 });
+            return db.SaveChangesAsync();
+        });
+        using var scope = await program.GameScope(w.Version);
+        Assert.Null((await scope.ServiceProvider.GetRequiredService<CharacterService>().UnlockFreeCharacter(w.Owner, knight)).ErrorCode);
+        return w;
+    }
+
+    private record World(string Version, string Owner, string Borrower, string Stranger, string Knight, NFTCharacterData Nft, NFTCharacterData Lent);
+
+    [Fact]
+    public async Task ListingCharactersJoinsFreeOnesAndNftsAndStoresNftRows()
+    {
+        var w = await Seed();
+        using var scope = await program.GameScope(w.Version);
+        var characters = scope.ServiceProvider.GetRequiredService<CharacterService>();
+
+        var list = (await characters.GetCharacters(w.Owner)).ToDictionary(x => x.Id);
+        Assert.Equal(new[] { w.Knight, w.Nft.Id, w.Lent.Id }.Order(), list.Keys.Order());
+        var knight = list[w.Knight];
+        Assert.Equal((false, w.Knight + " name", 1, 1, "dna"), (knight.IsNft, knight.Name, knight.Level, knight.ArenaLadderId, knight.Dna));
+        Assert.Equal(new[] { "Perk_Knight" }, knight.PerkList.Select(x => x.name));
+        // The lent NFT shows its loan to the owner.
+        Assert.Equal((w.Borrower, w.Owner), (list[w.Lent.Id].CurrentLendInfo.BorrowerId, list[w.Lent.Id].CurrentLendInfo.LenderId));
+        Assert.Equal(new[] { w.Knight }, (await characters.GetCharacters(w.Owner, returnOnlyFrees: true)).Select(x => x.Id));
+        // The borrower lists the borrowed NFT.
+        Assert.Equal(new[] { w.Lent.Id }, (await characters.GetCharacters(w.Borrower)).Select(x => x.Id));
+
+        // NFTs got Character rows (rarity and perks from their traits) and account links.
+        var rows = await program.WithGame(db => db.AccountCharacters.Include(x => x.Character)
+            .Where(x => x.AccountId == w.Owner && x.Character.IsNft).Select(x => x.Character).ToListAsync());
+        var nftRow = rows.Single(x => x.UniqueId == w.Nft.Id);
+        Assert.Equal((w.Nft.Id, "Gold", "EagleEye", "IronFist", 1, "Ape"), (nftRow.InternalId, nftRow.RarityClass, nftRow.Perk1, nftRow.Perk2, nftRow.ArenaLadderId, nftRow.Name));
+        Assert.Equal(2, rows.Count);
+
+        // Getting one: a free character only for its holder; a stored NFT with the owner's data.
+        Assert.Equal(w.Knight, (await characters.GetCharacter(w.Owner, w.Knight)).Data.Id);
+        Assert.Equal("SR_GetCharacter_GetFreeCharacterFailed", (await characters.GetCharacter(w.Stranger, w.Knight)).ErrorCode);
+        var nft = (await characters.GetCharacter(w.Owner, w.Nft.Id)).Data;
+        Assert.Equal((true, 1, "dna"), (nft.IsNft, nft.Level, nft.Dna));
+        Assert.Equal("SR_WrongCharacterOwner", (await characters.GetCharacter(w.Stranger, w.Nft.Id)).ErrorCode);
+
+        // The lender sees the loan from the lending tables and the offer's terms; by default a
+        // lender is refused.
+        Assert.Equal("SR_OwnerWithLendedCharacter", (await characters.GetCharacter(w.Owner, w.Lent.Id)).ErrorCode);
+        var lent = (await characters.GetCharacter(w.Owner, w.Lent.Id, new() { EnumNftOwnershipStatus.Lender })).Data;
+        Assert.Null(lent.CurrentBorrowInfo);
+        Assert.Equal((w.Owner, 5m, 0.3m, "Lended"), (lent.CurrentLendInfo.LenderId, lent.CurrentLendInfo.Price, lent.CurrentLendInfo.PayEarnings, lent.CurrentLendInfo.status));
+        Assert.NotNull(lent.CurrentLendInfo.LendClaimDate);
+
+        // An NFT not stored yet is fetched from the chain and stored with a link.
+        var fresh = new NFTCharacterData { Id = GameSeed.Id("NFT"), Level = 5, Attributes = Traits("Epic", "Ape") };
+        program.Get<VerkoClient>().AddNftCharacter(w.Stranger, fresh);
+        Assert.Equal(5, (await characters.GetCharacter(w.Stranger, fresh.Id)).Data.Level);
+        Assert.True(await program.WithGame(db => db.AccountCharacters.AnyAsync(x => x.AccountId == w.Stranger && x.Character.UniqueId == fresh.Id && x.Character.RarityClass == "Epic")));
+        Assert.Equal("SR_GameApiServiceError", (await characters.GetCharacter(w.Owner, GameSeed.Id("NFT"))).ErrorCode);
+    }
+
+    [Fact]
+    public async Task OwnerAndBorrowerMayPlayAndSelectWhileLenderAndOthersMayNot()
+    {
+        var w = await Seed();
+        using var scope = await program.GameScope(w.Version);
+        var characters = scope.ServiceProvider.GetRequiredService<CharacterService>();
+        await characters.GetCharacters(w.Owner);
+        await characters.GetCharacters(w.Borrower);
+
+        async Task<string> Play(string account, string nft)
+        {
+            var r = await characters.CheckUserCanPlayWithNFTErrorCode(account, nft);
+            return r.ErrorCode ?? r.Data.ToString();
+        }
+        Assert.Equal("Owner", await Play(w.Owner, w.Nft.Id));
+        Assert.Equal("Borrower", await Play(w.Borrower, w.Lent.Id));
+        Assert.Equal("SR_OwnerWithLendedCharacter", await Play(w.Owner, w.Lent.Id));
+        Assert.Equal("SR_WrongCharacterOwner", await Play(w.Stranger, w.Nft.Id));
+        Assert.Equal("SR_CheckCharacterOwnerFailed", await Play(w.Owner, "unknown"));
+
+        // With nothing selected the oldest free character stands in.
+        Assert.Equal(w.Knight, await characters.GetSelectedCharacter(w.Owner));
+        Assert.Null((await characters.SelectCharacter(w.Owner, w.Nft.Id)).ErrorCode);
+        Assert.Equal(w.Nft.Id, await characters.GetSelectedCharacter(w.Owner));
+        Assert.Null((await characters.SelectCharacter(w.Owner, w.Knight)).ErrorCode);
+        Assert.Null((await characters.SelectCharacter(w.Borrower, w.Lent.Id)).ErrorCode);
+        Assert.Equal("SR_OwnerWithLendedCharacter", (await characters.SelectCharacter(w.Owner, w.Lent.Id)).ErrorCode);
+        Assert.Equal("SR_WrongCharacterOwner", (await characters.SelectCharacter(w.Stranger, w.Nft.Id)).ErrorCode);
+        var selected = await program.WithGame(db => db.AccountCharacters.Where(x => x.IsSelected && (x.AccountId == w.Owner || x.AccountId == w.Borrower))
+            .Select(x => x.Character.InternalId).ToListAsync());
+        Assert.Equal(new[] { w.Knight, w.Lent.Id }.Order(), selected.Order());
+    }
+
+    [Fact]
+    public async Task UnlockingSkinsAndTalentsByTier()
+    {
+        var w = await Seed();
+        using var scope = await program.GameScope(w.Version);
+        var characters = scope.ServiceProvider.GetRequiredService<CharacterService>();
+
+        // Unlocking: once per account, and only characters the game data knows.
+        var again = await characters.UnlockFreeCharacter(w.Owner, w.Knight);
+        Assert.Equal(("SR_Milestone_FreeCharacterAlreadyUnlocked", w.Knight), (again.ErrorCode, again.Data.Id));
+        Assert.Equal("SR_GameDataMissingError", (await characters.UnlockFreeCharacter(w.Owner, "Nobody")).ErrorCode);
+        var row = await program.WithGame(db => db.Characters.SingleAsync(x => x.UniqueId == w.Owner + ":" + w.Knight));
+        Assert.Equal((w.Knight, w.Knight + " name", 1, "Perk_Knight", false), (row.InternalId, row.Name, row.Level, row.Perk1, row.IsNft));
+
+        // Skins: the newest is the selected one; not twice, not before it is visible, owners only.
+        Assert.True((await characters.AddCharacterSkin(w.Owner, w.Knight, "Red")).Data.IsSelected);
+        var blue = (await characters.AddCharacterSkin(w.Owner, w.Knight, "Blue")).Data;
+        Assert.Equal((w.Knight, "Blue", true), (blue.CharacterId, blue.SkinId, blue.IsSelected));
+        Assert.Equal("SR_CharacterSkinAlreadyExists", (await characters.AddCharacterSkin(w.Owner, w.Knight, "Red")).ErrorCode);
+        Assert.Equal("SR_CharacterSkinNotVisible", (await characters.AddCharacterSkin(w.Owner, w.Knight, "Future")).ErrorCode);
+        Assert.Equal("SR_DataOrServiceError", (await characters.AddCharacterSkin(w.Owner, w.Knight, "Green")).ErrorCode);
+        Assert.Equal("SR_GetCharacter_GetFreeCharacterFailed", (await characters.AddCharacterSkin(w.Stranger, w.Knight, "Red")).ErrorCode);
+        var skins = await program.WithGame(db => db.AccountCharacterSkins.Where(x => x.AccountId == w.Owner).OrderBy(x => x.SkinId)
+            .Select(x => new { x.SkinId, x.IsSelected, x.Owned }).ToListAsync());
+        Assert.Equal(new[] { ("Blue", true, true), ("Red", false, true) }, skins.Select(x => (x.SkinId, x.IsSelected, x.Owned)));
+
+        // Talents by tier: only talents whose minimum tier the character's perk-2 tier reaches.
+        await program.WithGame(async db =>
+        {
+            var c = await db.Characters.SingleAsync(x => x.UniqueId == w.Owner + ":" + w.Knight);
+            c.Perk2TierId = 2;
+            db.CharacterTalentTiers.AddRange(new CharacterTalentTier { CharacterId = c.Id, Perk2Tier = 2, TalentTier = 1 },
+                new CharacterTalentTier { CharacterId = c.Id, Perk2Tier = 3, TalentTier = 5 });
+            db.CharacterTalents.AddRange(new CharacterTalent { CharacterId = c.Id, TalentId = "Low", Level = 2 },
+                new CharacterTalent { CharacterId = c.Id, TalentId = "Mid", Level = 1, MinimumTier = 1 },
+                new CharacterTalent { CharacterId = c.Id, TalentId = "High", Level = 1, MinimumTier = 2 });
+            return await db.SaveChangesAsync();
+        });
+        using var talentScope = await program.GameScope(w.Version);
+        characters = talentScope.ServiceProvider.GetRequiredService<CharacterService>();
+        var knight = (await characters.GetCharacter(w.Owner, w.Knight)).Data;
+        var talents = await characters.GetCharacterTalents(w.Owner, new List<NFTCharacterData> { knight });
+        Assert.Equal(new[] { ("Low", 2), ("Mid", 1) }, talents.OrderBy(x => x.TalentId).Select(x => (x.TalentId, x.Level)));
+        Assert.All(talents, x => Assert.Equal(w.Knight, x.CharacterId));
+        Assert.Empty(await characters.GetCharacterTalents(w.Stranger, new List<NFTCharacterData> { knight }));
+    }
+}
