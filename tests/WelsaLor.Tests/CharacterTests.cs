@@ -49,15 +49,18 @@ public class CharacterTests
                 GameSeed.Table<LevelsStat>(new { ID = "NFT_Ape_Gold", Level = 1, Health = 100, CrownEarnRate = 1m },
                     new { ID = "NFT_Ape_Gold", Level = 2, Health = 120, TalentPoints = 1, CrownEarnRate = 1.5m },
                     new { ID = "NFT_Ape_Gold", Level = 3, Health = 150, TalentPoints = 2, CrownEarnRate = 2m },
-                    new { ID = knight, Level = 1 }, new { ID = knight, Level = 2 }),
+                    new { ID = knight, Level = 1 }),
                 GameSeed.Table<Skins>(new { CharacterType = knight, SkinID = "Red" }, new { CharacterType = knight, SkinID = "Blue" },
                     new { CharacterType = knight, SkinID = "Future", VisibleStartDate = DateTime.UtcNow.AddDays(5).ToString("o") }),
                 GameSeed.Table<Talent>(new { ID = "Strength", Category = 1 }, new { ID = "Speed", Category = 2 }),
                 GameSeed.Table<TalentUpgrade>(new { LearnCount = 1, FreePriceID = "FreeTalent", NFTPriceID = "NftTalent" },
                     new { LearnCount = 2, FreePriceID = "FreeTalent", NFTPriceID = "NftTalent" },
+                    new { LearnCount = 3, FreePriceID = "FreeTalent", NFTPriceID = "NftTalent" },
                     new { LearnCount = -1, FreePriceID = "FreeTalent", NFTPriceID = "NftReset" }),
                 GameSeed.Table<NFTRanks>(new { RankIndex = 1, MinTrophy = 0, MaxTrophy = 99 }, new { RankIndex = 2, MinTrophy = 100, MaxTrophy = 300 }),
-                GameSeed.Table<ConstantsDto>(new { Key = "character_talent_max_level", Value = 3 }, new { Key = "character_talent_max_category_to_learn", Value = 1 }),
+                GameSeed.Table<EventCalendar>(new { EventType = "ArenaRoyale", EventID = "Arena1", IsEnabled = true,
+                    StartTime = DateTime.UtcNow.AddDays(-3), EndTime = DateTime.UtcNow.AddMinutes(-1) }),
+                GameSeed.Table<ConstantsDto>(new { Key = "character_talent_max_level", Value = 2 }, new { Key = "character_talent_max_category_to_learn", Value = 1 }),
                 GameSeed.Table<Prices>(new { ID = "FreeLvl", PriceType = "item", ItemID = "Gem", Amount = 1 },
                     new { ID = "NftLvl", PriceType = "item", ItemID = "Gem", Amount = 4 },
                     new { ID = "FreeTalent", PriceType = "item", ItemID = "Gem", Amount = 1 },
@@ -79,7 +82,10 @@ public class CharacterTests
                 db.CharactersDatas.Add(new CharactersData { CharacterId = id, Name = id + " name", AttributesJson = JsonConvert.SerializeObject(traits), IsEnabled = true, Dna = "dna" });
             var offer = new CharacterLendingOffer { NftId = w.Lent.Id, LenderId = w.Owner, State = (int)EnumLendingOfferState.Lended, LendClaimDate = DateTime.UtcNow.AddDays(2) };
             db.CharacterBorrow.Add(new CharacterBorrow { Lendign = offer, AccountId = w.Borrower, UtcStart = DateTime.UtcNow.AddHours(-1), UtcEnd = DateTime.UtcNow.AddDays(1) });
-            db.AccountItems.Add(new AccountItem { AccountId = w.Owner, ItemId = "Gem", Quantity = 20 });
+            db.AccountItems.AddRange(new AccountItem { AccountId = w.Owner, ItemId = "Gem", Quantity = 20 },
+                new AccountItem { AccountId = w.Owner, ItemId = "RaceToken_Ape", Quantity = 3 },
+                new AccountItem { AccountId = w.Owner, ItemId = "RaceToken_Reward", Quantity = 2 },
+                new AccountItem { AccountId = w.Owner, ItemId = "RaceToken_Universal", Quantity = 2 });
             return db.SaveChangesAsync();
         });
         using var scope = await program.GameScope(w.Version);
@@ -215,5 +221,117 @@ public class CharacterTests
         Assert.Equal(new[] { ("Low", 2), ("Mid", 1) }, talents.OrderBy(x => x.TalentId).Select(x => (x.TalentId, x.Level)));
         Assert.All(talents, x => Assert.Equal(w.Knight, x.CharacterId));
         Assert.Empty(await characters.GetCharacterTalents(w.Stranger, new List<NFTCharacterData> { knight }));
+    }
+
+    private Task<decimal> Quantity(string account, string item) =>
+        program.WithGame(db => db.AccountItems.Where(x => x.AccountId == account && x.ItemId == item).Select(x => x.Quantity).SingleAsync());
+
+    private Task<Character> Row(string uniqueId) => program.WithGame(db => db.Characters.AsNoTracking().SingleAsync(x => x.UniqueId == uniqueId));
+
+    [Fact]
+    public async Task LevelUpPaysTheNftPriceSpendsTokensAndPushesStatDeltasToTheNft()
+    {
+        var w = await Seed(nftTokens: 15);
+        using var scope = await program.GameScope(w.Version);
+        var props = scope.ServiceProvider.GetRequiredService<CharacterPropsService>();
+
+        var up = await props.CharacterLevelUp(w.Owner, w.Nft.Id, EnumPlatform.All);
+        Assert.Null(up.ErrorCode);
+        Assert.Equal((2, 5), (up.Nft.Level, up.Nft.CharacterToken));
+        Assert.Contains(up.InventoryChanges.ItemsDelta, x => x.ItemId == "Coin" && x.Quantity == 5);
+        var row = await Row(w.Nft.Id);
+        Assert.Equal((2, 5m), (row.Level, row.CharacterToken));
+        Assert.Equal((16m, 5m), (await Quantity(w.Owner, "Gem"), await Quantity(w.Owner, "Coin")));
+        var dynamic = program.Get<VerkoClient>().GetNftDynamicData(w.Nft.Id);
+        Assert.Equal((1, -10, 0.5m, 20, 1), (dynamic.level, dynamic.character_tokens, dynamic.earn_rate, dynamic.health, dynamic.talent_points_total));
+        Assert.True(await program.WithGame(db => db.Transactions.AnyAsync(x => x.AccountId == w.Owner && x.Type == EnumTransactionType.CharacterLevelUp
+            && x.Status == EnumTransactionStatus.Success && x.NftId == w.Nft.Id)));
+
+        // Five tokens left are too few for level 3; a free character has none; the borrower may not.
+        Assert.Equal("SR_NewLevelNoCharacterToken", (await props.CharacterLevelUp(w.Owner, w.Nft.Id, EnumPlatform.All)).ErrorCode);
+        Assert.Equal("SR_NewLevelNoCharacterToken", (await props.CharacterLevelUp(w.Owner, w.Knight, EnumPlatform.All)).ErrorCode);
+        Assert.Equal("SR_CharacterIsBorrowed", (await props.CharacterLevelUp(w.Borrower, w.Lent.Id, EnumPlatform.All)).ErrorCode);
+        Assert.Equal(16m, await Quantity(w.Owner, "Gem"));
+    }
+
+    [Fact]
+    public async Task RaceTokensGoToTheOnlyEligibleCharacterOfTheirRace()
+    {
+        var w = await Seed();
+        using var scope = await program.GameScope(w.Version);
+        var props = scope.ServiceProvider.GetRequiredService<CharacterPropsService>();
+
+        // The knight is at its top level and the lent Ape is borrowed: the owned Ape takes both
+        // its race's tokens and the reward tokens.
+        var converted = await props.ConvertRaceTokensAndExec(w.Owner);
+        Assert.Null(converted.ErrorCode);
+        Assert.Equal((0m, 0m), (await Quantity(w.Owner, "RaceToken_Ape"), await Quantity(w.Owner, "RaceToken_Reward")));
+        Assert.Equal(5m, (await Row(w.Nft.Id)).CharacterToken);
+        Assert.Equal(0m, (await Row(w.Owner + ":" + w.Knight)).CharacterToken);
+
+        var used = await props.UseRaceTokenForCharacter(w.Owner, w.Nft.Id, "RaceToken_Universal", 2);
+        Assert.Null(used.ErrorCode);
+        Assert.Equal((7m, 0m), ((await Row(w.Nft.Id)).CharacterToken, await Quantity(w.Owner, "RaceToken_Universal")));
+        Assert.Equal(7, program.Get<VerkoClient>().GetNftDynamicData(w.Nft.Id).character_tokens);
+        Assert.Equal("SR_UserDontHaveItem", (await props.UseRaceTokenForCharacter(w.Owner, w.Nft.Id, "RaceToken_Universal", 1)).ErrorCode);
+        Assert.Equal("SR_DataOrServiceError", (await props.UseRaceTokenForCharacter(w.Owner, w.Nft.Id, "RaceToken_Human", 1)).ErrorCode);
+    }
+
+    [Fact]
+    public async Task TalentsAreLearnedUpToTheMaxLevelAndResetForAPricePerLevel()
+    {
+        var w = await Seed();
+        using var scope = await program.GameScope(w.Version);
+        var props = scope.ServiceProvider.GetRequiredService<CharacterPropsService>();
+
+        var first = await props.LearnNewTalent(w.Owner, w.Nft.Id, 1);
+        Assert.Null(first.ErrorCode);
+        Assert.Equal(("Strength", 1, w.Nft.Id), (first.Talent.TalentId, first.Talent.Level, first.Talent.CharacterId));
+        Assert.Equal(2, (await props.LearnNewTalent(w.Owner, w.Nft.Id, 1)).Talent.Level);
+        // One category may be learned, and Strength is now at the max level.
+        Assert.Equal("SR_CharacterTalent_MaxCategoryCountError", (await props.LearnNewTalent(w.Owner, w.Nft.Id, 2)).ErrorCode);
+        Assert.Equal("SR_CharacterTalent_NoMoreTalent", (await props.LearnNewTalent(w.Owner, w.Nft.Id, 1)).ErrorCode);
+        Assert.Equal("SR_CharacterIsBorrowed", (await props.LearnNewTalent(w.Borrower, w.Lent.Id, 1)).ErrorCode);
+        var row = await Row(w.Nft.Id);
+        Assert.Equal((2, 2), (row.TalentLearnCount, row.TalentPoints));
+        Assert.Equal(16m, await Quantity(w.Owner, "Gem"));
+        Assert.Equal(("Strength", 2), ((await props.ServerGetCharacterTalents(w.Owner, w.Nft.Id)).Talents.Select(x => (x.TalentId, x.Level)).Single()));
+
+        var reset = await props.ResetTalent(w.Owner, w.Nft.Id, "Strength");
+        Assert.Null(reset.ErrorCode);
+        Assert.Equal(0, reset.Talent.Level);
+        row = await Row(w.Nft.Id);
+        Assert.Equal((0, 0), (row.TalentLearnCount, row.TalentPoints));
+        Assert.Equal(10m, await Quantity(w.Owner, "Gem"));
+        Assert.Equal(0, program.Get<VerkoClient>().GetNftDynamicData(w.Nft.Id).talents.Single(x => x.name == "Strength").value);
+        Assert.Equal("SR_DataOrServiceError", (await props.ResetTalent(w.Owner, w.Nft.Id, "Strength")).ErrorCode);
+    }
+
+    [Fact]
+    public async Task TrophiesStayWithinTheRanksAndSetTheLadder()
+    {
+        var w = await Seed();
+        using var scope = await program.GameScope(w.Version);
+        var props = scope.ServiceProvider.GetRequiredService<CharacterPropsService>();
+
+        await props.ApplyTrophies(w.Owner, w.Nft.Id, 150);
+        await props.UpdateLadderId(w.Owner, w.Nft.Id);
+        Assert.Equal((150, 2), ((await Row(w.Nft.Id)).ArenaTrophies, (await Row(w.Nft.Id)).ArenaLadderId));
+        await props.ApplyTrophies(w.Owner, w.Nft.Id, 500);
+        Assert.Equal(300, (await Row(w.Nft.Id)).ArenaTrophies);
+        // The borrower's trophies count on the borrowed character; a stranger's are dropped.
+        await props.ApplyTrophies(w.Borrower, w.Lent.Id, 120);
+        await props.ApplyTrophies(w.Borrower, w.Lent.Id, -200);
+        await props.ApplyTrophies(w.Stranger, w.Nft.Id, -100);
+        Assert.Equal((0, 300), ((await Row(w.Lent.Id)).ArenaTrophies, (await Row(w.Nft.Id)).ArenaTrophies));
+
+        // After an arena ends, every NFT character not yet stamped gets the ladder of its trophies.
+        await program.WithGame(db => db.Characters.Where(x => x.UniqueId == w.Lent.Id)
+            .ExecuteUpdateAsync(x => x.SetProperty(c => c.ArenaTrophies, 100).SetProperty(c => c.UtcLadderUpdated, (DateTime?)null)));
+        using (var batch = await program.GameScope(w.Version))
+            await batch.ServiceProvider.GetRequiredService<CharacterPropsService>().UpdateArenaLadderIds();
+        var lent = await Row(w.Lent.Id);
+        Assert.Equal(2, lent.ArenaLadderId);
+        Assert.NotNull(lent.UtcLadderUpdated);
     }
 }
