@@ -642,14 +642,14 @@ namespace WelsaLor.Services
 
         /// <summary>
         /// Combines a stat with a star-level bonus by the stacking type that the Stats table gives
-        /// the stat: "Multiplicative" scales the value by the bonus (100 with 1.1 gives 110), any
-        /// other type adds the bonus (100 with 5 gives 105). An int stat stays an int, dropping the
-        /// fraction.
+        /// the stat. The bonus is a change, so 0 leaves the stat as it is under either type:
+        /// "Multiplicative" raises the value by that fraction (100 with 0.1 gives 110), any other
+        /// type adds it (100 with 5 gives 105). An int stat stays an int, dropping the fraction.
         /// </summary>
         private static int Add(int current, decimal delta, string stackingType) => (int)Add((decimal)current, delta, stackingType);
 
         private static decimal Add(decimal current, decimal delta, string stackingType) =>
-            string.Equals(stackingType, "Multiplicative", StringComparison.OrdinalIgnoreCase) ? current * delta : current + delta;
+            string.Equals(stackingType, "Multiplicative", StringComparison.OrdinalIgnoreCase) ? current * (1 + delta) : current + delta;
 
 
         /// <summary>
