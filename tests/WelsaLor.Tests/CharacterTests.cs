@@ -69,7 +69,7 @@ public class CharacterTests
                 GameSeed.Table<RewardPool>(new { ID = "LvlReward", RNGMethod = "roll_each", RewardType = "item", RewardID = "Coin", AmountMin = 5, AmountMax = 5, Chance = 100 })),
             await program.Account(), await program.Account(), await program.Account(), knight,
             new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Ape", Level = 1, CharacterToken = nftTokens, ImageURL = "img", Attributes = Traits("Gold", "Ape") },
-            new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Lent Ape", Level = 2, Attributes = Traits("Gold", "Ape") });
+            new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Lent Ape", Level = 2, CharacterToken = 10, Attributes = Traits("Gold", "Ape") });
 
         var verko = program.Get<VerkoClient>();
         verko.AddNftCharacter(w.Owner, w.Nft);
@@ -133,6 +133,7 @@ public class CharacterTests
         var lent = (await characters.GetCharacter(w.Owner, w.Lent.Id, new() { EnumNftOwnershipStatus.Lender })).Data;
         Assert.Null(lent.CurrentBorrowInfo);
         Assert.Equal((w.Owner, 5m, 0.3m, "Lended"), (lent.CurrentLendInfo.LenderId, lent.CurrentLendInfo.Price, lent.CurrentLendInfo.PayEarnings, lent.CurrentLendInfo.status));
+        Assert.Equal((true, 2), (lent.IsNft, lent.Level));
         Assert.NotNull(lent.CurrentLendInfo.LendClaimDate);
 
         // An NFT not stored yet is fetched from the chain and stored with a link.
@@ -252,6 +253,10 @@ public class CharacterTests
         Assert.Equal("SR_NewLevelNoCharacterToken", (await props.CharacterLevelUp(w.Owner, w.Knight, EnumPlatform.All)).ErrorCode);
         Assert.Equal("SR_CharacterIsBorrowed", (await props.CharacterLevelUp(w.Borrower, w.Lent.Id, EnumPlatform.All)).ErrorCode);
         Assert.Equal(16m, await Quantity(w.Owner, "Gem"));
+        // The lender may level up the lent character (stored when the borrower asked above).
+        var lent = await props.CharacterLevelUp(w.Owner, w.Lent.Id, EnumPlatform.All);
+        Assert.Null(lent.ErrorCode);
+        Assert.Equal((3, 3, 12m), (lent.Nft.Level, (await Row(w.Lent.Id)).Level, await Quantity(w.Owner, "Gem")));
     }
 
     [Fact]

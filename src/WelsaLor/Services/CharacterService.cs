@@ -459,6 +459,8 @@ public class CharacterService : ICharacterService {
 
             return new VerkoSdk.VerkoClient.NFTCharacterData {
                     Id = character.InternalId,
+                    IsNft = character.IsNft,
+                    Level = character.Level,
                     Name = character.Name,
                     CharacterToken = (int)character.CharacterToken,
                     ArenaLadderId = character.ArenaLadderId,
@@ -490,6 +492,8 @@ public class CharacterService : ICharacterService {
 
             return new VerkoSdk.VerkoClient.NFTCharacterData {
                     Id = character.InternalId,
+                    IsNft = character.IsNft,
+                    Level = character.Level,
                     Name = character.Name,
                     CharacterToken = (int)character.CharacterToken,
                     ArenaLadderId = character.ArenaLadderId,
