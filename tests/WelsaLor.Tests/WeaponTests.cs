@@ -116,7 +116,8 @@ public class WeaponTests
 
         // Pending weapons are listed, other players' are not.
         Assert.Equal(new[] { main.Id, copy1.Id, copy2.Id, pending.Id, spare.Id, fodder.Id, top.Id }, (await weapons.GetAllUserWeapons(player)).Select(x => x.Id).Order());
-        Assert.Equal((2, 150, 30m), ((await weapons.GetUserWeapon(player, main.Id)).Level, (await weapons.GetUserWeapon(player, main.Id)).XP, (await weapons.GetUserWeapon(player, main.Id)).Wear));
+        var got = await weapons.GetUserWeapon(player, main.Id);
+        Assert.Equal((2, 150, 30m), (got.Level, got.XP, got.Wear));
         Assert.Null(await weapons.GetUserWeapon(player, foreign.Id));
         Assert.Equal(7, (await weapons.GetUserWeaponsByUserInternal(player)).NewWeaponsData.Count());
 
