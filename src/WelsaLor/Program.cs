@@ -10,8 +10,13 @@ using Common.Services;
 using Common.Services.HealthChecks;
 using Common.Services.HostingProviderServices;
 using Common.Services.IapValidator;
+using Common.Services.Reports.Basics;
+using Common.Services.Reports.Singular;
+using Common.Services.ReportWorkers;
 using Common.Services.Singular;
+using Common.Singular.Workers;
 using Common.SingularContext;
+using Common.Workers.Reports.Basics;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Diagnostics.HealthChecks;
 using RedLockNet.SERedis;
@@ -88,8 +93,22 @@ services.AddSingleton<HostingProviderGameyeService>();
 // Weapon-NFT events and the outbound NFT feeds.
 services.AddScoped<SbSenderService>();
 
-// Analytics reports.
+// Analytics reports: Google-Sheet, attribution-network and CRT reports and their three workers.
 services.AddSingleton<AnalyticsUtilService>();
+services.AddSingleton<AnalyticsReportsServiceGoogleSheetHelper>();
+services.AddSingleton<CommonReportService>();
+services.AddSingleton<NetworkDataReportService>();
+services.AddSingleton<MonetizationDailyOverviewReportService>();
+services.AddSingleton<MonetizationCampaignReportService>();
+services.AddSingleton<RetentionByCampaignReportService>();
+services.AddSingleton<RetentionReportService>();
+services.AddSingleton<PlayCountByUserAgeReportService>();
+services.AddSingleton<Web3RetentionReportService>();
+services.AddSingleton<Web3ActivityReportService>();
+services.AddSingleton<CrtReportWorkerService>();
+services.AddHostedService<BasicReportsWorker>();
+services.AddHostedService<SingularReportWorker>();
+services.AddHostedService<CrtReportWorker>();
 
 services.AddHealthChecks().AddCheck<GameDataHealthCheck>("gamedata");
 services.AddSingleton<IHealthCheckPublisher, HealthCheckPublisher>();

@@ -19,7 +19,6 @@ namespace Common.Services.Reports.Basics
         private readonly CommonReportService CommonReportWorkersService;
         private readonly AnalyticsUtilService AnalyticsUtilService;
         private readonly ILogger<RetentionReportService> Logger;
-        private readonly IGameDataService GameDataService;
 
         private readonly string reportSpreadsheetId;
         private readonly string reportRetentionSheet;
@@ -29,7 +28,7 @@ namespace Common.Services.Reports.Basics
         private const int reportRowIdStart = 3;
 
 
-        public RetentionReportService(IServiceScopeFactory scopeFactory, ILoggerFactory loggerFactory, IConfiguration config, AnalyticsReportsServiceGoogleSheetHelper reportServiceGoogleSheetHelper, CommonReportService commonReportWorkersService, IGameDataService gameDataService, AnalyticsUtilService analyticsUtilService)
+        public RetentionReportService(IServiceScopeFactory scopeFactory, ILoggerFactory loggerFactory, IConfiguration config, AnalyticsReportsServiceGoogleSheetHelper reportServiceGoogleSheetHelper, CommonReportService commonReportWorkersService, AnalyticsUtilService analyticsUtilService)
         {
             Configuration = config;
             ScopeFactory = scopeFactory;
@@ -42,7 +41,6 @@ namespace Common.Services.Reports.Basics
 
             ReportServiceGoogleSheetHelper = reportServiceGoogleSheetHelper;
             Logger = loggerFactory.CreateLogger<RetentionReportService>();
-            GameDataService = gameDataService;
             this.AnalyticsUtilService = analyticsUtilService;
         }
 
@@ -159,7 +157,9 @@ namespace Common.Services.Reports.Basics
                 await AnalyticsUtilService.AnalyzeSingularTable();
                 await AnalyticsUtilService.AnalyzeGameEventsTable();
 
-                var constants = await GameDataService.GetConstants();
+                // The game-data service is scoped, so this singleton takes it from a scope of its own.
+                await using var gameDataScope = ScopeFactory.CreateAsyncScope();
+                var constants = await gameDataScope.ServiceProvider.GetRequiredService<IGameDataService>().GetConstants();
                 // Bot-match completion means an account's completed sessions add up to at least
                 // this constant. For example, with a value of 3, sessions with 1 and 2 completions
                 // count.
