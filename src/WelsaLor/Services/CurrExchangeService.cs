@@ -71,7 +71,8 @@ namespace WelsaLor.Services
             try
             {
                 using var cli = new HttpClient();
-                var resp = await cli.GetAsync("https://partners-api.multiversx.com/tokens/" + config.GetValue<string>("CROWN_TOKEN"));
+                // The price API's token address comes from CROWN_PRICE_API (default: the public one).
+                var resp = await cli.GetAsync(config.GetValue("CROWN_PRICE_API", "https://partners-api.multiversx.com/tokens/") + config.GetValue<string>("CROWN_TOKEN"));
                 var respStr = await resp.Content.ReadAsStringAsync();
                 if (!resp.IsSuccessStatusCode)
                 {
