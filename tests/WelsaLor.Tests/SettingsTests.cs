@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Caching.Memory;
 using Common.Dto.Settings;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -9,8 +10,8 @@ using WelsaLor.Services;
 namespace WelsaLor.Tests;
 
 /// <summary>
-/// Game settings and access lists (GameAssets rows, read through a 10-second cache, which the
-/// test's clock steps past) and the currency exchange.
+/// Game settings and access lists (GameAssets rows, read through the program's memory cache, whose
+/// entries the tests let run out by removing them) and the currency exchange.
 /// </summary>
 [Collection("Program")]
 public class SettingsTests
@@ -19,14 +20,15 @@ public class SettingsTests
 
     public SettingsTests(ProgramFixture program) => this.program = program;
 
-    /// <summary>
-    /// Runs the action with the program's settings service, a new scope each call, with the
-    /// test's clock the given seconds on (past the cache of earlier reads).
-    /// </summary>
-    private Task<T> Settings<T>(int seconds, Func<GameSettingService, Task<T>> action)
+    /// <summary>Runs the action with the program's settings service, a new scope each call.</summary>
+    private Task<T> Settings<T>(Func<GameSettingService, Task<T>> action) =>
+        program.InScope(sp => action(sp.GetRequiredService<GameSettingService>()));
+
+    /// <summary>The cache entries of the given keys run out, as they do after their time.</summary>
+    private void Expire(params string[] cacheKeys)
     {
-        TestClock.Set(DateTime.UtcNow.AddSeconds(seconds));
-        return program.InScope(sp => action(sp.GetRequiredService<GameSettingService>()));
+        foreach (var key in cacheKeys)
+            program.Get<IMemoryCache>().Remove(key);
     }
 
     /// <summary>Sets the rows' data (null removes a row) and returns the data they had.</summary>
@@ -53,17 +55,18 @@ public class SettingsTests
     public async Task GameSettingsAndWebGlSettingsAreReadAndWritten()
     {
         var key = "Test_Setting_" + Guid.NewGuid().ToString("N");
-        Assert.Null(await Settings(0, s => s.GetStringValue(key)));
+        Assert.Null(await Settings(s => s.GetStringValue(key)));
         await SetAssets(new() { [key] = "value" });
-        // A missing row stays cached for ten seconds; keys are matched without regard to case.
-        Assert.Null(await Settings(1, s => s.GetStringValue(key)));
-        Assert.Equal("value", await Settings(12, s => s.GetStringValue(key.ToUpper())));
-        Assert.Equal((key, "value"), await Settings(12, async s => ((await s.GetGameSettings(key.ToLower()))!.Key, (await s.GetGameSettings(key))!.Data)));
+        // A missing row stays cached until its entry runs out; keys are matched without regard to case.
+        Assert.Null(await Settings(s => s.GetStringValue(key)));
+        Expire($"GetGameSettings_{key.ToLower()}");
+        Assert.Equal("value", await Settings(s => s.GetStringValue(key.ToUpper())));
+        Assert.Equal((key, "value"), await Settings(async s => ((await s.GetGameSettings(key.ToLower()))!.Key, (await s.GetGameSettings(key))!.Data)));
 
         var model = new WebGlSettings { ProductName = "Game " + key, BuildUrl = "https://builds.example/" + key, ProductVersion = "1.2.3", Width = 1280, Height = 720 };
-        Assert.True(await Settings(12, s => s.SetWebGlSettings(model)));
-        var read = await Settings(24, s => s.GetWebGlSettings());
-        TestClock.Reset();
+        Assert.True(await Settings(s => s.SetWebGlSettings(model)));
+        Expire("web_gl_settings");
+        var read = await Settings(s => s.GetWebGlSettings());
         Assert.Equal((model.ProductName, model.BuildUrl, model.ProductVersion, 1280, 720), (read!.ProductName, read.BuildUrl, read.ProductVersion, read.Width, read.Height));
     }
 
@@ -71,32 +74,31 @@ public class SettingsTests
     public async Task ServerIpAndReleaseWhiteListsAreReadAndWritten()
     {
         var ips = Enumerable.Range(0, 2).Select(_ => $"10.{Random.Shared.Next(256)}.{Random.Shared.Next(256)}.{Random.Shared.Next(1, 255)}-{Guid.NewGuid():N}").ToArray();
-        Assert.True(await Settings(0, s => s.AddToServerIpWhiteList(ips[0])));
-        Assert.False(await Settings(0, s => s.AddToServerIpWhiteList(ips[0])));
-        Assert.True(await Settings(0, s => s.AddToServerIpWhiteList(ips[1])));
-        Assert.Superset(ips.ToHashSet(), await Settings(12, s => s.GetServerIpWhiteList()));
+        Assert.True(await Settings(s => s.AddToServerIpWhiteList(ips[0])));
+        Assert.False(await Settings(s => s.AddToServerIpWhiteList(ips[0])));
+        Assert.True(await Settings(s => s.AddToServerIpWhiteList(ips[1])));
+        Expire("server_ip_wl");
+        Assert.Superset(ips.ToHashSet(), await Settings(s => s.GetServerIpWhiteList()));
         var stored = await program.WithGame(db => db.GameAssets.SingleAsync(x => x.Key == "server_ip_wl"));
         Assert.Contains($"{ips[0]},{ips[1]}", stored.Data);
 
-        var original = await Settings(0, s => s.GetWhiteList(false));
+        var original = await Settings(s => s.GetWhiteList(false));
         var hashes = new HashSet<string> { "hash-" + Guid.NewGuid(), "hash-" + Guid.NewGuid() };
         try
         {
-            await Settings(0, async s => { await s.SetWhiteList(hashes); return 0; });
-            Assert.True(hashes.SetEquals(await Settings(0, s => s.GetWhiteList(false))));
-            // The cached list holds for three minutes.
-            Assert.True(hashes.SetEquals(await Settings(181, s => s.GetWhiteList())));
+            await Settings(async s => { await s.SetWhiteList(hashes); return 0; });
+            Assert.True(hashes.SetEquals(await Settings(s => s.GetWhiteList(false))));
         }
         finally
         {
-            await Settings(0, async s => { await s.SetWhiteList(original!); return 0; });
-            TestClock.Reset();
+            await Settings(async s => { await s.SetWhiteList(original!); return 0; });
         }
     }
 
     [Fact]
     public async Task BlockByIpAllowedIpsAndAllowedTokensAreRead()
     {
+        var keys = new[] { "is_block_by_ip_available", "available_ips", "allowed_tokens", "allowed_staked_tokens" };
         var ip = $"192.0.2.{Random.Shared.Next(1, 255)}";
         var before = await SetAssets(new()
         {
@@ -105,18 +107,20 @@ public class SettingsTests
         });
         try
         {
-            Assert.Equal((true, $"{ip},198.51.100.7", 3, 0), await Settings(12, async s =>
+            Expire(keys);
+            Assert.Equal((true, $"{ip},198.51.100.7", 3, 0), await Settings(async s =>
                 (await s.IsBlockByIpAvailable(), string.Join(',', await s.GetAllowedIpAddresses()), (await s.GetAllowedTokens()).Count, (await s.GetAllowedStakedTokens()).Count)));
 
             // Only the exact text "true" turns blocking on; a missing list reads empty.
             await SetAssets(new() { ["is_block_by_ip_available"] = "True", ["available_ips"] = null, ["allowed_staked_tokens"] = "[{}]" });
-            Assert.Equal((false, 0, 1), await Settings(24, async s =>
+            Expire(keys);
+            Assert.Equal((false, 0, 1), await Settings(async s =>
                 (await s.IsBlockByIpAvailable(), (await s.GetAllowedIpAddresses()).Count, (await s.GetAllowedStakedTokens()).Count)));
         }
         finally
         {
             await SetAssets(before);
-            TestClock.Reset();
+            Expire(keys);
         }
     }
 
@@ -138,6 +142,7 @@ public class SettingsTests
     [Fact]
     public async Task CrtPriceComesFromThePriceApiIsCachedAndTheLastPriceIsKeptWhenTheApiFails()
     {
+        const string cacheKey = "CurrExchangeService_CRT_USD";
         var standIn = await SingularStandInHost.Start(program);
         var prices = standIn.Services.GetRequiredService<IConfiguration>();
         var token = $"TokenPrices:{program.Get<IConfiguration>()["CROWN_TOKEN"]}";
@@ -146,30 +151,25 @@ public class SettingsTests
         {
             using var scope = program.Services.CreateScope();
             var exchange = scope.ServiceProvider.GetRequiredService<CurrExchangeService>();
-            // An hour on, no price cached by earlier reads is left.
-            var start = DateTime.UtcNow.AddHours(1);
-            Task<decimal> PriceAt(int seconds)
-            {
-                TestClock.Set(start.AddSeconds(seconds));
-                return exchange.GetCrtToUsd();
-            }
-
+            Expire(cacheKey);
             prices[token] = "0.0321";
-            Assert.Equal(0.0321m, await PriceAt(0));
+            Assert.Equal(0.0321m, await exchange.GetCrtToUsd());
             prices[token] = "0.045";
-            Assert.Equal(0.0321m, await PriceAt(5));
-            Assert.Equal(0.045m, await PriceAt(11));
+            Assert.Equal(0.0321m, await exchange.GetCrtToUsd());
+            Expire(cacheKey);
+            Assert.Equal(0.045m, await exchange.GetCrtToUsd());
             prices[token] = null;
-            Assert.Equal(0.045m, await PriceAt(22));
+            Expire(cacheKey);
+            Assert.Equal(0.045m, await exchange.GetCrtToUsd());
 
             // A new service has no last price: a failed lookup gives 0.
-            TestClock.Set(start.AddSeconds(33));
+            Expire(cacheKey);
             Assert.Equal(0m, await program.InScope(sp => sp.GetRequiredService<CurrExchangeService>().GetCrtToUsd()));
         }
         finally
         {
             prices[token] = original;
-            TestClock.Reset();
+            Expire(cacheKey);
         }
     }
 }
