@@ -54,20 +54,10 @@ public partial class VerkoClient
     }
 
     /// <summary>
-    /// The borrower's view of a current loan.
+    /// The borrower's view of a current loan, with the same fields as the lender's.
     /// </summary>
-    public class NFTBorrowedInfo
+    public class NFTBorrowedInfo : NFTLendedInfo
     {
-        public DateTime? datetime { get; set; }
-        public string status { get; set; }
-        public string BorrowerId { get; set; }
-        public string LenderId { get; set; }
-        public DateTime? LendClaimableListDate { get; set; }
-        public DateTime? LendClaimDate { get; set; }
-        public DateTime? LoanEnds { get; set; }
-        public decimal PayEarnings { get; set; }
-        public decimal Price { get; set; }
-        public List<string> Strings { get; set; }
     }
 
     /// <summary>
