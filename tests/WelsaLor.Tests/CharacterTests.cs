@@ -34,7 +34,7 @@ public class CharacterTests
     /// Game data: character infos, levels and level stats, skins, talents, arena ranks, prices
     /// paid in Gem, reward pools and items.
     /// </summary>
-    private async Task<World> Seed(int nftTokens = 0)
+    private async Task<World> Seed(int nftTokens = 0, int nftLevel = 1)
     {
         var knight = GameSeed.Id("Knight");
         var w = new World(await program.AddTables(
@@ -48,7 +48,7 @@ public class CharacterTests
                     new { Level = 3, RequiredTokens = 10, FreeCharacterPriceID = "FreeLvl", NFTCharacterPriceID = "NftLvl", RewardPoolID = "LvlReward" }),
                 GameSeed.Table<LevelsStat>(new { ID = "NFT_Ape_Gold", Level = 1, Health = 100, CrownEarnRate = 1m },
                     new { ID = "NFT_Ape_Gold", Level = 2, Health = 120, TalentPoints = 1, CrownEarnRate = 1.5m },
-                    new { ID = "NFT_Ape_Gold", Level = 3, Health = 150, TalentPoints = 2, CrownEarnRate = 2m },
+                    new { ID = "NFT_Ape_Gold", Level = 3, Health = 150, TalentPoints = 3, CrownEarnRate = 2m },
                     new { ID = knight, Level = 1 }),
                 GameSeed.Table<Skins>(new { CharacterType = knight, SkinID = "Red" }, new { CharacterType = knight, SkinID = "Blue" },
                     new { CharacterType = knight, SkinID = "Future", VisibleStartDate = DateTime.UtcNow.AddDays(5).ToString("o") }),
@@ -68,7 +68,7 @@ public class CharacterTests
                     new { ID = "NftReset", PriceType = "item", ItemID = "Gem", Amount = 3 }),
                 GameSeed.Table<RewardPool>(new { ID = "LvlReward", RNGMethod = "roll_each", RewardType = "item", RewardID = "Coin", AmountMin = 5, AmountMax = 5, Chance = 100 })),
             await program.Account(), await program.Account(), await program.Account(), knight,
-            new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Ape", Level = 1, CharacterToken = nftTokens, ImageURL = "img", Attributes = Traits("Gold", "Ape") },
+            new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Ape", Level = nftLevel, CharacterToken = nftTokens, ImageURL = "img", Attributes = Traits("Gold", "Ape") },
             new NFTCharacterData { Id = GameSeed.Id("NFT"), Name = "Lent Ape", Level = 2, CharacterToken = 10, Attributes = Traits("Gold", "Ape") });
 
         var verko = program.Get<VerkoClient>();
@@ -142,6 +142,23 @@ public class CharacterTests
         Assert.Equal(5, (await characters.GetCharacter(w.Stranger, fresh.Id)).Data.Level);
         Assert.True(await program.WithGame(db => db.AccountCharacters.AnyAsync(x => x.AccountId == w.Stranger && x.Character.UniqueId == fresh.Id && x.Character.RarityClass == "Epic")));
         Assert.Equal("SR_GameApiServiceError", (await characters.GetCharacter(w.Owner, GameSeed.Id("NFT"))).ErrorCode);
+    }
+
+    [Fact]
+    public async Task TheBorrowerGetsItsBorrowViewOfAStoredLentCharacter()
+    {
+        var w = await Seed();
+        program.Get<VerkoClient>().SetLendingOffer(EnumLendingOfferState.Lended, w.Borrower, new LendingOffer { Price = 5, LoanEnds = DateTime.UtcNow.AddDays(1) });
+        using var scope = await program.GameScope(w.Version);
+        var characters = scope.ServiceProvider.GetRequiredService<CharacterService>();
+        await characters.GetCharacters(w.Owner);
+        await characters.GetCharacters(w.Borrower);
+
+        var borrowed = (await characters.GetCharacter(w.Borrower, w.Lent.Id)).Data;
+        Assert.Null(borrowed.CurrentLendInfo);
+        Assert.Equal((w.Borrower, 5m, "Lended"), (borrowed.CurrentBorrowInfo.BorrowerId, borrowed.CurrentBorrowInfo.Price, borrowed.CurrentBorrowInfo.status));
+        var both = await characters.GetCharacters(new Dictionary<string, string> { [w.Borrower] = w.Lent.Id, [w.Owner] = w.Nft.Id });
+        Assert.Equal((w.Lent.Id, w.Nft.Id), (both[w.Borrower].Id, both[w.Owner].Id));
     }
 
     [Fact]
@@ -285,10 +302,12 @@ public class CharacterTests
     [Fact]
     public async Task TalentsAreLearnedUpToTheMaxLevelAndResetForAPricePerLevel()
     {
-        var w = await Seed();
+        var w = await Seed(nftLevel: 3);
         using var scope = await program.GameScope(w.Version);
         var props = scope.ServiceProvider.GetRequiredService<CharacterPropsService>();
 
+        // Level 3 grants the Ape three talent points; the knight's level grants none.
+        Assert.Equal("SR_CharacterTalent_NotEnoughTalentPoint", (await props.LearnNewTalent(w.Owner, w.Knight, 1)).ErrorCode);
         var first = await props.LearnNewTalent(w.Owner, w.Nft.Id, 1);
         Assert.Null(first.ErrorCode);
         Assert.Equal(("Strength", 1, w.Nft.Id), (first.Talent.TalentId, first.Talent.Level, first.Talent.CharacterId));

@@ -539,9 +539,9 @@ namespace Common.Services
                 };
             }
 
-            // The character's talent points must reach the value listed for its current level in
-            // the level stats table.
-            if (characterInfoResponse.Data.Character.TalentPoints < stat.TalentPoints)
+            // The character's spent talent points must stay below the value listed for its current
+            // level in the level stats table.
+            if (characterInfoResponse.Data.Character.TalentPoints >= stat.TalentPoints)
             {
                 return new LearnNewTalentResponse
                 {

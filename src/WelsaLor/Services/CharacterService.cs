@@ -421,9 +421,10 @@ public class CharacterService : ICharacterService {
     }
 
     /// <summary>
-    /// Builds response data for a stored character. A current lend record decides the shape: a
-    /// lender with no borrower gets lend info, an account matching a borrower with no lender gets
-    /// borrow info, and anyone else gets the plain static-data form. A record counts as current
+    /// Builds response data for a stored character. A current lend record of this account decides
+    /// the shape: a lender with no borrower gets lend info, an account matching a borrower with no
+    /// lender gets borrow info (also as its lend info), and anyone else gets the plain static-data
+    /// form. A record counts as current
     /// only if its state is in borrowedStates and the current time lies between UtcLended and
     /// UtcLoanEnd.
     /// </summary>
@@ -433,6 +434,7 @@ public class CharacterService : ICharacterService {
         // The time is read once so both bounds of the loan window use the same instant.
         var currDate = DateTime.UtcNow;
         var lended = await dbContext.RepositoryLends.Where(x => x.CharacterId == character.Id &&
+                                                                (x.LenderId == accountId || x.BorrowerId == accountId) &&
                                                                 x.UtcLended < currDate &&
                                                                 x.UtcLoanEnd > currDate &&
                                                                 borrowedStates.Contains(x.State))
@@ -490,7 +492,7 @@ public class CharacterService : ICharacterService {
                 additionalErrorMessage = $"LENDOFFER_{lended.State}_{lended.BorrowerId}";
             }
 
-            return new VerkoSdk.VerkoClient.NFTCharacterData {
+            var borrowed = new VerkoSdk.VerkoClient.NFTCharacterData {
                     Id = character.InternalId,
                     IsNft = character.IsNft,
                     Level = character.Level,
@@ -515,6 +517,8 @@ public class CharacterService : ICharacterService {
                             Strings = offer.Strings
                     }
             };
+            borrowed.CurrentLendInfo = borrowed.CurrentBorrowInfo;
+            return borrowed;
         }
 
         var staticData = await dbContext.CharactersDatas.FirstOrDefaultAsync(x => x.CharacterId == character.InternalId);
