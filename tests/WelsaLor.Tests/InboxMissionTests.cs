@@ -252,6 +252,28 @@ public class InboxMissionTests
     }
 
     [Fact]
+    public async Task MatchScoresAdvanceJoinedChallengeEventsAndTheCharactersMasteryMissions()
+    {
+        string challenge = LiveSeed.Id("ch-"), characterId = LiveSeed.Id("char-");
+        var version = await program.AddTables(
+            LiveSeed.Table(EventCalendar.TableName, LiveSeed.EventHeader, LiveSeed.Event("ChallengeEvent", challenge)),
+            LiveSeed.Table(Characters.Masteries.TableName, "CharacterType,Level,MissionID,LevelReq", "chA,1,k1,1"),
+            LiveSeed.Table(Mission.Data.TableName, "CategoryID,MissionID,MissionTypeID,Target,TargetReachType,SortIndex,ParentMissionID,RewardPoolID,ResChType,ResChRaceID,ResChNFTOnly,ResWpType,ResWpClass,ResWpCollectionID,ResGameModeID,ResEventType",
+                "mastery,k1,ingame_kill,5,sum,1,,,,,,,,,,"));
+        var accountId = await program.NewAccount();
+        using var scope = await program.GameScope(version);
+        var missions = scope.Service<MissionService>();
+        Assert.False((await scope.Service<GameEventService>().JoinChallengeEvent(accountId, new() { EventId = challenge })).IsError());
+
+        var match = new MissionParameters { NFTCharacter = new() { Id = characterId, Level = 1 }, CharacterInfo = new() { ID = "chA" } };
+        match.AddScore("ingame_win_match", 1);
+        match.AddScore("ingame_kill", 3);
+        await missions.AddMissionScore(accountId, match);
+        Assert.Equal(1, (await missions.GetChallengeEvent(accountId, challenge)).Score);
+        Assert.Equal(3, Assert.Single(await missions.GetCharacterMasteryMissions(accountId, characterId)).Score);
+    }
+
+    [Fact]
     public async Task MasteryBadgeRaisesTheLevelOnlyWhenEveryMissionOfTheLevelIsDone()
     {
         var version = await program.AddTables(

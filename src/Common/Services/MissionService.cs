@@ -38,8 +38,8 @@ namespace Common.Services
         }
 
         /// <summary>
-        /// Mission event and battle pass daily scores are applied in order, and their changes are
-        /// merged into one result.
+        /// Mission event, battle pass daily, challenge event and character mastery mission scores
+        /// are applied in order, and their changes are merged into one result.
         /// </summary>
         public async Task<InventoryChanges> AddMissionScore(string accountId, MissionParameters missionParameters)
         {
@@ -47,6 +47,8 @@ namespace Common.Services
 
             ret.Add(await AddMissionEventScore(accountId, missionParameters));
             ret.Add(await AddBattlePassDailyMissionEventScore(accountId, missionParameters));
+            ret.Add(await AddChallengeEventScore(accountId, missionParameters));
+            ret.Add(await AddCharacterMasteryMissionScore(accountId, missionParameters));
 
             return ret;
         }
