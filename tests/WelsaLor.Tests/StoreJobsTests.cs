@@ -241,11 +241,12 @@ public partial class StoreTests
         Assert.Equal(accountId, battlePass.Account.AccountId);
         Assert.Equal(1, await program.WithGame(db => db.BattlePass.CountAsync(x => x.AccountId == accountId)));
 
-        // 9 hours at 10 per 4 hours: two whole periods; the clock keeps running below the cap.
+        // 9 hours at 10 per 4 hours: two whole periods, counted once; the clock moves by them.
         var started = DateTime.UtcNow.AddHours(-9);
         (battlePass.TokenEnergy, battlePass.LastTokenUpdated) = (5, started);
         Assert.Null((await store.UpdateBattlePassEnergy(battlePass)).ErrorCode);
-        Assert.Equal((25, started), (battlePass.TokenEnergy, battlePass.LastTokenUpdated));
+        await store.UpdateBattlePassEnergy(battlePass);
+        Assert.Equal((25, started.AddHours(8)), (battlePass.TokenEnergy, battlePass.LastTokenUpdated));
         // At the cap the clock restarts; a premium pass has the paid cap.
         battlePass.LastTokenUpdated = DateTime.UtcNow.AddHours(-40);
         await store.UpdateBattlePassEnergy(battlePass);
@@ -321,5 +322,7 @@ public partial class StoreTests
         Assert.Equal(0.5m, (await verko.GetUserSftsAndTokensByApi(new() { userId = guest }, "tokens")).Data.Single().amount);
         var withinCap = await store.ManageUserResources(Reward(10));
         Assert.Contains(withinCap.Data.ItemsDelta, x => x.ItemId == "Crown" && x.Quantity == 10);
+        // The 10 crowns granted read back as 10 crowns.
+        Assert.Equal(100, await store.GetGuestEarnedCrowns(guest));
     }
 }

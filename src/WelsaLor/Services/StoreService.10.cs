@@ -88,7 +88,7 @@ public partial class StoreService
         {
           account_id = accountId,
           item_name = x.ItemId,
-          amount = x.Quantity,
+          amount = CrownsToCRTConvert(x.ItemId, x.Quantity),
           token_type = x.TokenType,
           description = description
         }).ToList();
@@ -164,14 +164,15 @@ public partial class StoreService
       battlePass.LastTokenUpdated = lastUpdated;
     }
 
-    // LastTokenUpdated only advances once energy reaches the cap, so partial progress is recounted
-    // from the same start on each call.
+    // Below the cap, LastTokenUpdated advances by the whole periods counted, so each period adds
+    // its energy once.
     if (battlePass.TokenEnergy < maxEnergy)
     {
       // Whole regeneration periods since the last update, each adding amount; with hours 4 and 10
-      // elapsed, (int)2.5 gives 2 periods. The fraction is truncated here, not carried forward.
+      // elapsed, (int)2.5 gives 2 periods. The fraction is carried forward to the next call.
       double energyToAdd = (DateTime.UtcNow - battlePass.LastTokenUpdated.Value).TotalHours / hours;
       battlePass.TokenEnergy = Math.Min(maxEnergy, battlePass.TokenEnergy + ((int)energyToAdd * amount));
+      battlePass.LastTokenUpdated = battlePass.LastTokenUpdated.Value.AddHours((int)energyToAdd * hours);
     }
 
     // At or above the cap, the clock restarts now, so regeneration time spent while full does not
