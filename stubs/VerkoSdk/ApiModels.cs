@@ -59,10 +59,13 @@ public class CrtReportDto
 }
 
 /// <summary>
-/// A token the game accepts. The callers only read it from stored JSON and pass it on.
+/// A token the game accepts. The callers only read it from stored JSON and pass it on, so it keeps
+/// the stored JSON's fields as they are.
 /// </summary>
 public class AllowedTokenModel
 {
+    [Newtonsoft.Json.JsonExtensionData]
+    public IDictionary<string, Newtonsoft.Json.Linq.JToken> Fields { get; set; } = new Dictionary<string, Newtonsoft.Json.Linq.JToken>();
 }
 
 /// <summary>

@@ -104,7 +104,7 @@ public class GameDataTests
     public async Task GameDatasGiveEachTableAsJsonOfItsTypeRow()
     {
         var version = await program.AddTables(
-            ("Stats", "sep=;\nStatID;Level;Mult;On;At;Note\nstring;int;decimal;bool;datetime;text\ns1;3;1.5;true;2026-05-01 12:00:00;\ns2; ;0.5;FALSE;2026-05-02 00:00:00;7"),
+            ("Stats", "sep=;\nStatID;Level;Mult;On;At;Note\nstring;int;decimal;bool;datetime;text\ns1;3;1.5;true;2026-05-01 12:00:00;\ns2; ;-1.5;FALSE;2026-05-02 00:00:00;7"),
             ("Shop", TestGameData.Csv("StoreItemID", "string")),
             ("Localization", TestGameData.Csv("ID,EN", "string,string", "hi,Hi")));
         using var scope = await program.GameScope(version);
@@ -118,7 +118,7 @@ public class GameDataTests
         Assert.Equal(new[] { "Stats", "Localization", "Missing" }, response.Tables.Select(x => x.Name));
         Assert.True(JToken.DeepEquals(JArray.Parse("""
             [{"StatID":"s1","Level":3,"Mult":1.5,"On":true,"At":"2026-05-01T12:00:00","Note":null},
-             {"StatID":"s2","Level":null,"Mult":0.5,"On":false,"At":"2026-05-02T00:00:00","Note":"7"}]
+             {"StatID":"s2","Level":null,"Mult":-1.5,"On":false,"At":"2026-05-02T00:00:00","Note":"7"}]
             """), JArray.Parse(response.Tables[0].Value)), response.Tables[0].Value);
         Assert.Equal("Hi", JArray.Parse(response.Tables[1].Value)[0]["EN"]);
         Assert.Equal("", response.Tables[2].Value);

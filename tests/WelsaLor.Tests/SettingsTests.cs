@@ -3,6 +3,7 @@ using Common.Dto.Settings;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using WelsaLor.Data;
 using WelsaLor.Data.Entities;
 using WelsaLor.Services;
@@ -95,6 +96,9 @@ public class SettingsTests
         }
     }
 
+    /// <summary>Allowed tokens as stored; they read back with every field.</summary>
+    private const string Tokens = "[{\"tokenId\":\"CRT-test\",\"decimals\":18},{\"tokenId\":\"SFT-test\"}]";
+
     [Fact]
     public async Task BlockByIpAllowedIpsAndAllowedTokensAreRead()
     {
@@ -103,13 +107,13 @@ public class SettingsTests
         var before = await SetAssets(new()
         {
             ["is_block_by_ip_available"] = "true", ["available_ips"] = $"[\"{ip}\",\"198.51.100.7\"]",
-            ["allowed_tokens"] = "[{},{},{}]", ["allowed_staked_tokens"] = ""
+            ["allowed_tokens"] = Tokens, ["allowed_staked_tokens"] = ""
         });
         try
         {
             Expire(keys);
-            Assert.Equal((true, $"{ip},198.51.100.7", 3, 0), await Settings(async s =>
-                (await s.IsBlockByIpAvailable(), string.Join(',', await s.GetAllowedIpAddresses()), (await s.GetAllowedTokens()).Count, (await s.GetAllowedStakedTokens()).Count)));
+            Assert.Equal((true, $"{ip},198.51.100.7", Tokens, 0), await Settings(async s =>
+                (await s.IsBlockByIpAvailable(), string.Join(',', await s.GetAllowedIpAddresses()), JsonConvert.SerializeObject(await s.GetAllowedTokens()), (await s.GetAllowedStakedTokens()).Count)));
 
             // Only the exact text "true" turns blocking on; a missing list reads empty.
             await SetAssets(new() { ["is_block_by_ip_available"] = "True", ["available_ips"] = null, ["allowed_staked_tokens"] = "[{}]" });

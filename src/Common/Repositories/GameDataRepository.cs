@@ -402,9 +402,9 @@ namespace Common.Repositories
                                     writer.WriteValue(int.Parse(values[i]));
                                     break;
                                 case GameDataTypes.@decimal:
-                                    // AllowDecimalPoint alone rejects a sign or thousands
-                                    // separator, so "-1.5" fails to parse.
-                                    writer.WriteValue(decimal.Parse(values[i], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture));
+                                    // A leading sign and a decimal point are read, so "-1.5"
+                                    // parses; a thousands separator is rejected.
+                                    writer.WriteValue(decimal.Parse(values[i], NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture));
                                     break;
                                 case GameDataTypes.DateTime:
                                     // Parsed with the current culture, unlike decimal above.

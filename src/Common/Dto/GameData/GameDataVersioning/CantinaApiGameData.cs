@@ -71,7 +71,7 @@ public class CantinaApiGameData : GameDataService
             .ToList()
             .MaxBy(x => new Version(x.Version));
 
-        GameDataVersion = gameVersion.GameDataVersion;
-        LocalizationVersion = gameVersion.LocalizationVersion;
+        GameDataVersion = gameVersion?.GameDataVersion;
+        LocalizationVersion = gameVersion?.LocalizationVersion;
     }
 }

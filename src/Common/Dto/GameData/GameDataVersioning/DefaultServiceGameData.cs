@@ -34,7 +34,7 @@ public class DefaultServiceGameData : GameDataService
         // latest build
         logger.LogError($"SetupVersions doesn't contain workerState {workerName}");
         // Fallback takes the highest Version for this API_VERSION; with no rows, gameVersion is
-        // null and the next line throws.
+        // null and the versions stay unset.
         var gameVersions = gameContext.GameVersions.Where(x => x.ApiVersion == apiVersion);
         var gameVersion = gameVersions
             .Select(x => new
@@ -46,7 +46,7 @@ public class DefaultServiceGameData : GameDataService
             .ToList()
             .MaxBy(x => new Version(x.Version));
         
-        GameDataVersion = gameVersion.GameDataVersion;
-        LocalizationVersion = gameVersion.LocalizationVersion;
+        GameDataVersion = gameVersion?.GameDataVersion;
+        LocalizationVersion = gameVersion?.LocalizationVersion;
     }
 }
