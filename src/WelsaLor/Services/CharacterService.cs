@@ -424,9 +424,8 @@ public class CharacterService : ICharacterService {
     /// Builds response data for a stored character. A current lend record of this account decides
     /// the shape: a lender with no borrower gets lend info, an account matching a borrower with no
     /// lender gets borrow info (also as its lend info), and anyone else gets the plain static-data
-    /// form. A record counts as current
-    /// only if its state is in borrowedStates and the current time lies between UtcLended and
-    /// UtcLoanEnd.
+    /// form. A record counts as current only if its state is in borrowedStates and the current
+    /// time lies between UtcLended and UtcLoanEnd.
     /// </summary>
     public async Task<VerkoSdk.VerkoClient.NFTCharacterData?> CharacterToNFTCharacterData(
             Entities.Character character,
