@@ -7,8 +7,8 @@ namespace Common.Data.Entities.GameContext
     /// </summary>
     public class OrchestrationLocationRequirement
     {
-        public string BuildId { get; }
-        public EnumHostingProvider HostProvider { get; }
+        public string BuildId { get; set; }
+        public EnumHostingProvider HostProvider { get; set; }
 
         public string LocationRequirements { get; set; }
     }
