@@ -38,7 +38,15 @@ public class RoomSelectionPolicy
     /// </summary>
     public bool Init()
     {
-        var hostProviderPreferences = JsonConvert.DeserializeObject<List<HostProviderPreference>>(ProviderPreferences);
+        List<HostProviderPreference> hostProviderPreferences;
+        try
+        {
+            hostProviderPreferences = JsonConvert.DeserializeObject<List<HostProviderPreference>>(ProviderPreferences);
+        }
+        catch (Exception)
+        {
+            return false;
+        }
         if(!SortProviderPreferencesByWeights(hostProviderPreferences))
         {
             return false;
