@@ -34,6 +34,7 @@ public class SessionInfoScannerGameData : GameDataService
         set
         {
             gameDataVersion = value;
+            base.GameDataVersion = value;
             isInitializedGameData = true;
         }
     }
@@ -53,6 +54,7 @@ public class SessionInfoScannerGameData : GameDataService
         set
         {
             localizationVersion = value;
+            base.LocalizationVersion = value;
             isInitializedLocalization = true;
         }
     }
