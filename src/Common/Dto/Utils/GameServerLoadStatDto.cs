@@ -136,8 +136,8 @@ namespace Common.Dto.Utils {
                 Provider = Provider,
                 SessionId = SessionId,
                 MonitoringStat = PreprocessJsonObjectArray(MonitoringStat),
-                PlayersStat = PreprocessJsonObject(PlayersStat),
-                EventSetupName = EventSetupName,
+                PlayersStat = PreprocessJsonObjectArray(PlayersStat),
+                EventSetupName = PreprocessJsonObject(EventSetupName),
                 EventSetupId = int.TryParse(EventSetupId, out int eventSetupId) ? eventSetupId : 0
             };
 
