@@ -54,14 +54,14 @@ public static class GeneralUtils
     {
         var maxWeight = 0;
         list.ForEach(t => maxWeight += t.GetWeight());
-        // The upper bound is exclusive, so the roll is in [0, total]. With weights 2 and 3, a roll
-        // of 0, 1 or 2 picks the first item and 3 to 5 picks the second.
-        var randomWeight = rnd.Next(0, maxWeight + 1);
+        // The upper bound is exclusive, so the roll is in [0, total). With weights 2 and 3, a roll
+        // of 0 or 1 picks the first item and 2 to 4 picks the second.
+        var randomWeight = rnd.Next(0, maxWeight);
         var sum = 0;
         for (var i = 0; i < list.Count; i++)
         {
             sum += list[i].GetWeight();
-            if (sum >= randomWeight)
+            if (sum > randomWeight)
                 return list[i];
         }
 
@@ -74,7 +74,7 @@ public static class GeneralUtils
     {
         var maxWeight = 0;
         weights.ForEach(x => maxWeight += x);
-        var randomWeight = rnd.Next(0, maxWeight + 1);
+        var randomWeight = rnd.Next(0, maxWeight);
         var sum = 0;
         // Items beyond the shorter of the two lists are never picked by weight, though the total
         // still counts every weight. Extra weights can then leave the roll unmatched, and the
@@ -82,7 +82,7 @@ public static class GeneralUtils
         for (var i = 0; i < list.Count && i < weights.Count; i++)
         {
             sum += weights[i];
-            if (sum >= randomWeight)
+            if (sum > randomWeight)
                 return list[i];
         }
 
