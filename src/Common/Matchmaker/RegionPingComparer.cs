@@ -11,6 +11,11 @@ public class RegionPingComparer(RoomSelectionPolicy policy, int regPingCompTresh
 {
     public int Compare(RegionPingResult? x, RegionPingResult? y)
     {
+        if (ReferenceEquals(x, y))
+        {
+            return 0;
+        }
+
         if (x == null)
         {
             return 1;
@@ -21,11 +26,10 @@ public class RegionPingComparer(RoomSelectionPolicy policy, int regPingCompTresh
             return -1;
         }
 
-        // When both probes failed, x reports as greater either way, so the order among failures is
-        // not stable.
+        // When both probes failed, they compare as equal.
         if (!x.Succeeded)
         {
-            return 1;
+            return y.Succeeded ? 1 : 0;
         }
 
         if (!y.Succeeded)
