@@ -95,10 +95,10 @@ namespace Common.Matchmaker
             int _xa = MatchmakingUtilService.GetRoomActiveTickets(x, tickets).Count;
             int _ya = MatchmakingUtilService.GetRoomActiveTickets(y, tickets).Count;
             
-            // Rooms without active tickets sort last; when both have none, x is reported as
-            // greater either way, which is not symmetric.
+            // Rooms without active tickets sort last; when both have none, they are treated as
+            // equal.
             if (_xa == 0)
-                return 1;
+                return _ya == 0 ? 0 : 1;
             if (_ya == 0)
                 return -1;
             
