@@ -6,8 +6,6 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace Common.Migrations.Analytics
 {
     /// <inheritdoc />
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(SingularContext.AnalyticsContext))]
-    [Migration("20240129081602_addPlatformSingularEvent")]
     public partial class addPlatformSingularEvent : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
