@@ -6,8 +6,6 @@ namespace Common.Migrations.Analytics;
 
 using AnalyticsContext = Common.SingularContext.AnalyticsContext;
 
-[DbContext(typeof(AnalyticsContext))]
-[Migration("20231106162845_addspendEurAnalytics")]
 public partial class addspendEurAnalytics : Migration
 {
     protected override void Up(MigrationBuilder migrationBuilder)
