@@ -256,9 +256,6 @@ namespace Common.Services
                             accountArena.Arena.IsRewarded = true;
                             accountArena.Arena.IsRewardShowed = true;
 
-                            // The message is sent before the queued reward is saved.
-                            await inboxService.SendArenaEndedMessage(accountArena.Arena.AccountId, arenaLeaderboardData, rank, name1, name2, name3);
-
                             if (arenaLeaderboardData != null)
                             {
                                 var accountTransactionParams = new AccountTransactionParams(notRewardedArena.EventId, $"{rank}", $"{notRewardedArena.IsPremium}");
@@ -295,9 +292,11 @@ namespace Common.Services
                                 var queue = await storeService.GetRewardToQueue(transaction, notRewardedArena.EventId, RewardLagSecs, isGuest, rank: rank);
                                 if (queue.IsError())
                                 {
-                                    // A failed queue is only logged. The entry is still flagged as
-                                    // rewarded and saved below, so it will not be retried.
+                                    // A failed queue is logged and the entry is left unrewarded,
+                                    // so a later run retries it.
                                     logger.LogError($"DistributeArenaRewards arena failed\n event {notRewardedArena.EventId} for user {accountArena.Arena.AccountId} at rank:{rank} ");
+                                    accountArena.Arena.IsRewarded = false;
+                                    accountArena.Arena.IsRewardShowed = false;
                                 }
                                 else
                                 {
@@ -310,6 +309,11 @@ namespace Common.Services
 
                                 hasChanges = true;
                             }
+
+                            // The message is sent once, when the entry is rewarded; an entry whose
+                            // reward failed to queue gets it on the run that queues the reward.
+                            if (accountArena.Arena.IsRewarded)
+                                await inboxService.SendArenaEndedMessage(accountArena.Arena.AccountId, arenaLeaderboardData, rank, name1, name2, name3);
                         }
 
                         rank++;
