@@ -106,13 +106,6 @@ namespace Common.Services
                     IsError = true,
                 };
             }
-            finally
-            {
-                // This disposes the shared queue sender after every call, whether it succeeds or
-                // fails.
-                if (queueService != null)
-                    await queueService.DisposeAsync();
-            }
         }
 
         //it is unsafe to send data to someone, if you haven't checked weapons on blockchain
