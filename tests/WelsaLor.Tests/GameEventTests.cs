@@ -50,6 +50,9 @@ public class GameEventTests
         Assert.Equal(eventId, (await events.GetMainBattlePassEvent()).EventID);
         Assert.Equal("SR_BattlePassNotEnoughTokensToCollect", (await events.CollectBattlePassTier(accountId, eventId, "t1", "Free")).ErrorCode);
 
+        // A tier is skipped only by a player who has reached it.
+        Assert.Equal("SR_BattlePassNotEnoughTokensToCollect", (await events.SkipBattlePassTier(accountId, new() { EventID = eventId, TierID = "t1", Platform = "Android" })).ErrorCode);
+
         // Tokens in the inventory are burnt into the pass.
         var converted = await events.ConvertBattlePassItem(accountId);
         Assert.Equal(12, converted.BattlePassCloudData.TokenCollected);
@@ -108,9 +111,11 @@ public class GameEventTests
     {
         var (version, eventId) = await SeedBattlePass(endHours: -1);
         var accountId = await program.NewAccount();
+        var unfinished = await program.NewAccount();
         await program.WithGame(db =>
         {
             db.BattlePass.Add(new BattlePass { AccountId = accountId, EventId = eventId, TokenCollected = 27, CollectedFreeTiers = "t1" });
+            db.BattlePass.Add(new BattlePass { AccountId = unfinished, EventId = eventId, TokenCollected = 17, CollectedFreeTiers = "t1" });
             return db.SaveChangesAsync();
         });
         using var scope = await program.GameScope(version);
@@ -125,6 +130,9 @@ public class GameEventTests
         Assert.Equal(new[] { ("", "tierPool", 0), ("Gem", "", 1) },
             message.InboxMessageRewards.Select(x => (x.ItemId ?? "", x.RewardPoolId ?? "", x.Amount)).OrderBy(x => x.Item1).ToArray());
         Assert.True(await program.WithGame(db => db.BattlePass.Where(x => x.AccountId == accountId).Select(x => x.RewardMessageSent).SingleAsync()));
+        // The bonus counts from the last tier, which a player at 17 of 20 tokens has not reached.
+        Assert.Empty(Assert.Single(await program.WithGame(db => db.InboxMessages.Include(x => x.InboxMessageRewards)
+            .Where(x => Enumerable.Contains(x.AccountIds, unfinished)).ToListAsync())).InboxMessageRewards);
     }
 
     [Fact]
@@ -171,6 +179,7 @@ public class GameEventTests
         Assert.False((await events.CollectDailyLoginReward(accountId, login, 1, false)).IsError());
         Assert.Equal("SR_CollectDailyLoginRewardAlreadyCollected", (await events.CollectDailyLoginReward(accountId, login, 1, false)).ErrorCode);
         Assert.Equal(131m, await Has("Gem"));
+        Assert.Equal("SR_CollectDailyLoginNotCollectable", (await events.CollectDailyLoginReward(accountId, login, 1, true)).ErrorCode);
         Assert.True((await events.BuyDailyLoginPaidTier(accountId, login)).DailyLoginCloudData.IsPaid);
         Assert.Equal("SR_DailyLoginAlreadyBought", (await events.BuyDailyLoginPaidTier(accountId, login)).ErrorCode);
         Assert.Equal("1", (await events.CollectDailyLoginReward(accountId, login, 1, true)).DailyLoginCloudData.CollectedPaidRewards);

@@ -501,6 +501,13 @@ namespace Common.Services
                 };
             }
             var battlePass = await GetUserBattlePass(userId, args.EventID);
+            if (battlePass.TokenCollected < battlePassPool.TotalTokens)
+            {
+                return new()
+                {
+                    ErrorCode = "SR_BattlePassNotEnoughTokensToCollect"
+                };
+            }
             if (nextBattlePassPool.TotalTokens < battlePass.TokenCollected)
             {
                 return new()
@@ -772,9 +779,10 @@ namespace Common.Services
                                 
                                 // Find missing tiers
                                 var missingReward = battlePassPools.Where(x => x.PoolID == eventSetup.StatValue && x.PassType == passType && x.TotalTokens <= dbBattlePass.TokenCollected).ToList();
+                                // The bonus counts from the pass's last tier, whether or not the player reached it.
+                                baseMaxToken = battlePassPools.Where(x => x.PoolID == eventSetup.StatValue && x.PassType == passType).Select(x => x.TotalTokens).DefaultIfEmpty(baseMaxToken).Max();
                                 if (missingReward!=null && missingReward.Count>0)
                                 {
-                                    baseMaxToken = missingReward.Max(x => x.TotalTokens);
                                     currentTier = missingReward.Count;
 
                                     missingReward = missingReward.Where(x=> !(tierIDs.Contains(x.TierID))).ToList();
@@ -1403,6 +1411,14 @@ namespace Common.Services
                 return new()
                 {
                     ErrorCode = "SR_DataOrServiceError"
+                };
+            }
+
+            if (isPaid && !accountDailyLogin.IsPaid)
+            {
+                return new()
+                {
+                    ErrorCode = "SR_CollectDailyLoginNotCollectable"
                 };
             }
 
