@@ -58,7 +58,7 @@ namespace Common.Services
             Microsoft.Extensions.Configuration.IConfiguration configuration)
         {
             this.logger = logger;
-            // Any failure in setup is swallowed, so the service still constructs and later sends
+            // Any failure in setup is logged, so the service still constructs and later sends
             // fail inside SendMessages' catch and are only logged.
             try
             {
@@ -70,7 +70,7 @@ namespace Common.Services
                     connection = factory.CreateConnection();
                     channel = connection.CreateModel();
                     // Declaring an existing queue with different durability or arguments makes the
-                    // broker reject the call, which this catch then hides.
+                    // broker reject the call, which this catch then logs.
                     channel.QueueDeclare(queue: queueName,
                                          durable: true,
                                          exclusive: false,
@@ -78,8 +78,9 @@ namespace Common.Services
                                          arguments: null);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                logger.LogError(ex, $"Lorlatra RabbitMQ setup failed for queue {queueName}");
             }
         }
 
