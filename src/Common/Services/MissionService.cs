@@ -676,7 +676,7 @@ namespace Common.Services
                             // missions, where N is the free count. This list was built fresh by
                             // GetBattlePassDailyMissions for this call, so trimming it does not
                             // affect other players.
-                            battlePassDailyMissionData.MissionIds = battlePassDailyMissionData.MissionIds.GetRange(0, missionCount);
+                            battlePassDailyMissionData.MissionIds = battlePassDailyMissionData.MissionIds.GetRange(0, Math.Min(missionCount, battlePassDailyMissionData.MissionIds.Count));
                         }
                     }
                 }
