@@ -142,9 +142,9 @@ public class Web3RetentionReportService
             var newAccs = todaysAccs.Except(prevAccs).ToList();
 
             // The wallet-linked group is whoever first linked a wallet within this UTC day, taken
-            // from the wallet service. It is not intersected with newAccs, so it can include
-            // accounts whose first battle was on another day.
-            var web3accs = (await verkoClient.GetUsersFirstLinkWallets(startTime, endTime)).ToList();
+            // from the wallet service. It is intersected with newAccs, so it only holds accounts
+            // whose first battle was on this day.
+            var web3accs = (await verkoClient.GetUsersFirstLinkWallets(startTime, endTime)).Intersect(newAccs).ToList();
             // The non-wallet group is the day's first-battle accounts minus anyone who first
             // linked a wallet today. This query is deferred, so the Contains below and the Count
             // further down each re-run the Except.
