@@ -3,6 +3,7 @@
 // A small web app on 127.0.0.1 that answers the calls the program makes with plain valid replies
 // built from each request; it keeps no state, so a report id carries the report's request.
 
+using System.Globalization;
 using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
@@ -128,8 +129,8 @@ public static class StandInApp
     {
         var dimensions = query["dimensions"]?.AsArray().Select(x => x.ToString()).ToHashSet() ?? new HashSet<string>();
         var metrics = query["metrics"]?.AsArray().Select(x => x.ToString()).ToHashSet() ?? new HashSet<string>();
-        var start = DateTime.Parse(query["start_date"].ToString()).ToUniversalTime().Date;
-        var end = DateTime.Parse(query["end_date"].ToString()).ToUniversalTime().Date;
+        var start = DateTime.Parse(query["start_date"].ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal).Date;
+        var end = DateTime.Parse(query["end_date"].ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal).Date;
 
         var rows = new List<Dictionary<string, object>>();
         for (var day = start; day <= end; day = day.AddDays(1))

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using System.Globalization;
 using System.IO.Compression;
 
 namespace Common.Services.Reports.Singular;
@@ -316,7 +317,7 @@ public class NetworkDataReportService
 
     /// <summary>
     /// Dates are parsed with the current culture and converted to UTC. Date takes the UTC calendar
-    /// day of start_date, so a local-offset timestamp can shift it by one day.
+    /// day of start_date; a start_date without an offset is read as UTC, so it keeps its day.
     /// </summary>
     private NetworkDataReport ConvertReportDtoToDbModel(NetworkDataReportDto dto) => new()
     {
@@ -328,7 +329,7 @@ public class NetworkDataReportService
         Platform = dto.platform,
         Adn_sub_campaign_id = dto.adn_sub_campaign_id,
         Adn_sub_campaign_name = dto.adn_sub_campaign_name,
-        Date = DateOnly.FromDateTime(DateTime.Parse(dto.start_date).ToUniversalTime()),
+        Date = DateOnly.FromDateTime(DateTime.Parse(dto.start_date, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal)),
         Adn_cost = dto.adn_cost,
         Adn_original_cost = dto.adn_original_cost,
         Adn_impressions = dto.adn_impressions,
