@@ -212,7 +212,7 @@ namespace Common.Services.Reports.Singular
                 {
                     Logger.LogInformation($"[CreateReport] [{date}] [{keyToReport.Campaign}] [{keyToReport.Source}] Report will be updated");
 
-                    var socialAccounts = newAccounts.Where(x => x.Campaign == keyToReport.Campaign);
+                    var socialAccounts = newAccounts.Where(x => x.Campaign == keyToReport.Campaign && x.Source == keyToReport.Source);
                     // ToDictionary throws if an AccountId appears twice. The outer catch then logs
                     // the error and returns null, and the whole date is skipped.
                     var campAccsDic = socialAccounts.ToDictionary(x => x.AccountId, x => x.UtcCreated);
