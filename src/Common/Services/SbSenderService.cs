@@ -43,10 +43,26 @@ public class SbSenderService : IAsyncDisposable, IDisposable
     {
         if (sender != null && messages.Count > 0)
         {
-            // A batch larger than the size the sender allows makes this throw, and the buffer is
-            // then kept, since Clear only runs after a successful send.
-            await sender.SendMessagesAsync(messages);
-            messages.Clear();
+            // Messages are sent in batches that fit the size the sender allows, and each batch is
+            // removed from the buffer once it has been sent.
+            while (messages.Count > 0)
+            {
+                using ServiceBusMessageBatch batch = await sender.CreateMessageBatchAsync();
+                int added = 0;
+                while (added < messages.Count && batch.TryAddMessage(messages[added]))
+                {
+                    added++;
+                }
+                if (added == 0)
+                {
+                    var single = messages[0];
+                    messages.RemoveAt(0);
+                    await sender.SendMessageAsync(single);
+                    continue;
+                }
+                await sender.SendMessagesAsync(batch);
+                messages.RemoveRange(0, added);
+            }
         }
     }
 
