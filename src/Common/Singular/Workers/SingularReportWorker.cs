@@ -62,18 +62,24 @@ public class SingularReportWorker : BackgroundService {
   protected override async Task ExecuteAsync(CancellationToken cancellationToken) {
     while (!cancellationToken.IsCancellationRequested) {
       try {
-        var createNetworkDataReportTask = CreateNetworkDataReportsLoop(cancellationToken);
-        var createMonetizationDailyOverviewReportTask = CreateMonetizationDailyOverviewReportLoop(cancellationToken);
-        var createMonetizationCampaignReportTask = CreateMonetizationCampaignReportLoop(cancellationToken);
+        using var loopCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        var createNetworkDataReportTask = CreateNetworkDataReportsLoop(loopCts.Token);
+        var createMonetizationDailyOverviewReportTask = CreateMonetizationDailyOverviewReportLoop(loopCts.Token);
+        var createMonetizationCampaignReportTask = CreateMonetizationCampaignReportLoop(loopCts.Token);
 
-        var checkReportsStatusTask = CheckReportsStatusLoop(cancellationToken);
-        var downloadReportsTask = DownloadReportsLoop(cancellationToken);
+        var checkReportsStatusTask = CheckReportsStatusLoop(loopCts.Token);
+        var downloadReportsTask = DownloadReportsLoop(loopCts.Token);
 
-        // Returns as soon as any loop ends or faults. The outer loop then starts a fresh set of
-        // all five loops, and the loops that are still running are not stopped, so they pile up. A
-        // fault in the finished task is not rethrown here, so it is not logged.
-        await Task.WhenAny(createNetworkDataReportTask, createMonetizationDailyOverviewReportTask,
+        // Returns as soon as any loop ends or faults. The remaining loops are then cancelled and
+        // awaited before the outer loop starts a fresh set, and a fault in the finished task is
+        // rethrown here so that it is logged.
+        var finishedTask = await Task.WhenAny(createNetworkDataReportTask, createMonetizationDailyOverviewReportTask,
             createMonetizationCampaignReportTask, checkReportsStatusTask, downloadReportsTask);
+        loopCts.Cancel();
+        await Task.WhenAll(createNetworkDataReportTask, createMonetizationDailyOverviewReportTask,
+            createMonetizationCampaignReportTask, checkReportsStatusTask, downloadReportsTask)
+            .ContinueWith(_ => { }, TaskScheduler.Default);
+        await finishedTask;
       }
       catch (TaskCanceledException e) {
         Logger.LogWarning($"[Execute] task was canceled\nIsCancellationRequested - {e.CancellationToken.IsCancellationRequested} EX - {e.Message}");
