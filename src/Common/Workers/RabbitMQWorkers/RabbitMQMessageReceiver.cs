@@ -56,9 +56,10 @@ namespace Common.Workers.RabbitMQWorkers
                 this.verkoClient = verkoClient;
                 this.lorlatraRabbitMQ = lorlatraRabbitMQ;
             }
-            catch
+            catch (Exception ex)
             {
-                // ignored
+                // Logged; the worker then does not consume.
+                logger?.LogError(ex, "RabbitMQMessageReceiver failed to connect to the queue; no messages will be consumed");
             }
         }
 
