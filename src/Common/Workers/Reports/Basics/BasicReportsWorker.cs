@@ -62,15 +62,19 @@ public class BasicReportsWorker : BackgroundService {
   protected override async Task ExecuteAsync(CancellationToken cancellationToken) {
     while (!cancellationToken.IsCancellationRequested) {
       try {
-        var createPlayCountByUserAgeReportTask = CreatePlayCountByUserAgeReportLoop(cancellationToken);
-        var createWeb3RetentionReportTask = CreateWeb3RetentionReportLoop(cancellationToken);
-        var createWeb3ActivityReportTask = CreateWeb3ActivityReportLoop(cancellationToken);
-        var createRetentionReportTask = CreateRetentionReportLoop(cancellationToken);
-        var createRetentionByCampaignReportTask = CreateRetentionReportByCampaignLoop(cancellationToken);
+        using var loopCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        var createPlayCountByUserAgeReportTask = CreatePlayCountByUserAgeReportLoop(loopCts.Token);
+        var createWeb3RetentionReportTask = CreateWeb3RetentionReportLoop(loopCts.Token);
+        var createWeb3ActivityReportTask = CreateWeb3ActivityReportLoop(loopCts.Token);
+        var createRetentionReportTask = CreateRetentionReportLoop(loopCts.Token);
+        var createRetentionByCampaignReportTask = CreateRetentionReportByCampaignLoop(loopCts.Token);
 
-        // Returns when the first loop finishes. Each later pass of the outer loop starts five new
-        // loops while the old ones keep going, and a fault in the finished task is not observed.
+        // When the first loop finishes, the others are cancelled and awaited before the outer loop
+        // starts five new ones, and any fault is rethrown here.
         await Task.WhenAny(createPlayCountByUserAgeReportTask, createWeb3RetentionReportTask, createWeb3ActivityReportTask, 
+            createRetentionReportTask, createRetentionByCampaignReportTask);
+        loopCts.Cancel();
+        await Task.WhenAll(createPlayCountByUserAgeReportTask, createWeb3RetentionReportTask, createWeb3ActivityReportTask, 
             createRetentionReportTask, createRetentionByCampaignReportTask);
       }
       catch (TaskCanceledException e) {
