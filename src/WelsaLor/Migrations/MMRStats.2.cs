@@ -11,8 +11,6 @@ using WelsaLor.Data;
 
 namespace WelsaLor.Migrations;
 
-[DbContext(typeof(GameContext))]
-[Migration("20230706140022_MMRStats")]
 public partial class MMRStats : Migration {
     /// <summary>
     /// EF Core's migration tooling creates this type through its parameterless constructor.
