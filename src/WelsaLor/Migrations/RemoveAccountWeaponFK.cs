@@ -8,8 +8,6 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace WelsaLor.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(GameContext))]
-    [Migration("20231120161543_RemoveAccountWeaponFK")]
     public partial class RemoveAccountWeaponFK : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
