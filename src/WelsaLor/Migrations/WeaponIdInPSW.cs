@@ -9,8 +9,6 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace WelsaLor.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(GameContext))]
-    [Migration("20231115110627_WeaponIdInPSW")]
     public partial class WeaponIdInPSW : Migration
     {
         /// <inheritdoc />
