@@ -331,7 +331,7 @@ namespace WelsaLor.Services
                 {
                     foreach (var poolItem in poolItems)
                         // Chance to receive reward - Roll 100 chance
-                        if (poolItem.Chance >= new Random().Next(0, 100 + 1))
+                        if (poolItem.Chance > new Random().Next(0, 100))
                         {
                             var checkPoolResult = await CheckPoolItemChildPool(poolItem);
                             if (checkPoolResult.IsError)
