@@ -95,7 +95,7 @@ public class InboxMissionTests
         var version = await program.AddTables(LiveSeed.Items("Gem", "Gold"), LiveSeed.RewardPools(("inboxPool", "Gold", 7)));
         var accountId = await program.NewAccount();
         var other = await program.NewAccount();
-        int mine = 0, expired = 0, foreign = 0;
+        int mine = 0, expired = 0, foreign = 0, broken = 0;
         await program.WithGame(async db =>
         {
             InboxMessage Message(string acc, int fromDays, int endDays) => new()
@@ -103,15 +103,16 @@ public class InboxMissionTests
                 AccountIds = new[] { acc }, IsEnabled = true, FromDateUTC = DateTime.UtcNow.AddDays(fromDays), EndDateUTC = DateTime.UtcNow.AddDays(endDays),
                 Sender = InboxMessageSenderType.Admin, Type = InboxMessageType.Reward, TitleLocId = "t"
             };
-            var messages = new[] { Message(accountId, -1, 1), Message(accountId, -3, -2), Message(other, -1, 1) };
+            var messages = new[] { Message(accountId, -1, 1), Message(accountId, -3, -2), Message(other, -1, 1), Message(accountId, -1, 1) };
             db.InboxMessages.AddRange(messages);
             await db.SaveChangesAsync();
-            (mine, expired, foreign) = (messages[0].Id, messages[1].Id, messages[2].Id);
+            (mine, expired, foreign, broken) = (messages[0].Id, messages[1].Id, messages[2].Id, messages[3].Id);
             db.InboxMessageRewards.AddRange(
                 new InboxMessageReward { MessageId = mine, ItemId = "Gem", Amount = 5 },
                 new InboxMessageReward { MessageId = mine, RewardPoolId = "inboxPool" },
                 new InboxMessageReward { MessageId = expired, ItemId = "Gem", Amount = 100 },
-                new InboxMessageReward { MessageId = foreign, ItemId = "Gem", Amount = 100 });
+                new InboxMessageReward { MessageId = foreign, ItemId = "Gem", Amount = 100 },
+                new InboxMessageReward { MessageId = broken, RewardPoolId = "missingPool" });
             return await db.SaveChangesAsync();
         });
 
@@ -139,6 +140,10 @@ public class InboxMissionTests
         Assert.Equal((5m, 7m), (await program.Quantity(accountId, "Gem"), await program.Quantity(accountId, "Gold")));
         Assert.NotNull((await inbox.GetReadInboxMessage(accountId, mine))?.ClaimDate);
         Assert.True(await program.WithGame(db => db.Transactions.AnyAsync(x => x.AccountId == accountId && x.Type == EnumTransactionType.ClaimInboxMessageReward && x.Param2 == mine.ToString())));
+
+        // A claim that the store refuses leaves the message unclaimed.
+        Assert.True((await inbox.ClaimInboxMessages(accountId, new List<int> { broken })).IsError());
+        Assert.Null((await inbox.GetReadInboxMessage(accountId, broken))?.ClaimDate);
 
         await inbox.ClaimAllInboxMessages(accountId);
         Assert.Equal(5m, await program.Quantity(accountId, "Gem"));

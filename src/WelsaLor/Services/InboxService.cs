@@ -184,6 +184,20 @@ namespace WelsaLor.Services
                 }
             }
 
+            // Read rows are created and stamped only after the store grant succeeds, so a failed
+            // grant returns an error code and leaves the messages unclaimed.
+            var storeResult = await storeService.ManageUserResources(storeServiceDto);
+
+            if (storeResult.IsError())
+            {
+                logger.LogError($"ClaimInboxMessages failed for user {accountId} - {storeResult.ErrorCode}");
+                return new ClaimInboxMessageResponse
+                {
+                    ErrorCode = storeResult.ErrorCode,
+                    MessageParameters = storeResult.MessageParameters
+                };
+            }
+
             var readInboxMessageCloudDatas = new List<ReadInboxMessageCloudData>(ids.Count);
 
             foreach (var id in ids)
@@ -208,23 +222,13 @@ namespace WelsaLor.Services
                 readInboxMessageCloudDatas.Add(readInboxMessage.CreateCloudData());
             }
             
-            // Read rows are created and stamped before the store call, and the final save runs
-            // even when the store reports an error, so a failed grant still leaves the messages
-            // marked claimed and only the error log records the failure.
-            var storeResult = await storeService.ManageUserResources(storeServiceDto);
-
-            if (storeResult.IsError())
-            {
-                logger.LogError($"ClaimInboxMessages failed for user {accountId} - {storeResult.ErrorCode}");
-            }
-
             // Persists the ClaimDate and ReadDate changes made to rows that already existed; newly
             // added rows were saved inside the loop.
             await dbContext.SaveChangesAsync();
             
             return new ClaimInboxMessageResponse
             {
-                InventoryChanges = storeResult.IsError() ? null : storeResult.Data,
+                InventoryChanges = storeResult.Data,
                 ReadMessages = readInboxMessageCloudDatas
             };
         }
