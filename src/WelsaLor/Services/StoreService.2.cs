@@ -86,7 +86,7 @@ namespace WelsaLor.Services
                     // All-or-nothing check before anything is deducted. The first condition
                     // short-circuits, so the indexer in the second only runs when every name is
                     // present in userItems.
-                    if (itemNames.Any(x => !userItems.ContainsKey(x)) || itemsToBurn.Any(x => x.Quantity > userItems[x.ItemId].Quantity))
+                    if (itemNames.Any(x => !userItems.ContainsKey(x)) || itemsToBurn.GroupBy(x => x.ItemId).Any(g => g.Sum(x => x.Quantity) > userItems[g.Key].Quantity))
                     {
                         response.ErrorCode = "SR_Store_UserDoesntHaveEnoughItems";
                         return response;
