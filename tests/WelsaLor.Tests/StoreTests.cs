@@ -283,6 +283,12 @@ public partial class StoreTests
             Assert.Equal("SR_ResourceLocked", (await store.ManageUserResources(Purchase())).ErrorCode);
         }
         Assert.Single((await Ledger(accountId)).Select(x => x.TransactionId).Distinct());
+
+        // Once the lock is free, the next transaction of the same scope is committed.
+        var paid = StoreDto(accountId);
+        paid.ToBurn.Items.Add(new GameItemsDto { item_name = gem, amount = 4 });
+        Assert.False((await store.ManageUserResources(paid)).IsError());
+        Assert.Equal(6, await DbItem(accountId, gem));
     }
 
     // ------------------------------------------------------------------ ManageStoreServicePrice

@@ -48,6 +48,8 @@ namespace WelsaLor.Services
                 if (redLock.IsAcquired == false)
                 {
                     logger.LogError("ManageUserResources account " + itemsData.AccountId + " is locked for more than 10 secs");
+					if (isNewTran)
+						await transaction.RollbackAsync();
                     return new() { ErrorCode = "SR_ResourceLocked" };
                 }
                 try
