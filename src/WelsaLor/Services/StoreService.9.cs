@@ -52,8 +52,8 @@ public partial class StoreService
             var item = uniqueItems.Find(x => x.ItemName == reward.Name);
             var blockchainTokenAddress = item.UniqueParameters?. GetV(EnumGameItemParameter.mintAddress).ToStr();
             // Scales the reward into the token's smallest unit, e.g. amount 1.5 with decimals 6
-            // gives 1,500,000. UniqueParameters is read here without a null check.
-            var amount = (decimal)reward.Amount * (decimal)Math.Pow(10, item.UniqueParameters.GetV(EnumGameItemParameter.decimals).ToFloat());
+            // gives 1,500,000. Items without UniqueParameters are treated as having 0 decimals.
+            var amount = (decimal)reward.Amount * (decimal)Math.Pow(10, item.UniqueParameters?.GetV(EnumGameItemParameter.decimals).ToFloat() ?? 0);
             // Without a mint address, the address is taken from the player's own token with a
             // matching symbol and may be null.
             if (string.IsNullOrEmpty(blockchainTokenAddress))
