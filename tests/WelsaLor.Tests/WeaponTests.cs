@@ -125,6 +125,7 @@ public class WeaponTests
         Assert.Equal("SR_Weapons_DifferentWeaponsAmountForFusion", await Fuse(main.Id, copy1.Id));
         Assert.Equal("SR_Weapons_UserDoesntHaveWeapon", await Fuse(main.Id, copy1.Id, foreign.Id));
         Assert.Equal("SR_Weapons_WeaponIsntYetProcessed", await Fuse(main.Id, copy1.Id, pending.Id));
+        Assert.Equal("SR_Weapons_WrongWeaponsForFusion", await Fuse(main.Id, copy1.Id, main.Id));
         Assert.Equal("SR_Weapons_HighestPossibleRarityIsAlreadyApplied", await Fuse(top.Id, copy1.Id, copy2.Id));
         // Fusing: one star up, the highest level and all the XP of the copies, wear repaired.
         var fused = await weapons.FuseWeapon(player, new FuseWeaponDto { MainWeapon = main.Id, SecondaryWeaponsToFuse = new() { copy1.Id, copy2.Id } });
@@ -141,7 +142,8 @@ public class WeaponTests
         Assert.Equal("SR_Weapons_UserDoesntHaveWeapon", (await weapons.DismantleWeapon(player, new DismantleWeaponDto { WeaponId = foreign.Id })).ErrorCode);
         Assert.Equal("SR_Weapons_CannotDismantleLastDefaultWeapon", (await weapons.DismantleWeapon(other, new DismantleWeaponDto { WeaponId = foreign.Id })).ErrorCode);
 
-        // Sacrificing: (base XP + the copy's XP) × its multiplier, paid per XP gained.
+        // Sacrificing: (base XP + the copy's XP) × its multiplier, paid per XP gained; a pending copy is refused.
+        Assert.Equal("SR_Weapons_DifferentStatusOfWeapons", (await weapons.SacrificeWeapon(player, new SacrificeWeaponDto { MainWeapon = main.Id, SecondaryWeaponsToSacrifice = new() { pending.Id } })).ErrorCode);
         var sacrificed = await weapons.SacrificeWeapon(player, new SacrificeWeaponDto { MainWeapon = main.Id, SecondaryWeaponsToSacrifice = new() { fodder.Id } });
         Assert.Null(sacrificed.ErrorCode);
         Assert.Equal((220 + 210, 90m), ((await Stored(main.Id)).XP, await Quantity(player, "Dust")));

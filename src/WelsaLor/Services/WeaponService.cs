@@ -135,7 +135,7 @@ namespace WelsaLor.Services
                     return new FuseWeaponResponse { ErrorCode = "SR_Weapons_UserDoesntHaveWeapon" };
                 }
 
-                if (secondaryWeapons.Any(x => x.GameDataId != weapon.GameDataId))
+                if (secondaryWeapons.Any(x => x.GameDataId != weapon.GameDataId || x.Id == weapon.Id))
                 {
                     return new FuseWeaponResponse { ErrorCode = "SR_Weapons_WrongWeaponsForFusion" };
                 }
@@ -338,6 +338,11 @@ namespace WelsaLor.Services
             if (weapon.AccountId != accountId || secondaryWeapons.Any(x => x.AccountId != accountId))
             {
                 return new SacrificeWeaponResponse { ErrorCode = "SR_Weapons_UserDoesntHaveWeapon" };
+            }
+
+            if (secondaryWeapons.Any(x => x.Id == weapon.Id || !weaponOkStatuses.Contains(x.Status)))
+            {
+                return new SacrificeWeaponResponse { ErrorCode = "SR_Weapons_DifferentStatusOfWeapons" };
             }
 
             // Only the secondaries are excluded here, because the main weapon survives the
@@ -612,7 +617,7 @@ namespace WelsaLor.Services
             // Level 1 adds nothing to base damage; each level above adds DamageIncrease. Example:
             // base 20, level 4, DamageIncrease 2.5 gives 20 + 3 * 2.5 = 27.5. The cast to int
             // drops any fraction already stored on the base value before the increase is added.
-            CurrentLevelBaseDamage.Value = (int)CurrentLevelBaseDamage.Value + (decimal)(weapon.Level - 1) * weaponData.DamageIncrease;
+            CurrentLevelBaseDamage.Value = (int)Convert.ToDecimal(CurrentLevelBaseDamage.Value) + (decimal)(weapon.Level - 1) * weaponData.DamageIncrease;
             ret["weapon_damage"] = CurrentLevelBaseDamage;
 
             // star improvements
