@@ -94,17 +94,17 @@ namespace Common.Services
             var bannedUserIds = await dbContext.AccountBans.Where(x => accIds.Contains(x.AccountId) && !x.IsUnbannedManually && x.EndAt == null).Select(x => x.AccountId).ToListAsync();
             // Banned players stay in the list and keep their place in the ranking. They are only
             // flagged so the reward pass skips them.
-            var toDelete = arenas.Where(x => !x.Arena.IsRewarded && bannedUserIds.Contains(x.Arena.AccountId)).ToList();
+            var bannedEntries = arenas.Where(x => !x.Arena.IsRewarded && bannedUserIds.Contains(x.Arena.AccountId)).ToList();
 
-            foreach (var del in toDelete)
+            foreach (var bannedEntry in bannedEntries)
             {
                 // Both flags are set, so a banned player can neither be rewarded nor collect.
-                del.Arena.IsRewarded = true;
-                del.Arena.IsRewardShowed = true;
+                bannedEntry.Arena.IsRewarded = true;
+                bannedEntry.Arena.IsRewardShowed = true;
             }
 
             // Saves only when something changed. This call can still write during a plain read.
-            if (toDelete.Count > 0)
+            if (bannedEntries.Count > 0)
             {
                 await dbContext.SaveChangesAsync();
             }
@@ -193,11 +193,11 @@ namespace Common.Services
                 var accountIds = ret.Select(x => x.AccountId).ToList();
                 // Only each member's selected loadout is loaded. Members without one get an empty
                 // loadout, never null.
-                var select = await dbContext.AccountLoadouts.Where(x => accountIds.Contains(x.AccountId) && x.IsSelected).ToListAsync();
+                var selectedLoadouts = await dbContext.AccountLoadouts.Where(x => accountIds.Contains(x.AccountId) && x.IsSelected).ToListAsync();
 
                 foreach (var member in ret)
                 {
-                    var loadout = select.FirstOrDefault(x => x.AccountId == member.AccountId);
+                    var loadout = selectedLoadouts.FirstOrDefault(x => x.AccountId == member.AccountId);
 
                     member.LoadOut = loadout != null ? new Dto.Player.AccountLoadoutDto(loadout) : new Dto.Player.AccountLoadoutDto();
                 }
@@ -509,7 +509,6 @@ namespace Common.Services
             var dailyRunCount = dailyLog.Where(x => x.ArenaId == arena.Id).Max(x => (int?)x.BattleId);
             var runCount = dailyRunCount ?? 0;
             var constants = await gameDataService.GetConstants();
-            var currentRunCount = runCount;
             if (await dbContext.CharacterBorrow.Include(x => x.Lendign).FirstOrDefaultAsync(x => x.AccountId == accountId && x.Lendign.NftId == character.InternalId && (x.Lendign.State == (int)VerkoSdk.EnumLendingOfferState.Lended || x.Lendign.State == (int)VerkoSdk.EnumLendingOfferState.Finished)) != null)
             {
                 // For a borrowed character that is in use or expired, only battles in this arena
@@ -525,13 +524,13 @@ namespace Common.Services
                 return new BaseResponse<ArenaBattle> { ErrorCode = "SR_ArenaNotFound" };
             }
 
-            if (characterBorrowType != 0)
+            if (characterBorrowType != Constants.CHARACTER_BORROWTYPE_OWN)
             {
                 // Borrow caps count this account's battles of the same borrow type today, across
                 // all arenas.
                 var borrowBattles = await dbContext.ArenaBattles.Where(x => x.CharacterBorrowType == characterBorrowType && x.Date == date && x.Arena.AccountId == accountId).Select(x => new { x.ArenaId, x.BattleId }).ToListAsync();
 
-                if (characterBorrowType == 2)
+                if (characterBorrowType == Constants.CHARACTER_BORROWTYPE_PUBLIC)
                 {
                     var maxPlayCountInfo = await gameDataService.GetEventSetup(eventId, "event_arenaroyale_public_borrow_maxplaycount");
                     int maxPlayCount;
@@ -546,7 +545,7 @@ namespace Common.Services
                     }
                 }
 
-                if (characterBorrowType == 1)
+                if (characterBorrowType == Constants.CHARACTER_BORROWTYPE_DIRECT)
                 {
                     var maxPlayCountInfo = await gameDataService.GetEventSetup(eventId, "event_arenaroyale_direct_borrow_maxplaycount");
                     int maxPlayCount;
@@ -565,7 +564,7 @@ namespace Common.Services
             var battle = new ArenaBattle()
             {
                 Arena = arena,
-                BattleId = currentRunCount + 1,
+                BattleId = runCount + 1,
                 ChangeTime = dateTime,
                 CharacterId = character.InternalId,
                 Date = date,
@@ -611,22 +610,22 @@ namespace Common.Services
         /// </summary>
         private async ValueTask<int> GetArenaPoolId(string eventId, bool isPremium)
         {
-            EventCalendar.Setup poolId;
+            EventCalendar.Setup poolSetup;
             if(isPremium)
             {
-                poolId = await gameDataService.GetEventSetup(eventId, "event_arenaroyale_premium_leaderboardPoolID");
+                poolSetup = await gameDataService.GetEventSetup(eventId, "event_arenaroyale_premium_leaderboardPoolID");
             }
             else
             {
-                poolId = await gameDataService.GetEventSetup(eventId, "event_arenaroyale_leaderboardPoolID");
+                poolSetup = await gameDataService.GetEventSetup(eventId, "event_arenaroyale_leaderboardPoolID");
             }
 
-            if(poolId == null)
+            if(poolSetup == null)
             {
                 return 0;
             }
 
-            if(int.TryParse(poolId.StatValue, out var id))
+            if(int.TryParse(poolSetup.StatValue, out var id))
             {
                 return id;
             }

@@ -172,13 +172,13 @@ namespace Common.Services
             // and token sync made on the tracked row above, and nothing is saved on any earlier
             // return.
             await dbContext.SaveChangesAsync();
-            var rs = new UpgradeCharacterResponse();
-            rs.InventoryChanges = storeResult.Data;
+            var response = new UpgradeCharacterResponse();
+            response.InventoryChanges = storeResult.Data;
             // The character is re-read so the response reflects the changes the store transaction
             // applied.
             var nftInfoResponseAfter = await characterService.GetCharacter(accountId, characterId, allowedStatuses);   //get character data to return
-            rs.Nft = nftInfoResponseAfter.Data;
-            return rs;
+            response.Nft = nftInfoResponseAfter.Data;
+            return response;
         }
 
         #region races token
@@ -223,7 +223,7 @@ namespace Common.Services
             }
 
             await gameDataService.GetCharacterInfos2();
-            var raceItemIDs = new Dictionary<string, List<NFTCharacterData>>();
+            var charactersByRaceToken = new Dictionary<string, List<NFTCharacterData>>();
             foreach (var ch in characters)
             {
                 int maxLevel = await gameDataService.GetCharacterMaxLevel(ch);
@@ -235,20 +235,20 @@ namespace Common.Services
 
                     if (characterInfo != null)
                     {
-                        if (!raceItemIDs.ContainsKey(characterInfo.RaceTokenID))
+                        if (!charactersByRaceToken.ContainsKey(characterInfo.RaceTokenID))
                         {
-                            raceItemIDs.Add(characterInfo.RaceTokenID, new List<NFTCharacterData>());
+                            charactersByRaceToken.Add(characterInfo.RaceTokenID, new List<NFTCharacterData>());
                         }
 
-                        raceItemIDs[characterInfo.RaceTokenID].Add(ch);
+                        charactersByRaceToken[characterInfo.RaceTokenID].Add(ch);
                     }
                 }
             }
 
-            var keys = raceItemIDs.Keys.ToList();
+            var keys = charactersByRaceToken.Keys.ToList();
             // Each race is weighted by how many eligible characters it has, so races with more
             // characters are likelier to receive reward tokens.
-            var weights = raceItemIDs.Values.Select(x => x.Count).ToList();
+            var weights = charactersByRaceToken.Values.Select(x => x.Count).ToList();
 
             var seedTime = DateTime.UtcNow;
             var random = new Random((int)seedTime.Ticks);
@@ -259,17 +259,17 @@ namespace Common.Services
                     var tokens = DistributeRaceTokens((int)raceToken.Quantity, keys, weights, random);
                     foreach (var token in tokens)
                     {
-                        var itemInfo = raceItemIDs[token.Name];
+                        var raceCharacters = charactersByRaceToken[token.Name];
                         // With several eligible characters of one race, the reward token becomes
                         // that race's own token for the player to assign. With exactly one, it is
                         // applied directly to that character's tokens.
-                        if (itemInfo.Count > 1)
+                        if (raceCharacters.Count > 1)
                         {
                             ChangeRandomRaceTokenToRaceToken(storeServiceDto, raceToken.Name, token.Quantity, token.Name);
                         }
-                        else if (itemInfo.Count == 1)
+                        else if (raceCharacters.Count == 1)
                         {
-                            ApplyRaceTokenItem(storeServiceDto, itemInfo[0].Id, raceToken.Name, token.Quantity);
+                            ApplyRaceTokenItem(storeServiceDto, raceCharacters[0].Id, raceToken.Name, token.Quantity);
                         }
                     }
                 }
@@ -277,12 +277,12 @@ namespace Common.Services
                 {
                     // A race-specific token is auto-applied only when exactly one eligible
                     // character has that race. Otherwise it stays in the inventory.
-                    if (raceItemIDs.ContainsKey(raceToken.Name))
+                    if (charactersByRaceToken.ContainsKey(raceToken.Name))
                     {
-                        var itemInfo = raceItemIDs[raceToken.Name];
-                        if (itemInfo.Count == 1)
+                        var raceCharacters = charactersByRaceToken[raceToken.Name];
+                        if (raceCharacters.Count == 1)
                         {
-                            ApplyRaceTokenItem(storeServiceDto, itemInfo[0].Id, raceToken.Name, raceToken.Quantity);
+                            ApplyRaceTokenItem(storeServiceDto, raceCharacters[0].Id, raceToken.Name, raceToken.Quantity);
                         }
                     }
                 }
@@ -665,18 +665,17 @@ namespace Common.Services
                 x.TalentId == talentDataId).FirstOrDefault()?.
                     CreateCloudData(characterInfoResponse.Data.Character.InternalId);
 
-            var newTalentData = newTalent;
             var storeResultData = storeResult.Data;
             var missionScore = new MissionParameters();
             missionScore.AddScore("meta_character_talent_learn", 1);
-            missionScore.AddScore("meta_character_talent_reach_level", newTalentData.Level);
+            missionScore.AddScore("meta_character_talent_reach_level", newTalent.Level);
             storeResultData.Add(await missionService.AddMissionScore(accountId, missionScore));
 
             return new LearnNewTalentResponse
             {
                 Character = (await characterService.GetCharacter(accountId, characterId, new HashSet<EnumNftOwnershipStatus> { EnumNftOwnershipStatus.Lender, EnumNftOwnershipStatus.Owner })).Data,
                 InventoryChanges = storeResultData,
-                Talent = newTalentData
+                Talent = newTalent
             };
         }
 
@@ -753,7 +752,7 @@ namespace Common.Services
 
             var accountCharacter = accountCharacterData.Data;
             // The negative level removes every level of the talent in one change.
-            int talentLevel = -characterTalent.Level;
+            int levelChange = -characterTalent.Level;
             var transactionParams = new AccountTransactionParams(characterId, $"{accountCharacter.Character.Level}", talentId, $"{accountCharacter.Character.TalentPoints}");
             var storeServiceDto = new StoreServiceDto(accountId, characterId, "Reset talent " + talentId + " for " + characterId, EnumTransactionType.ResetTalent, EnumPlatform.All, transactionParams);
             // The reset price is charged once per talent level. A level 3 talent costs three times
@@ -767,13 +766,13 @@ namespace Common.Services
                     new VerkoSdk.ApiModels.Talent
                     {
                         name = talentId,
-                        value = talentLevel
+                        value = levelChange
                     }
                 }
             };
             // The category learn count drops by the same number of levels, so the levels removed
             // become learnable again under the category limit.
-            characterDataChange.AddTalentLearnCount(talentData.Category, talentLevel);
+            characterDataChange.AddTalentLearnCount(talentData.Category, levelChange);
             storeServiceDto.CharacterDataChanges.Add(characterDataChange);
             storeServiceDto.MissionParameters.AddScore("meta_character_talent_reset", 1);
             var storeResult = await storeService.ManageUserResources(storeServiceDto);
@@ -811,9 +810,9 @@ namespace Common.Services
             var ranks = await gameDataService.GetArenaNFTRanks();
             // Trophies stay between 0 and the highest MaxTrophy of any rank. For example, 90
             // trophies with -120 applied gives 0.
-            var trophiesCount = ranks.Max(x => x.MaxTrophy);
+            var maxTrophies = ranks.Max(x => x.MaxTrophy);
             var character = accountCharacter.Data.Character;
-            character.ArenaTrophies = Math.Clamp(character.ArenaTrophies + trophies, 0, trophiesCount);
+            character.ArenaTrophies = Math.Clamp(character.ArenaTrophies + trophies, 0, maxTrophies);
             await dbContext.SaveChangesAsync();
         }
 
@@ -884,14 +883,14 @@ namespace Common.Services
         public string[] GetRarities(string minRarity, string maxRarity)
         {
             var new_rarities = new List<EnumCharacterType>(Enum.GetValues(typeof(EnumCharacterType)).Cast<EnumCharacterType>());
-            if (minRarity != null && Enum.TryParse(minRarity, out EnumCharacterType rarity1))
+            if (minRarity != null && Enum.TryParse(minRarity, out EnumCharacterType minRarityValue))
             {
-                new_rarities = new_rarities.Where(x => x >= rarity1).ToList();
+                new_rarities = new_rarities.Where(x => x >= minRarityValue).ToList();
             }
 
-            if (maxRarity != null && Enum.TryParse(maxRarity, out EnumCharacterType rarity2))
+            if (maxRarity != null && Enum.TryParse(maxRarity, out EnumCharacterType maxRarityValue))
             {
-                new_rarities = new_rarities.Where(x => x <= rarity2).ToList();
+                new_rarities = new_rarities.Where(x => x <= maxRarityValue).ToList();
             }
 
             return new_rarities.Select(x => x.ToString()).ToArray();

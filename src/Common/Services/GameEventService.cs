@@ -157,9 +157,7 @@ namespace Common.Services
         public async Task<EventCalendar?> GetArena(string eventID)
         {
             var events = await gameDataService.GetEvents();
-            var eventData = events.FirstOrDefault(x => x.EventID == eventID && x.EventType == "ArenaRoyale" && x.IsEnabled);
-
-            return eventData;
+            return events.FirstOrDefault(x => x.EventID == eventID && x.EventType == "ArenaRoyale" && x.IsEnabled);
         }
 
         #endregion
@@ -237,7 +235,7 @@ namespace Common.Services
             }
 
             var userBp = await GetUserBattlePass(accountId, battlePassEvent.EventID);
-            if (userBp == null || !userBp.IsPremiumPass(2))
+            if (userBp == null || !userBp.IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_2))
             {
                 return 1;
             }
@@ -599,12 +597,12 @@ namespace Common.Services
             accData.LastPremiumBattlePassId = eventData.EventID;
             if (args.BuyType == 1)
             {
-                battlePass.SetPremium(1);
+                battlePass.SetPremium(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_1);
             }
             else if (args.BuyType == 2)
             {
-                battlePass.SetPremium(1);
-                battlePass.SetPremium(2);
+                battlePass.SetPremium(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_1);
+                battlePass.SetPremium(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_2);
             }
 
             await dbContext.SaveChangesAsync();
@@ -672,11 +670,11 @@ namespace Common.Services
             accData.LastPremiumBattlePassId = eventData.EventID;
             if (args.PassType== "Paid")
             {
-                battlePass.SetPremium(4);
+                battlePass.SetPremium(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_V2_1);
             }
             else if (args.PassType == "Premium")
             {
-                battlePass.SetPremium(8);
+                battlePass.SetPremium(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_V2_2);
             }
 
             await dbContext.SaveChangesAsync();
@@ -715,8 +713,8 @@ namespace Common.Services
                 };
             }
 
-            var user = new AccountTransactionParams(battlePass.EventId);
-            var store = new StoreServiceDto(accountId, null, "Convert BattlePass token reward", EnumTransactionType.BurnBattlePassToken, EnumPlatform.All, user, false);
+            var transactionParams = new AccountTransactionParams(battlePass.EventId);
+            var store = new StoreServiceDto(accountId, null, "Convert BattlePass token reward", EnumTransactionType.BurnBattlePassToken, EnumPlatform.All, transactionParams, false);
             store.ToBurn.Items.Add(new GameItemsDto()
             {
                 amount = item.Data.Quantity,
@@ -1277,8 +1275,8 @@ namespace Common.Services
 
         public async Task AddDailyLogin(string accountId)
         {
-            var users = await GetActualDailyLogins(accountId);
-            if (users == null)
+            var dailyLogins = await GetActualDailyLogins(accountId);
+            if (dailyLogins == null)
             {
                 return;
             }
@@ -1286,7 +1284,7 @@ namespace Common.Services
             var hasChange = false;
             var serverTime = DateTime.UtcNow;
 
-            users.ForEach(x =>
+            dailyLogins.ForEach(x =>
             {
                 if (x.LastLoginDate.Date < serverTime.Date)
                 {

@@ -925,13 +925,13 @@ namespace Common.Services
                     return false;
                 }
 
-                var room = activeRoomTickets.First();
-                if (room.PlayerMatchesPlayed >= tutorialBotMatchesCount)
+                var ticket = activeRoomTickets.First();
+                if (ticket.PlayerMatchesPlayed >= tutorialBotMatchesCount)
                 {
                     return false;
                 }
 
-                _logger.LogInformation($"[IsPracticeMatchLobby] Room has practice match lobby\nRoom - {room.Session.SessionName} TutorialBotMatchesCount - {tutorialBotMatchesCount} {LogTicketInfo(room)}");
+                _logger.LogInformation($"[IsPracticeMatchLobby] Room has practice match lobby\nRoom - {ticket.Session.SessionName} TutorialBotMatchesCount - {tutorialBotMatchesCount} {LogTicketInfo(ticket)}");
                 return true;
             }
             catch (Exception e)
@@ -1055,24 +1055,24 @@ namespace Common.Services
         {
             try
             {
-                var minPower = int.MinValue;
-                var maxPower = int.MaxValue;
+                var minSegment = int.MinValue;
+                var maxSegment = int.MaxValue;
                 if (value > 0)
                 {
                     var minSegments = segments.Where(x => x <= value).ToList();
                     if (minSegments.Count > 0)
                     {
-                        minPower = minSegments.Max();
+                        minSegment = minSegments.Max();
                     }
 
                     var maxSegments = segments.Where(x => x > value).ToList();
                     if (maxSegments.Count > 0)
                     {
-                        maxPower = maxSegments.Min();
+                        maxSegment = maxSegments.Min();
                     }
                 }
 
-                return new(minPower, maxPower);
+                return new(minSegment, maxSegment);
             }
             catch (Exception e)
             {

@@ -166,13 +166,13 @@ namespace Common.Services
                         var missionData = missionDatas.FirstOrDefault(x => x.MissionID == characterMasteryData.MissionID);
                         if (missionScore.MissionType == missionData.MissionTypeID && missionParameters.IsGood(missionData))
                         {
-                            CharacterMasteryMission? score = await GetOrCreateCharacterMasteryMission(accountId, characterId, characterMasteryData.MissionID);
+                            CharacterMasteryMission? masteryMission = await GetOrCreateCharacterMasteryMission(accountId, characterId, characterMasteryData.MissionID);
                             // CalculateScore combines the stored score with the new one; how they
                             // combine depends on the mission data.
-                            score.Score = missionData.CalculateScore(score.Score, missionScore.Score);
-                            score.ChangedUTC = DateTime.UtcNow;
+                            masteryMission.Score = missionData.CalculateScore(masteryMission.Score, missionScore.Score);
+                            masteryMission.ChangedUTC = DateTime.UtcNow;
 
-                            ret.Add(score.CreateCloudData());
+                            ret.Add(masteryMission.CreateCloudData());
                         }
                     }
                 }

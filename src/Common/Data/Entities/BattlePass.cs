@@ -66,7 +66,7 @@ namespace Common.Data.Entities
 
         public bool IsPremiumPassOld()
         {
-            return IsPremiumPass(1) || IsPremiumPass(2);
+            return IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_1) || IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_2);
         }
 
         /// <summary>
@@ -74,8 +74,8 @@ namespace Common.Data.Entities
         /// </summary>
         public bool HasOneOfThePremiumPass()
         {
-            return IsPremiumPass(1) || IsPremiumPass(2) || IsPremiumPass(4)
-                || IsPremiumPass(8);
+            return IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_1) || IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_2) || IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_V2_1)
+                || IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_V2_2);
         }
 
         /// <summary>
@@ -121,9 +121,9 @@ namespace Common.Data.Entities
         {
             if (passType == "Free")
                 return true;
-            if (passType == "Paid" && IsPremiumPass(4))
+            if (passType == "Paid" && IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_V2_1))
                 return true;
-            if (passType == "Premium" && IsPremiumPass(8))
+            if (passType == "Premium" && IsPremiumPass(EconomyConstants.BATTLEPASS_PREMIUM_FLAG_V2_2))
                 return true;
             return false;
         }

@@ -90,10 +90,10 @@ namespace Common.Services.Reports.Basics
                         .ServiceProvider
                         .GetRequiredService<GameContextReadOnly>();
 
-                    var yesterday = DateTime.UtcNow;
+                    var now = DateTime.UtcNow;
                     // The report always covers the previous UTC calendar day; at 01:01 that day is
                     // fully closed.
-                    var date = DateOnly.FromDateTime(yesterday.AddDays(-1));
+                    var date = DateOnly.FromDateTime(now.AddDays(-1));
 
                     Logger.LogInformation($"[CreateReport] [{date}] started");
 
@@ -122,7 +122,7 @@ namespace Common.Services.Reports.Basics
                         .Where(x =>
                             x.UtcCreated >= dateFrom &&
                             x.UtcCreated <= dateTo &&
-                            (int)x.Status == 3 &&
+                            x.Status == EnumTransactionStatus.Success &&
                             availableTxTypes.Contains(x.Type))
                         .Select(x => new TransactionInfoDto(
                             x.Type,

@@ -114,7 +114,7 @@ public class Web3ActivityReportService
         List<Web3ActivityReportServiceDto> data = new List<Web3ActivityReportServiceDto>();
         foreach (var row in values)
         {
-            Web3ActivityReportServiceDto c = new Web3ActivityReportServiceDto()
+            Web3ActivityReportServiceDto report = new Web3ActivityReportServiceDto()
             {
                 Date = DateOnly.Parse(row[0].ToString()),
                 NewWeb3Accs = AnalyticsReportsServiceGoogleSheetHelper.GetIntFromSpreadSheet(row, 1),
@@ -135,7 +135,7 @@ public class Web3ActivityReportService
                 CrownsSpent = AnalyticsReportsServiceGoogleSheetHelper.GetDecimalFromSpreadSheet(row, 16),
                 FiatSpent = AnalyticsReportsServiceGoogleSheetHelper.GetDecimalFromSpreadSheet(row, 17),
             };
-            data.Add(c);
+            data.Add(report);
         }
 
         return data;
@@ -167,8 +167,8 @@ public class Web3ActivityReportService
             var minDate = date.ToDateTime(TimeOnly.MinValue, DateTimeKind.Utc);
             var maxDate = date.ToDateTime(TimeOnly.MaxValue, DateTimeKind.Utc);
 
-            Web3ActivityReportServiceDto r = new Web3ActivityReportServiceDto();
-            r.Date = date;
+            Web3ActivityReportServiceDto report = new Web3ActivityReportServiceDto();
+            report.Date = date;
 
             using var scope = ScopeFactory.CreateAsyncScope();
             var contextReadonly = scope.ServiceProvider.GetRequiredService<GameContextReadOnly>();
@@ -189,10 +189,10 @@ public class Web3ActivityReportService
             // Narrows today's home-screen accounts to those with at least one arena battle on any
             // date, deduplicated.
             playAccounts = await contextReadonly.ArenaBattles.Include(x => x.Arena).Where(x => playAccounts.Contains(x.Arena.AccountId)).Select(x => x.Arena.AccountId).Distinct().ToListAsync();
-            var playedWallets = await verkoClient.GeAllWallets(playAccounts);
+            var playersWithWallet = await verkoClient.GeAllWallets(playAccounts);
             // Accounts left after removing those returned for wallets; these form the Web2.5 daily
             // count.
-            var notPlayedWallets = playAccounts.Except(playedWallets);
+            var playersWithoutWallet = playAccounts.Except(playersWithWallet);
 
             var arenaBattlesToday = await contextReadonly.ArenaBattles
                 .Join(
@@ -210,32 +210,32 @@ public class Web3ActivityReportService
                 })
                 .ToListAsync(cancellationToken);
 
-            r.NewWeb3Accs = linkedWalletsOnToday.Count;
-            r.NewWeb2_5Accs = registeredOnToday.Count();
-            r.Web2_5DAU = notPlayedWallets.Count();
-            r.Web3DAU = playedWallets.Count;
-            r.PlayersInArena = arenaBattlesToday.Count;
-            r.PlayersInArenaRewarded = arenaBattlesToday.Count(x => x.HasRewarded);
+            report.NewWeb3Accs = linkedWalletsOnToday.Count;
+            report.NewWeb2_5Accs = registeredOnToday.Count();
+            report.Web2_5DAU = playersWithoutWallet.Count();
+            report.Web3DAU = playersWithWallet.Count;
+            report.PlayersInArena = arenaBattlesToday.Count;
+            report.PlayersInArenaRewarded = arenaBattlesToday.Count(x => x.HasRewarded);
             // Guards the average against dividing by zero on a day with no arena battles; both
             // values then stay at their defaults. Example: 3 players with 2, 5 and 5 battles give
             // 12 sessions and an average of 4.
             if (arenaBattlesToday.Count > 0)
             {
-                r.ArenaSessions = arenaBattlesToday.Sum(x => x.Count);
-                r.AvgPlayerArenaSessions = ((decimal)r.ArenaSessions) / arenaBattlesToday.Count;
+                report.ArenaSessions = arenaBattlesToday.Sum(x => x.Count);
+                report.AvgPlayerArenaSessions = ((decimal)report.ArenaSessions) / arenaBattlesToday.Count;
             }
 
             var lendingStats = await verkoClient.GetLendingStats(minDate, maxDate);
 
-            r.DirectLends = lendingStats.Data.direct_lendings_created;
+            report.DirectLends = lendingStats.Data.direct_lendings_created;
             // Lending transactions are the sum of every counted lending event of the day, not only
             // creations.
-            r.DirectLendTrans = lendingStats.Data.direct_lendings_created + 
+            report.DirectLendTrans = lendingStats.Data.direct_lendings_created + 
                                 lendingStats.Data.direct_lendings_unlisted +
                                 lendingStats.Data.direct_lendings_withdrawn;
-            r.PublicBorrows = lendingStats.Data.public_borrow_started_count;
-            r.PublicLends = lendingStats.Data.public_lendings_created;
-            r.PublicLendTrans = lendingStats.Data.public_borrow_started_count +
+            report.PublicBorrows = lendingStats.Data.public_borrow_started_count;
+            report.PublicLends = lendingStats.Data.public_lendings_created;
+            report.PublicLendTrans = lendingStats.Data.public_borrow_started_count +
                                 lendingStats.Data.public_borrow_ended_count +
                                 lendingStats.Data.public_lendings_created +
                                 lendingStats.Data.public_lendings_withdrawn;
@@ -243,15 +243,15 @@ public class Web3ActivityReportService
             // A snapshot of lendings currently in a lent state, not limited to this date; a day
             // backfilled later gets the count at the time it runs. Type 1 is counted here as
             // direct and type 0 as public.
-            r.DirectTotalLends = await contextReadonly.CharacterLending
+            report.DirectTotalLends = await contextReadonly.CharacterLending
                 .Where(x => WelsaLor.Services.CharacterService.lendedStates.Contains((EnumLendingOfferState)x.State) && x.Type == 1)
                 .CountAsync();
 
-            r.PublicTotalLends = await contextReadonly.CharacterLending
+            report.PublicTotalLends = await contextReadonly.CharacterLending
                 .Where(x => WelsaLor.Services.CharacterService.lendedStates.Contains((EnumLendingOfferState)x.State) && x.Type == 0)
                 .CountAsync();
                 
-            r.CrownsSpent = await contextReadonly.PlayerPurchases.Where(x => x.Date == date && 
+            report.CrownsSpent = await contextReadonly.PlayerPurchases.Where(x => x.Date == date && 
                     x.Item == "Crown" &&
                     x.OperationType == EnumOperationType.ItemPayment)
                 .SumAsync(x => x.PurchasesAmount);
@@ -275,10 +275,10 @@ public class Web3ActivityReportService
                 
             // Converts each currency total by dividing by its rate. Example: 50 in a currency with
             // rate 0.5 adds 100.
-            r.FiatSpent = iapAmounts.Join(currencyRates, x => x.Key, x => x.Currency, (x, y) => x.Value / y.Rate)
+            report.FiatSpent = iapAmounts.Join(currencyRates, x => x.Key, x => x.Currency, (x, y) => x.Value / y.Rate)
                 .Sum();
                 
-            return r;
+            return report;
 
         }
         catch (Exception e)
@@ -334,13 +334,13 @@ public class Web3ActivityReportService
             {
                 Logger.LogInformation($"[CreateReport] [{date}] Report will be downloaded");
 
-                var parsedList = await CreateReportByDate(date, cancellationToken);
+                var dayReport = await CreateReportByDate(date, cancellationToken);
 
                 // A day whose computation failed is left out, so it stays missing and is retried
                 // on the next run.
-                if (parsedList != null)
+                if (dayReport != null)
                 {
-                    spreadsheetCheckList.Add(parsedList);
+                    spreadsheetCheckList.Add(dayReport);
                 }
             }
 
