@@ -280,9 +280,7 @@ public class AnalyticsReportsServiceGoogleSheetHelper
         credentials.private_key = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(credentials.private_key));
         var jsonCredentials = JsonConvert.SerializeObject(credentials);
         
-        GoogleCredential credential = GoogleCredential.FromJson(jsonCredentials)
+        return GoogleCredential.FromJson(jsonCredentials)
             .CreateScoped(Scopes);
-
-        return credential;
     }
 }

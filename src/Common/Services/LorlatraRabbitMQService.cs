@@ -25,7 +25,7 @@ namespace Common.Services
             /// public properties of the runtime object, including whichever dynamicData shape it
             /// carries.
             /// </summary>
-            public IQueueNftMessage data { get; set; } // Now, this can be either QueueNftMessage or QueueWeaponNftMessage
+            public IQueueNftMessage data { get; set; } // Either QueueNftMessage or QueueWeaponNftMessage
             public string id { get; set; }
         }
 

@@ -44,9 +44,9 @@ namespace Common.Data.Entities
         /// </summary>
         public void SetPremium(int flag)
         {
-            if (flag == 1)
+            if (flag == EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_1)
                 IsPremium = true;
-            if (flag == 2)
+            if (flag == EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_2)
                 this.IsPremium2 = true;
             this.PremiumFlag |= flag;
         }
@@ -57,9 +57,9 @@ namespace Common.Data.Entities
         /// </summary>
         public bool IsPremiumPass(int flag)
         {
-            if (flag == 1 && IsPremium)
+            if (flag == EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_1 && IsPremium)
                 return true;
-            if (flag == 2 && IsPremium2)
+            if (flag == EconomyConstants.BATTLEPASS_PREMIUM_FLAG_OLD_2 && IsPremium2)
                 return true;
             return (this.PremiumFlag & flag) == flag; 
         }

@@ -334,8 +334,8 @@ public class CommonReportService
             var gameContext = scope.ServiceProvider.GetRequiredService<GameContextReadOnly>();
 
             var accountIds = accounts.Select(x => x.AccountId).ToList();
-            // Only IAP rows with status 0 are reported, and 0 is the successful receipt status.
-            int successfulReceiptStatusInt = 0;
+            // Only IAP rows with the successful receipt status are reported.
+            int successfulReceiptStatusInt = (int)EnumReceiptValidationStatus.Successful;
 
             var iapTransactions = await gameContext.IAPTransactions
                 .AsNoTracking()

@@ -322,10 +322,10 @@ private async Task<List<PlayCountByUserAgeReport>?> CreateReportByDate(
 
                     // Detects the practice match from the sessions already filtered above. One
                     // such session is enough to mark the account.
-                    var previewGameSessionsForAccount = accountSessions
+                    var practiceMatchSession = accountSessions
                         .FirstOrDefault(x => x.EventSetupId == practiceMatchEventSetupId);
 
-                    item.PracticeMatch = previewGameSessionsForAccount != null;
+                    item.PracticeMatch = practiceMatchSession != null;
                     
                     // Any event id containing "tutorial" is left out, so the practice match never
                     // counts as a played match.
@@ -356,7 +356,7 @@ private async Task<List<PlayCountByUserAgeReport>?> CreateReportByDate(
 
                 // MatchCount values are the total matches for the source on each day. PlayCount
                 // values are the number of accounts with at least one match that day.
-                var result = model
+                return model
                     .GroupBy(x => x.Source).ToDictionary(x => x.Key, y => y.ToList())
                     .Select(x => new PlayCountByUserAgeReport()
                     {
@@ -365,28 +365,26 @@ private async Task<List<PlayCountByUserAgeReport>?> CreateReportByDate(
                         PracticeMatchCount = x.Value.Where(a => a.PracticeMatch).Count(),
                         NewAccountsCount = x.Value.Count,
                     
-                        MatchCountD0 = x.Value.Select(b => b.MatchCountD0).Sum(),
-                        MatchCountD1 = x.Value.Select(c => c.MatchCountD1).Sum(),
-                        MatchCountD2 = x.Value.Select(d => d.MatchCountD2).Sum(),
-                        MatchCountD3 = x.Value.Select(e => e.MatchCountD3).Sum(),
+                        MatchCountD0 = x.Value.Select(a => a.MatchCountD0).Sum(),
+                        MatchCountD1 = x.Value.Select(a => a.MatchCountD1).Sum(),
+                        MatchCountD2 = x.Value.Select(a => a.MatchCountD2).Sum(),
+                        MatchCountD3 = x.Value.Select(a => a.MatchCountD3).Sum(),
                     
-                        MatchCountD4 = x.Value.Select(i => i.MatchCountD4).Sum(),
-                        MatchCountD5 = x.Value.Select(n => n.MatchCountD5).Sum(),
-                        MatchCountD6 = x.Value.Select(p => p.MatchCountD6).Sum(),
-                        MatchCountD7 = x.Value.Select(r => r.MatchCountD7).Sum(),
+                        MatchCountD4 = x.Value.Select(a => a.MatchCountD4).Sum(),
+                        MatchCountD5 = x.Value.Select(a => a.MatchCountD5).Sum(),
+                        MatchCountD6 = x.Value.Select(a => a.MatchCountD6).Sum(),
+                        MatchCountD7 = x.Value.Select(a => a.MatchCountD7).Sum(),
                         
-                        PlayCountD0 = x.Value.Where(t => t.MatchCountD0 > 0).Count(),
-                        PlayCountD1 = x.Value.Where(y => y.MatchCountD1 > 0).Count(),
-                        PlayCountD2 = x.Value.Where(aa => aa.MatchCountD2 > 0).Count(),
-                        PlayCountD3 = x.Value.Where(ab => ab.MatchCountD3 > 0).Count(),
-                        PlayCountD4 = x.Value.Where(ac => ac.MatchCountD4 > 0).Count(),
-                        PlayCountD5 = x.Value.Where(ai => ai.MatchCountD5 > 0).Count(),
-                        PlayCountD6 = x.Value.Where(aj => aj.MatchCountD6 > 0).Count(),
-                        PlayCountD7 = x.Value.Where(ak => ak.MatchCountD7 > 0).Count(),
+                        PlayCountD0 = x.Value.Where(a => a.MatchCountD0 > 0).Count(),
+                        PlayCountD1 = x.Value.Where(a => a.MatchCountD1 > 0).Count(),
+                        PlayCountD2 = x.Value.Where(a => a.MatchCountD2 > 0).Count(),
+                        PlayCountD3 = x.Value.Where(a => a.MatchCountD3 > 0).Count(),
+                        PlayCountD4 = x.Value.Where(a => a.MatchCountD4 > 0).Count(),
+                        PlayCountD5 = x.Value.Where(a => a.MatchCountD5 > 0).Count(),
+                        PlayCountD6 = x.Value.Where(a => a.MatchCountD6 > 0).Count(),
+                        PlayCountD7 = x.Value.Where(a => a.MatchCountD7 > 0).Count(),
                         
                     }).ToList();
-
-                return result;
             }
         }
         catch (Exception e)

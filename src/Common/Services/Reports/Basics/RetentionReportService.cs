@@ -110,10 +110,8 @@ namespace Common.Services.Reports.Basics
                         { "P", reportRows[i].D30PaidRetention == 0 ? "" : reportRows[i].D30PaidRetention},
                     };
 
-                    var rdRetentionSheet = ReportServiceGoogleSheetHelper.ReportMapToRangeData(reportRetentionSheet, retentionSheetValues, rowId);
-                    var rdAccountsSheet = ReportServiceGoogleSheetHelper.ReportMapToRangeData(reportAccountsSheet, accountsSheetValues, rowId);
-                    data.AddRange(rdRetentionSheet);
-                    data.AddRange(rdAccountsSheet);
+                    data.AddRange(ReportServiceGoogleSheetHelper.ReportMapToRangeData(reportRetentionSheet, retentionSheetValues, rowId));
+                    data.AddRange(ReportServiceGoogleSheetHelper.ReportMapToRangeData(reportAccountsSheet, accountsSheetValues, rowId));
                 }
 
                 // All rows for both sheets go out in a single batch update. A failure is logged
@@ -220,8 +218,7 @@ namespace Common.Services.Reports.Basics
             }
 
             ulong firstQuestFlag = 1; 
-            var hasFirstQuest = (completedTutorials & firstQuestFlag) == firstQuestFlag;
-            return hasFirstQuest == true;
+            return (completedTutorials & firstQuestFlag) == firstQuestFlag;
         }
 
         private async Task<RetentionReport?> CreateReportByDate(DateOnly date, decimal tutorialBotMatchesCount, CancellationToken cancellationToken = default)

@@ -257,11 +257,11 @@ public class Web3ActivityReportService
                 .SumAsync(x => x.PurchasesAmount);
                 
                 
-            // Status 0 transactions whose operation was created within the day, summed per
+            // Successful transactions whose operation was created within the day, summed per
             // currency.
             var iapAmounts = await contextReadonly.IAPTransactions
                 .Include(x => x.Operation)
-                .Where(x => x.Operation.UtcCreated > minDate && x.Operation.UtcCreated < maxDate && x.Status == 0)
+                .Where(x => x.Operation.UtcCreated > minDate && x.Operation.UtcCreated < maxDate && x.Status == (int)EnumReceiptValidationStatus.Successful)
                 .GroupBy(x => x.Currency)
                 .Select(x => new { x.Key, Amount = x.Sum(y => y.CurrencyAmount) })
                 .ToDictionaryAsync(x => x.Key, x => x.Amount);

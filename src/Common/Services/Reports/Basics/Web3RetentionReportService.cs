@@ -164,11 +164,11 @@ public class Web3RetentionReportService
             // This loads every home-screen impression these accounts ever had, with no date bound.
             // The retention helper is left to pick the day that matters relative to each creation
             // time.
-            var web3accsDicimpr = await context.HomeScreenImpressions.AsNoTracking().Where(x => web3accsDic.Keys.Contains(x.AccountId)).Select(x => new { x.UtcDate, x.AccountId }).ToListAsync(cancellationToken);
-            var currnentWeb3Dic = web3accsDicimpr.GroupBy(x => x.AccountId).ToDictionary(x => x.Key, y => y.Select(x => x.UtcDate));
+            var web3Impressions = await context.HomeScreenImpressions.AsNoTracking().Where(x => web3accsDic.Keys.Contains(x.AccountId)).Select(x => new { x.UtcDate, x.AccountId }).ToListAsync(cancellationToken);
+            var currnentWeb3Dic = web3Impressions.GroupBy(x => x.AccountId).ToDictionary(x => x.Key, y => y.Select(x => x.UtcDate));
 
-            var web2accsDicimpr = await context.HomeScreenImpressions.AsNoTracking().Where(x => web2accsDic.Keys.Contains(x.AccountId)).Select(x => new { x.UtcDate, x.AccountId }).ToListAsync(cancellationToken);
-            var currnentWeb2Dic = web2accsDicimpr.GroupBy(x => x.AccountId).ToDictionary(x => x.Key, y => y.Select(x => x.UtcDate));
+            var web2Impressions = await context.HomeScreenImpressions.AsNoTracking().Where(x => web2accsDic.Keys.Contains(x.AccountId)).Select(x => new { x.UtcDate, x.AccountId }).ToListAsync(cancellationToken);
+            var currnentWeb2Dic = web2Impressions.GroupBy(x => x.AccountId).ToDictionary(x => x.Key, y => y.Select(x => x.UtcDate));
 
             // Each retention figure is computed from the same impression and creation-time maps,
             // only the day offset changes. D30 for recent dates depends on how the helper treats

@@ -378,14 +378,14 @@ public class MonetizationCampaignReportService
             // transactions. A campaign seen only in IAP data gets no row. Keys with an empty
             // source or campaign, or a non-paid source, are dropped. Distinct works because
             // anonymous types compare by value.
-            var ids = newAccountsKeys.Concat(reportKeys).Concat(adRevenueKeys)
+            var campaignKeys = newAccountsKeys.Concat(reportKeys).Concat(adRevenueKeys)
                 .Where(x => !string.IsNullOrEmpty(x.Campaign) && !string.IsNullOrEmpty(x.Source))
                 .Where(x => CommonReportWorkersService.IsPaidSource(x.Source))
                 .Distinct().ToList();
 
             var report = new List<UaMonetizationCampaignReport>();
 
-            foreach (var keyToReport in ids)
+            foreach (var keyToReport in campaignKeys)
             {
                 Logger.LogInformation($"[CreateReport] [{date}] [{keyToReport.Campaign}] [{keyToReport.Source}] Report will be updated");
 

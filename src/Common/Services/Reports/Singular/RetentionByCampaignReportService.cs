@@ -165,8 +165,8 @@ namespace Common.Services.Reports.Singular
                 using AsyncServiceScope serviceScope = ScopeFactory.CreateAsyncScope();
                 AnalyticsNotNullContext dbAnalytics = serviceScope.ServiceProvider.GetRequiredService<AnalyticsNotNullContext>();
                 GameContextReadOnly dbGame = serviceScope.ServiceProvider.GetRequiredService<GameContextReadOnly>();
-                var ds = serviceScope.ServiceProvider.GetRequiredService<GameDataService>();
-                var constants = await ds.GetConstants();
+                var gameDataService = serviceScope.ServiceProvider.GetRequiredService<GameDataService>();
+                var constants = await gameDataService.GetConstants();
                 // The constant is kept as decimal so the int completion sum can be compared with
                 // it directly.
                 decimal tutorialBotMatchesCount = constants["tutorial_bot_matches"];
