@@ -52,9 +52,9 @@ public class RegionPingComparer(RoomSelectionPolicy policy, int regPingCompTresh
        
         var xOrd = policy.GetPreferredProviderOrd(x.BeaconSession.HostingProvider);
         var yOrd = policy.GetPreferredProviderOrd(y.BeaconSession.HostingProvider);
-        var ppr = xOrd.CompareTo(yOrd);
-        if (ppr != 0)
-            return ppr;
+        var providerOrder = xOrd.CompareTo(yOrd);
+        if (providerOrder != 0)
+            return providerOrder;
         
         // Last tie-breaker uses exact ping, so near-equal pings within the threshold still order
         // by speed.

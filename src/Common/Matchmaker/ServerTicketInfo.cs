@@ -64,71 +64,71 @@ namespace Common.Matchmaker
             // go straight to provider ordering.
             if (regionPingMap?.Count > 0 && x.HostRegion != y.HostRegion)
             {
-                var xp = regionPingMap.Where(xx => xx.Succeeded && x.PhotonRegion == xx.BeaconSession.PhotonRegion && x.HostRegion == xx.BeaconSession.HostingRegion);
-                var yp = regionPingMap.Where(yy => yy.Succeeded && y.PhotonRegion == yy.BeaconSession.PhotonRegion && y.HostRegion == yy.BeaconSession.HostingRegion);
+                var xRegionPings = regionPingMap.Where(ping => ping.Succeeded && x.PhotonRegion == ping.BeaconSession.PhotonRegion && x.HostRegion == ping.BeaconSession.HostingRegion);
+                var yRegionPings = regionPingMap.Where(ping => ping.Succeeded && y.PhotonRegion == ping.BeaconSession.PhotonRegion && y.HostRegion == ping.BeaconSession.HostingRegion);
                 // Only succeeded pings for the same Photon region and hosting region count; with
                 // none, the room has no ping value.
-                var xl = xp.Count() > 0 ? xp.Average(a => a.Ping90Ms) : (double?)null;
-                var yl = yp.Count() > 0 ? yp.Average(cl => cl.Ping90Ms) : (double?)null;
+                var xAveragePing = xRegionPings.Count() > 0 ? xRegionPings.Average(ping => ping.Ping90Ms) : (double?)null;
+                var yAveragePing = yRegionPings.Count() > 0 ? yRegionPings.Average(ping => ping.Ping90Ms) : (double?)null;
 
                 // Differences within the threshold count as a tie: with a threshold of 20,
                 // averages of 80 ms and 95 ms fall through to the provider check, while 80 and 110
                 // order by ping.
-                if (xl.HasValue && yl.HasValue && Math.Abs(xl.Value - yl.Value) > regAveragePingCompTreshold)
-                    return xl.Value.CompareTo(yl.Value);
+                if (xAveragePing.HasValue && yAveragePing.HasValue && Math.Abs(xAveragePing.Value - yAveragePing.Value) > regAveragePingCompTreshold)
+                    return xAveragePing.Value.CompareTo(yAveragePing.Value);
 
                 // A room with a measured ping beats one the player could not reach or did not
                 // probe.
-                if (xl.HasValue && !yl.HasValue)
+                if (xAveragePing.HasValue && !yAveragePing.HasValue)
                     return -1;
-                if (!xl.HasValue && yl.HasValue)
+                if (!xAveragePing.HasValue && yAveragePing.HasValue)
                     return 1;
             }
 
             // Lower ordinal means more preferred, so a smaller value sorts earlier.
-            var xprpr = policy.GetPreferredProviderOrd(x.HostingProvider);
-            var yppr = policy.GetPreferredProviderOrd(y.HostingProvider);
-            var ppr = xprpr.CompareTo(yppr);
-            if (ppr != 0)
-                return ppr;
+            var xProviderOrd = policy.GetPreferredProviderOrd(x.HostingProvider);
+            var yProviderOrd = policy.GetPreferredProviderOrd(y.HostingProvider);
+            var providerOrder = xProviderOrd.CompareTo(yProviderOrd);
+            if (providerOrder != 0)
+                return providerOrder;
 
-            int _xa = MatchmakingUtilService.GetRoomActiveTickets(x, tickets).Count;
-            int _ya = MatchmakingUtilService.GetRoomActiveTickets(y, tickets).Count;
+            int xActiveTickets = MatchmakingUtilService.GetRoomActiveTickets(x, tickets).Count;
+            int yActiveTickets = MatchmakingUtilService.GetRoomActiveTickets(y, tickets).Count;
             
             // Rooms without active tickets sort last; when both have none, they are treated as
             // equal.
-            if (_xa == 0)
-                return _ya == 0 ? 0 : 1;
-            if (_ya == 0)
+            if (xActiveTickets == 0)
+                return yActiveTickets == 0 ? 0 : 1;
+            if (yActiveTickets == 0)
                 return -1;
             
             switch (orderingType)
             {
                 case MatchmakingTicketOrderingTypeEnum.MMR:
                 {
-                    var xr = MatchmakingUtilService.GetRoomRating(x, tickets);
-                    var yr = MatchmakingUtilService.GetRoomRating(y, tickets);
+                    var xRating = MatchmakingUtilService.GetRoomRating(x, tickets);
+                    var yRating = MatchmakingUtilService.GetRoomRating(y, tickets);
                     // The room whose rating is closer to the player's MMR comes first; for a
                     // player at 1500, room ratings 1480 and 1550 give distances 20 and 50.
-                    var rd = Math.Abs(xr - playerMmr).CompareTo(Math.Abs(yr - playerMmr));
-                    if (rd != 0)
-                        return rd;
+                    var ratingOrder = Math.Abs(xRating - playerMmr).CompareTo(Math.Abs(yRating - playerMmr));
+                    if (ratingOrder != 0)
+                        return ratingOrder;
                     break;
                 }
                 case MatchmakingTicketOrderingTypeEnum.POWER:
                 {
-                    var p = MatchmakingUtilService.GetRoomAveragePower(x, tickets);
-                    var pc = MatchmakingUtilService.GetRoomAveragePower(y, tickets);
-                    var pd = Math.Abs(p - playerPower).CompareTo(Math.Abs(pc - playerPower));
-                    if (pd != 0)
-                        return pd;
+                    var xPower = MatchmakingUtilService.GetRoomAveragePower(x, tickets);
+                    var yPower = MatchmakingUtilService.GetRoomAveragePower(y, tickets);
+                    var powerOrder = Math.Abs(xPower - playerPower).CompareTo(Math.Abs(yPower - playerPower));
+                    if (powerOrder != 0)
+                        return powerOrder;
                     break;
                 }
             }
             
             // On a full tie the busier room wins, since the arguments are swapped to sort
             // descending.
-            return _ya.CompareTo(_xa);
+            return yActiveTickets.CompareTo(xActiveTickets);
         }
     }
 }

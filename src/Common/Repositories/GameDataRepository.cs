@@ -98,7 +98,7 @@ namespace Common.Repositories
                         logger.LogWarning($"OnRedisUpdateVersion {key.Key}");
                     }
                 }
-                // #SR2-673 removes only that key from cache - says if version is enabled or disabled
+                // Removes only that key from the cache: it says whether the version is enabled or disabled.
                 else if (message.ToString().StartsWith(ISENABLED_CACHE_KEY_PREFIX))
                 {
                     cache.Remove(message.ToString());

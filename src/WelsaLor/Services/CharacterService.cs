@@ -121,8 +121,7 @@ public class CharacterService : ICharacterService {
             // An NFT the player holds but that has no local row is stored first, so it gets a
             // Character row and an AccountCharacter link before its props are merged.
             if (character == null) {
-                var addCharResult = await CreateFromNft(playerNftChar, accountId);
-                character = addCharResult;
+                character = await CreateFromNft(playerNftChar, accountId);
             }
 
             // This updates the tracked Character entity and also writes database values back onto
@@ -266,8 +265,8 @@ public class CharacterService : ICharacterService {
 
         // Stored NFT characters are rebuilt from the database and the lending tables, then go
         // through the same ownership validation as newly fetched ones.
-        var nftData2 = await CharacterToNFTCharacterData(character, accountId);
-        return await NftDataValidityCheck(accountId, characterId, nftData2, userNftAllowedStatuses);
+        var storedNftData = await CharacterToNFTCharacterData(character, accountId);
+        return await NftDataValidityCheck(accountId, characterId, storedNftData, userNftAllowedStatuses);
     }
 
     public async Task<Dictionary<string, VerkoSdk.VerkoClient.NFTCharacterData?>> GetCharacters(

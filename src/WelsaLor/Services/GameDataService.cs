@@ -237,7 +237,7 @@ public abstract class GameDataService : IGameDataService
 
     public async Task CreateWorkersIfNotExists(string apiVersion, string gameDataVersion, string localizationVersion)
     {
-        var apiVersionExists =
+        var existingWorkers =
             await gameContext.WorkerStates.Where(x =>
                     EconomyConstants.PROJECTS_WORKER_NAMES.Contains(x.WorkerName) &&
                     x.ApiVersion == apiVersion)
@@ -246,13 +246,13 @@ public abstract class GameDataService : IGameDataService
         // Workers are added only when fewer than all project worker names exist for this API
         // version and both the game data version and the localization version already have rows;
         // if either version is missing, nothing is added and no error is raised.
-        if (EconomyConstants.PROJECTS_WORKER_NAMES.Count != apiVersionExists.Count &&
+        if (EconomyConstants.PROJECTS_WORKER_NAMES.Count != existingWorkers.Count &&
             ( await GameDataExists(gameDataVersion) && await LocalizationExists(localizationVersion) ))
         {
             // Adds only the names that have no row yet, so calling this again for the same API
             // version does not duplicate existing workers.
             foreach (var x in EconomyConstants.PROJECTS_WORKER_NAMES.Where(x =>
-                         apiVersionExists.Any(y => y.WorkerName == x) == false))
+                         existingWorkers.Any(y => y.WorkerName == x) == false))
             {
                 // New worker rows start unmonitored, with a zero UTC timestamp and zero counters,
                 // tied to the given data and localization versions.

@@ -23,12 +23,11 @@ public class HostingProviderLocalService : IHostingProviderService
     {
         await Task.Delay(ACTIVATE_DELAY_IN_MS);
 
-        // Takes the first Local room in Standby in list order; no ranking is applied despite the
-        // variable name.
-        PhotonGameRoom? bestRoom = standByRoomModel.AvailableRooms
+        // Takes the first Local room in Standby in list order; no ranking is applied.
+        PhotonGameRoom? standbyRoom = standByRoomModel.AvailableRooms
             .FirstOrDefault(r => r.HostingProvider == EnumHostingProvider.Local
                               && r.ServerState == EnumServerState.Standby);
-        if (bestRoom == null)
+        if (standbyRoom == null)
         {
             return null;
         }
@@ -37,8 +36,8 @@ public class HostingProviderLocalService : IHostingProviderService
         {
             HostingProvider = EnumHostingProvider.Local,
             HostingRegion = HOSTING_REGION,
-            PhotonRegion = bestRoom.PhotonRegion,
-            SessionName = bestRoom.Name
+            PhotonRegion = standbyRoom.PhotonRegion,
+            SessionName = standbyRoom.Name
         };
 
     }

@@ -97,22 +97,18 @@ namespace WelsaLor.Services
 
             foreach (var message in messages)
             {
-                // This is the same object, not a copy; the rewards and read state are set on the
-                // list returned by the query.
-                var clonedMessage = message;
-
                 // Messages without reward rows or read rows keep whatever Rewards and ReadMessage
                 // values CreateCloudData produced.
                 if (rewardsDict.TryGetValue(message.Id, out var rewardsList))
                 {
-                    clonedMessage.Rewards = rewardsList;
+                    message.Rewards = rewardsList;
                 }
 
                 if (readMessagesDict.TryGetValue(message.Id, out var readMessage))
                 {
-                    clonedMessage.ReadMessage = readMessage.CreateCloudData();
+                    message.ReadMessage = readMessage.CreateCloudData();
                 }
-                ret.Add(clonedMessage);
+                ret.Add(message);
             }
             return ret;
         }
@@ -141,12 +137,12 @@ namespace WelsaLor.Services
             // A message counts as claimed only when its ClaimDate is set; a row with only ReadDate
             // (read but not claimed) still lets the rewards be claimed here.
             var claimedIds = readInboxMessages.Where(x => x.ClaimDate != null).Select(x => x.MessageId).ToList();
-            var db = await GetInboxMessages(accountId, messageIds);
+            var activeMessages = await GetInboxMessages(accountId, messageIds);
 
             // Ids that are not active, not addressed to this account or already claimed drop out
             // here; duplicate ids in the request are collapsed by the database query, so each
             // message is claimed once.
-            var inboxMessages = db.Where(x => !claimedIds.Contains(x.Id)).ToList();
+            var inboxMessages = activeMessages.Where(x => !claimedIds.Contains(x.Id)).ToList();
             var ids = inboxMessages.Select(x => x.Id).ToList();
             var rewards = await GetInboxMessageRewards(ids);
 
@@ -239,9 +235,9 @@ namespace WelsaLor.Services
             // Messages already holding a ReadDate are skipped, so reading twice keeps the first
             // read time; claimed messages always have a ReadDate and are skipped too.
             var readIds = readInboxMessages.Where(x => x.ReadDate != null).Select(x => x.MessageId).ToList();
-            var db = await GetInboxMessages(accountId, messageIds);
+            var activeMessages = await GetInboxMessages(accountId, messageIds);
 
-            var inboxMessages = db.Where(x => !readIds.Contains(x.Id)).ToList();
+            var inboxMessages = activeMessages.Where(x => !readIds.Contains(x.Id)).ToList();
             var ids = inboxMessages.Select(x => x.Id).ToList();
 
             var readInboxMessageCloudDatas = new List<ReadInboxMessageCloudData>(ids.Count);

@@ -266,21 +266,21 @@ namespace WelsaLor.Services
 
             if (toReward.Items.Count > 0)
             {
-                BaseResponse<List<GameItemsDto>> burnResult = await RewardItems(itemsData.AccountId, itemsData.Description, toReward.Items);
-                if (burnResult.IsError())
+                BaseResponse<List<GameItemsDto>> rewardResult = await RewardItems(itemsData.AccountId, itemsData.Description, toReward.Items);
+                if (rewardResult.IsError())
                 {
                     // Partial rewards are burnt back first, then the mirror request undoes the
                     // earlier burns.
-                    if (burnResult.Data.Count > 0) await BurnItems(itemsData.AccountId, itemsData.Description, burnResult.Data); //try to rollback state
+                    if (rewardResult.Data.Count > 0) await BurnItems(itemsData.AccountId, itemsData.Description, rewardResult.Data); //try to rollback state
                     FailTransaction(itemsData, EnumOperationType.ItemReward, itemsData.Description, null,
-                        burnResult.GetErrorMessage(),
+                        rewardResult.GetErrorMessage(),
                         toReward.Items.ToArray());
-                    logger.LogWarning($"{itemsData.Description}, tx:{itemsData.Transaction.OId} error for {itemsData.AccountId} while trying to reward items. Internal message: {burnResult.GetErrorMessage()}");
+                    logger.LogWarning($"{itemsData.Description}, tx:{itemsData.Transaction.OId} error for {itemsData.AccountId} while trying to reward items. Internal message: {rewardResult.GetErrorMessage()}");
                     // The rollback request carries only steps that finished before this point:
                     // burnt items are re-rewarded and rewarded items re-burnt, so the mirror must
                     // be filled step by step as each one succeeds, never up front.
                     await InternalManageUserResources(itemsDataOnRollback);
-                    return new BaseResponse<InventoryChanges> { ErrorCode = burnResult.ErrorCode, MessageParameters = burnResult.MessageParameters };
+                    return new BaseResponse<InventoryChanges> { ErrorCode = rewardResult.ErrorCode, MessageParameters = rewardResult.MessageParameters };
                 }
                 AddItemOperations(itemsData, EnumOperationType.ItemReward, itemsData.Description, null,
                     toReward.Items.ToArray());
@@ -398,23 +398,23 @@ namespace WelsaLor.Services
             }
             if (toReward.Weapons.Count > 0)
             {
-                BaseResponse<List<AccountWeapon>> burnedWeapons = await RewardWeapons(itemsData.AccountId, toReward.Weapons.SelectMany(x => x.GetRewardDismantleWeaponDtos()).ToList());
-                if (burnedWeapons.IsError())
+                BaseResponse<List<AccountWeapon>> rewardedWeapons = await RewardWeapons(itemsData.AccountId, toReward.Weapons.SelectMany(x => x.GetRewardDismantleWeaponDtos()).ToList());
+                if (rewardedWeapons.IsError())
                 {
                     // Weapons granted before the failure are dismantled again.
-                    if (burnedWeapons.Data.Count > 0) await DismantleWeapons(itemsData.AccountId, burnedWeapons.Data.Select(x => new RewardDismantleWeaponDto(x)).ToList()); //try to rollback state
+                    if (rewardedWeapons.Data.Count > 0) await DismantleWeapons(itemsData.AccountId, rewardedWeapons.Data.Select(x => new RewardDismantleWeaponDto(x)).ToList()); //try to rollback state
                     FailTransaction(itemsData, EnumOperationType.RewardWeapon, itemsData.Description, null,
-                        burnedWeapons.GetErrorMessage(), burnedWeapons.Data.Select(GameWeaponDto.GetGameWeaponDto).ToArray());
-                    logger.LogWarning($"{itemsData.Description}, tx:{itemsData.Transaction.OId} error for {itemsData.AccountId} while trying to reward weapons. Internal message: {burnedWeapons.ErrorCode}");
+                        rewardedWeapons.GetErrorMessage(), rewardedWeapons.Data.Select(GameWeaponDto.GetGameWeaponDto).ToArray());
+                    logger.LogWarning($"{itemsData.Description}, tx:{itemsData.Transaction.OId} error for {itemsData.AccountId} while trying to reward weapons. Internal message: {rewardedWeapons.ErrorCode}");
                     await InternalManageUserResources(itemsDataOnRollback);
-                    return new BaseResponse<InventoryChanges> { ErrorCode = burnedWeapons.ErrorCode, MessageParameters = burnedWeapons.MessageParameters };
+                    return new BaseResponse<InventoryChanges> { ErrorCode = rewardedWeapons.ErrorCode, MessageParameters = rewardedWeapons.MessageParameters };
                 }
-                result.NewWeapons = burnedWeapons.Data.Select(x => x.ToWeaponCloudData()).ToList();
+                result.NewWeapons = rewardedWeapons.Data.Select(x => x.ToWeaponCloudData()).ToList();
                 AddItemOperations(itemsData, EnumOperationType.RewardWeapon, itemsData.Description, JsonConvert.SerializeObject(result.NewWeapons),
-                    burnedWeapons.Data.Select(x => GameWeaponDto.GetGameWeaponDto(x)).ToArray());
+                    rewardedWeapons.Data.Select(x => GameWeaponDto.GetGameWeaponDto(x)).ToArray());
                 itemsDataOnRollback.ToBurn.Weapons = toReward.Weapons;
 
-                foreach (AccountWeapon weapon in burnedWeapons.Data)
+                foreach (AccountWeapon weapon in rewardedWeapons.Data)
                 {
                     // Weapons with no game data, or with a star level other than 2, 3 or 4, add no
                     // mission score.

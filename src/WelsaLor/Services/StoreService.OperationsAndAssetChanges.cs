@@ -446,26 +446,26 @@ public partial class StoreService
                         description = $"Minting {englishName} for user {accountId}",
                     };
 
-                    var result2 = await verkoClient.MintNftWeapon(mintDto);
-                    if (result2.IsError)
+                    var mintResult = await verkoClient.MintNftWeapon(mintDto);
+                    if (mintResult.IsError)
                     {
                         logger.LogError("RewardWeapons failed to reward nft weapon " + newWeapon.UniqueId + " to " + accountId);
 
                         // The error message may hold a JSON error body. When it parses, its inner
                         // message replaces the raw text. When it does not, the raw text is kept.
-                        var unpackedError = JsonConvert.DeserializeObject<GameApiErrorResponse>(result2.Message);
-                        result2.Message   = unpackedError?.metadata?.message ?? result2.Message;
+                        var unpackedError = JsonConvert.DeserializeObject<GameApiErrorResponse>(mintResult.Message);
+                        mintResult.Message   = unpackedError?.metadata?.message ?? mintResult.Message;
                         
                         // Only this exact message maps to the minting-disabled code. Any other
                         // error maps to the generic minting failure.
-                        result.ErrorCode         = result2.Message == "Transaction suspended because of reward distribution lock" ? "SR_Store_WeaponMintingDisabled" : "SR_Store_WeaponMintingFailed";
+                        result.ErrorCode         = mintResult.Message == "Transaction suspended because of reward distribution lock" ? "SR_Store_WeaponMintingDisabled" : "SR_Store_WeaponMintingFailed";
                         result.MessageParameters = new[] { newWeapon.UniqueId };
                         break;
                     }
 
                     weapon.TokenId  = weaponInfo.TokenID;
-                    weapon.ImageUrl = result2.Data.image;
-                    weapon.Index    = result2.Data.index;
+                    weapon.ImageUrl = mintResult.Data.image;
+                    weapon.Index    = mintResult.Data.index;
                     weapon.Status   = EnumNftWeaponStatus.Pending;
                 }
 

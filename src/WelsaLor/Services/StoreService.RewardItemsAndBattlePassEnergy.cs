@@ -138,7 +138,7 @@ public partial class StoreService
 
     var energyRegenerationHours = eventSetups.Data.FirstOrDefault(x =>
       x.StatType == "event_battlepass_token_energy_regeneration_hours")?.StatValue;
-    var formatEnergyRegenerationHours = eventSetups.Data.FirstOrDefault(x =>
+    var energyRegenerationAmountSetup = eventSetups.Data.FirstOrDefault(x =>
       x.StatType == "event_battlepass_token_energy_regeneration_amount");
     // VIP subscribers and premium-pass holders use the paid cap, everyone else the base cap.
     var maxEnergySetup = battlePass.Account.HasVIPSubscription() || battlePass.HasOneOfThePremiumPass()
@@ -150,7 +150,7 @@ public partial class StoreService
     // All three setups must parse as integers, or nothing changes and the event is reported as
     // broken.
     if (!int.TryParse(energyRegenerationHours, out int hours) ||
-        !int.TryParse(formatEnergyRegenerationHours?.StatValue, out int amount) ||
+        !int.TryParse(energyRegenerationAmountSetup?.StatValue, out int amount) ||
         !int.TryParse(maxEnergySetup?.StatValue, out int maxEnergy))
     {
       logger.LogError($"UpdateBattlePassEnergy EventSetups error data, eventId - {battlePass.EventId}");
@@ -170,9 +170,9 @@ public partial class StoreService
     {
       // Whole regeneration periods since the last update, each adding amount; with hours 4 and 10
       // elapsed, (int)2.5 gives 2 periods. The fraction is carried forward to the next call.
-      double energyToAdd = (DateTime.UtcNow - battlePass.LastTokenUpdated.Value).TotalHours / hours;
-      battlePass.TokenEnergy = Math.Min(maxEnergy, battlePass.TokenEnergy + ((int)energyToAdd * amount));
-      battlePass.LastTokenUpdated = battlePass.LastTokenUpdated.Value.AddHours((int)energyToAdd * hours);
+      double elapsedPeriods = (DateTime.UtcNow - battlePass.LastTokenUpdated.Value).TotalHours / hours;
+      battlePass.TokenEnergy = Math.Min(maxEnergy, battlePass.TokenEnergy + ((int)elapsedPeriods * amount));
+      battlePass.LastTokenUpdated = battlePass.LastTokenUpdated.Value.AddHours((int)elapsedPeriods * hours);
     }
 
     // At or above the cap, the clock restarts now, so regeneration time spent while full does not

@@ -468,7 +468,7 @@ namespace WelsaLor.Services
                     storeServiceDto.MissionParameters.WeaponClass = stats.StatValue;
                 }
                 storeServiceDto.MissionParameters.AddScore("meta_weapon_upgrade_count", 1);
-                storeServiceDto.MissionParameters.AddScore("meta_weapon_upgrade_to_level", (int)newLevelInfo.Level);
+                storeServiceDto.MissionParameters.AddScore("meta_weapon_upgrade_to_level", newLevelInfo.Level);
 
                 var transactionResult = await storeService.ManageUserResources(storeServiceDto);
                 if (transactionResult.IsError())
@@ -621,12 +621,12 @@ namespace WelsaLor.Services
             ret["weapon_damage"] = CurrentLevelBaseDamage;
 
             // star improvements
-            var weaponLevels = (weaponDatas[(weaponData.WeaponType, weaponData.CollectionID)] ?? new List<Common.Dto.GameData.Weapon.Data>())
+            var starLevelDatas = (weaponDatas[(weaponData.WeaponType, weaponData.CollectionID)] ?? new List<Common.Dto.GameData.Weapon.Data>())
                 .Where(x => x.StarLevel <= weaponData.StarLevel);
 
-            foreach (var wlvl in weaponLevels)
+            foreach (var starData in starLevelDatas)
             {
-                if (wlvl.StatValue == null || !ret.TryGetValue(wlvl.StatType, out var value))
+                if (starData.StatValue == null || !ret.TryGetValue(starData.StatType, out var value))
                     continue;
 
                 // Only int and decimal stats are stacked. Bool and string values parsed from game
@@ -634,10 +634,10 @@ namespace WelsaLor.Services
                 switch (Type.GetTypeCode(value.Value.GetType()))
                 {
                     case TypeCode.Int32:
-                        ret[wlvl.StatType].Value = Add((int)value.Value, wlvl.StatValue.Value, gameStats[wlvl.StatType].StackingType.ToString());
+                        ret[starData.StatType].Value = Add((int)value.Value, starData.StatValue.Value, gameStats[starData.StatType].StackingType.ToString());
                         break;
                     case TypeCode.Decimal:
-                        ret[wlvl.StatType].Value = Add((decimal)value.Value, wlvl.StatValue.Value, gameStats[wlvl.StatType].StackingType.ToString());
+                        ret[starData.StatType].Value = Add((decimal)value.Value, starData.StatValue.Value, gameStats[starData.StatType].StackingType.ToString());
                         break;
                 }
             }
