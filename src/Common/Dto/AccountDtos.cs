@@ -79,8 +79,7 @@ public class AccountData
         var regDate = RegDate.Value.Date;
         var serverDate = serverTime.Date;
         // Negative when the registration date is after the server date.
-        var age = (int)(serverDate - regDate).TotalDays;
-        return age;
+        return (int)(serverDate - regDate).TotalDays;
     }
 
     /// <summary>

@@ -457,9 +457,7 @@ namespace Common.Services
                 }
 
                 var photonRoomRedisModel = JsonConvert.DeserializeObject<PhotonRoomRedisModel>(result);
-                var photonGameRoom = _redisConvertService.FromRedisModelToPhotonRoom(photonRoomRedisModel);
-                
-                return photonGameRoom;
+                return _redisConvertService.FromRedisModelToPhotonRoom(photonRoomRedisModel);
             }
             catch (Exception ex)
             {

@@ -976,8 +976,7 @@ public class CharacterService : ICharacterService {
         }
             
         var characterIds = accountCharacter.Select(x => x.CharacterId);
-        var talents = await dbContext.CharacterTalents.Where(x => characterIds.Contains(x.CharacterId)).ToListAsync();
-        return talents;
+        return await dbContext.CharacterTalents.Where(x => characterIds.Contains(x.CharacterId)).ToListAsync();
     }
 
     /// <summary>

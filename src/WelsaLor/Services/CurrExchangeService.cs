@@ -48,8 +48,7 @@ namespace WelsaLor.Services
         {
             var constants = await gameDataService.GetConstants();
             // Throws if the constants have no entry under this key.
-            var rateFactor = constants["dollar_crown_exchange_rate"];
-            return rateFactor;
+            return constants["dollar_crown_exchange_rate"];
         }
 
         public async Task<decimal> GetCrtToUsd()

@@ -79,11 +79,9 @@ public abstract class GameDataService : IGameDataService
     /// </summary>
     string GetGameDataTableVersion(string key)
     {
-        var version = key == "Localization"
+        return key == "Localization"
             ? LocalizationVersion
             : GameDataVersion;
-
-        return version;
     }
 
     public Task<List<T>> GetGameData<T>(string key) where T : IGameData =>
@@ -301,9 +299,7 @@ public abstract class GameDataService : IGameDataService
             return null;
         }
 
-        var settings = result.Data.FirstOrDefault(x => x.StatType == statType);
-
-        return settings;
+        return result.Data.FirstOrDefault(x => x.StatType == statType);
     }
 
     public async Task<BaseResponse<List<EventCalendar.Setup>>> GetEventSetups(string eventId, string gameDataVer)
@@ -386,14 +382,12 @@ public abstract class GameDataService : IGameDataService
 
         var eventSetups = await GetEventSetupsDatas(eventIds);
 
-        var events = eventSetups.Data.Select(x => new GetEventSetupsData()
+        return eventSetups.Data.Select(x => new GetEventSetupsData()
         {
             EventId = x.EventID,
             EventSetups = x.EventSetups,
             LastUpdated = x.LastUpdated
         }).ToList();
-
-        return events;
     }
     
     public async Task<EventCalendar?> GetEventById(string eventID) => (await GetEvents())
@@ -535,8 +529,7 @@ public abstract class GameDataService : IGameDataService
 
         // Max throws if no level stats match the character's info ID, and the lookup fails when no
         // info matches its rarity and species.
-        var max = (await GetCharacterLevelStats()).Where(x => x.ID == info.ID).Max(x => x.Level);
-        return max;
+        return (await GetCharacterLevelStats()).Where(x => x.ID == info.ID).Max(x => x.Level);
     }
 
     /// <summary>

@@ -58,11 +58,10 @@ namespace WelsaLor.Services
                 Id = x.ItemID, IsTradable = x.IsTradable, ItemCategory = x.Category, ItemName = x.NameID
             }).ToList();
 
-            var returnValue = new OperationResult<List<ItemShortDto>>
+            return new OperationResult<List<ItemShortDto>>
             {
                 Data = data
             };
-            return returnValue;
         }
 
         /// <summary>

@@ -54,11 +54,10 @@ public class HostingProviderLocalService : IHostingProviderService
     public Dictionary<string, GeoCoordinate> GetPreferredHostingRegionsCoordinatesByPhotonRegion(string photonRegion)
     {
         // The one local region is given a fixed coordinate whatever photonRegion is passed.
-        Dictionary<string, GeoCoordinate> regions = new()
+        return new()
         {
             {HOSTING_REGION, new GeoCoordinate(52.377956,4.89707) }, //Amsterdam
         };
-        return regions;
     }
 
 

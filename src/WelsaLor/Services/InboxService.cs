@@ -31,30 +31,24 @@ namespace WelsaLor.Services
         public async Task<InboxMessage> GetInboxMessage(string accountId, int messageId)
         {
             // Both the start and end bounds are inclusive.
-            var message = await dbContext.InboxMessages.FirstOrDefaultAsync(x => x.Id == messageId &&
+            return await dbContext.InboxMessages.FirstOrDefaultAsync(x => x.Id == messageId &&
                 x.IsEnabled && (x.ForAllUsers || x.AccountIds.Contains(accountId)) && x.FromDateUTC <= DateTime.UtcNow &&
                 x.EndDateUTC >= DateTime.UtcNow);
-
-            return message;
         }
 
         public async Task<List<InboxMessageCloudData>> GetInboxMessages(string accountId)
         {
-            var messages = await dbContext.InboxMessages.Where(x => x.IsEnabled
+            return await dbContext.InboxMessages.Where(x => x.IsEnabled
                 && (x.ForAllUsers || x.AccountIds.Contains(accountId))
                 && x.FromDateUTC <= DateTime.UtcNow
                 && x.EndDateUTC >= DateTime.UtcNow).Select(x => x.CreateCloudData()).ToListAsync();
-
-            return messages;
         }
 
         public async Task<List<InboxMessage>> GetInboxMessages(string accountId, List<int> messageIds)
         {
-            var messages = await dbContext.InboxMessages.Where(x => messageIds.Contains(x.Id) &&
+            return await dbContext.InboxMessages.Where(x => messageIds.Contains(x.Id) &&
                 x.IsEnabled && (x.ForAllUsers || x.AccountIds.Contains(accountId)) && x.FromDateUTC <= DateTime.UtcNow &&
                 x.EndDateUTC >= DateTime.UtcNow).ToListAsync();
-
-            return messages;
         }
 
         public async Task<ReadInboxMessage?> GetReadInboxMessage(string accountId, int messageId)

@@ -341,8 +341,7 @@ namespace WelsaLor.Services
             }
             // Max over nullable ints returns null for an empty set, which the ?? turns into level
             // 1.
-            int lootboxLevel = (await gameDataService.GetPlayerCareer2()).Where(x => x.LootboxLevel != null && x.PointsRequired <= careerPoints.Data.Quantity).Max(x => x.LootboxLevel) ?? 1;
-            return lootboxLevel;
+            return (await gameDataService.GetPlayerCareer2()).Where(x => x.LootboxLevel != null && x.PointsRequired <= careerPoints.Data.Quantity).Max(x => x.LootboxLevel) ?? 1;
         }
 
         private async Task<List<EventCalendar>> GetActualBattlePassEvents()

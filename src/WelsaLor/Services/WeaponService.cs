@@ -60,22 +60,18 @@ namespace WelsaLor.Services
 
         public async Task<List<WeaponCloudData>> GetAllUserWeapons(string accountId)
         {
-            var data = await dbContext.AccountWeapons
+            return await dbContext.AccountWeapons
                 .Where(x => x.AccountId == accountId && weaponPlayableStatuses.Contains(x.Status))
                 .Select(x => x.ToWeaponCloudData())
                 .ToListAsync();
-
-            return data;
         }
 
         public async Task<WeaponCloudData> GetUserWeapon(string accountId, long weaponId)
         {
-            var data = await dbContext.AccountWeapons
+            return await dbContext.AccountWeapons
                 .Where(x => x.AccountId == accountId && x.Id == weaponId && weaponPlayableStatuses.Contains(x.Status))
                 .Select(x => x.ToWeaponCloudData())
                 .FirstOrDefaultAsync();
-
-            return data;
         }
 
         public async Task<GetWeaponsResponse> GetUserWeaponsByUserInternal(string accountId)

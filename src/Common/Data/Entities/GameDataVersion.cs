@@ -26,8 +26,7 @@ public class GameDataVersion
     {
         get
         {
-            Version result = !string.IsNullOrEmpty(ApiVersion) ? new Version(ApiVersion) : null;
-            return result;
+            return !string.IsNullOrEmpty(ApiVersion) ? new Version(ApiVersion) : null;
         }
     }
     /// <summary>
@@ -38,40 +37,35 @@ public class GameDataVersion
     {
         get
         {
-            Version result = !string.IsNullOrEmpty(MatchmakingBuildVersion) ? new Version(MatchmakingBuildVersion) : null;
-            return result;
+            return !string.IsNullOrEmpty(MatchmakingBuildVersion) ? new Version(MatchmakingBuildVersion) : null;
         }
     }
     public Version? SessInfoScanBuildVersionClass
     {
         get
         {
-            Version result = !string.IsNullOrEmpty(SessInfoScanBuildVersion) ? new Version(SessInfoScanBuildVersion) : null;
-            return result;
+            return !string.IsNullOrEmpty(SessInfoScanBuildVersion) ? new Version(SessInfoScanBuildVersion) : null;
         }
     }
     public Version? DynamicDataApiBuildVersionClass
     {
         get
         {
-            Version result = !string.IsNullOrEmpty(DynamicDataApiBuildVersion) ? new Version(DynamicDataApiBuildVersion) : null;
-            return result;
+            return !string.IsNullOrEmpty(DynamicDataApiBuildVersion) ? new Version(DynamicDataApiBuildVersion) : null;
         }
     }
     public Version? ControlPanelBuildVersionClass
     {
         get
         {
-            Version result = !string.IsNullOrEmpty(ControlPanelBuildVersion) ? new Version(ControlPanelBuildVersion) : null;
-            return result;
+            return !string.IsNullOrEmpty(ControlPanelBuildVersion) ? new Version(ControlPanelBuildVersion) : null;
         }
     }
     public Version? ConsoleToolBuildVersionClass
     {
         get
         {
-            Version result = !string.IsNullOrEmpty(ConsoleToolBuildVersion) ? new Version(ConsoleToolBuildVersion) : null;
-            return result;
+            return !string.IsNullOrEmpty(ConsoleToolBuildVersion) ? new Version(ConsoleToolBuildVersion) : null;
         }
     }
 

@@ -20,13 +20,12 @@ namespace Common.Data.Entities
         /// </summary>
         public Dto.WeaponForgeCloudData CreateCloudData()
         {
-            var data = new Common.Dto.WeaponForgeCloudData
+            return new Common.Dto.WeaponForgeCloudData
             {
                 EventId = EventId,
                 LastForgeDate = LastForgeDate
 
             };
-            return data;
         }
     }
 }

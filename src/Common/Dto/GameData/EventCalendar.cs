@@ -73,8 +73,7 @@ public class EventCalendar : IGameData
         // For example, 30 hours after the start with PeriodHour 12 gives 2.5, which truncates to
         // index 2.
         var totalEvents = (serverTime - StartTime).TotalHours / (float) PeriodHour;
-        var integerPart = (int) totalEvents;
-        return integerPart;
+        return (int) totalEvents;
     }
 
     /// <summary>
@@ -85,8 +84,7 @@ public class EventCalendar : IGameData
     {
         if (PeriodHour == decimal.Zero) return StartTime;
         var actualEventIndex = GetActualEventIndex(serverTime);
-        var actualPartialStartTime = StartTime.AddHours((double)(actualEventIndex * PeriodHour));
-        return actualPartialStartTime;
+        return StartTime.AddHours((double)(actualEventIndex * PeriodHour));
     }
 
     /// <summary>

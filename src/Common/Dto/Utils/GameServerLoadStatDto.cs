@@ -129,7 +129,7 @@ namespace Common.Dto.Utils {
         /// Builds the stored entity. An EventSetupId that is null or not an integer is stored as 0.
         /// </summary>
         public GameServerLoadStat ConvertToEntity() {
-            var result = new GameServerLoadStat() {
+            return new GameServerLoadStat() {
                 BuildVersion = BuildVersion, 
                 PhotonDc = PhotonDc, 
                 Region = Region,
@@ -140,8 +140,6 @@ namespace Common.Dto.Utils {
                 EventSetupName = PreprocessJsonObject(EventSetupName),
                 EventSetupId = int.TryParse(EventSetupId, out int eventSetupId) ? eventSetupId : 0
             };
-
-            return result;
         }
 
     }

@@ -103,7 +103,7 @@ namespace Common.Services.HostingProviderServices
         /// </summary>
         public List<string> GetPreferredHostingRegions(string photonRegion)
         {
-            var result = photonRegion switch
+            return photonRegion switch
             {
                 "asia" => new List<string> { "Hong Kong", "Singapore", "Sydney", "Mumbai" },
                 "jp" => new List<string> { "Tokyo" },
@@ -114,8 +114,6 @@ namespace Common.Services.HostingProviderServices
                 "kr" => new List<string> { "Seoul" },
                 _ => new List<string>()
             };
-
-            return result;
         }
 
         /// <summary>
@@ -124,7 +122,7 @@ namespace Common.Services.HostingProviderServices
         /// </summary>
         public Dictionary<string, GeoCoordinate> GetPreferredHostingRegionsCoordinatesByPhotonRegion(string photonRegion)
         {
-            var result = photonRegion switch
+            return photonRegion switch
             {
                 "asia" => new Dictionary<string, GeoCoordinate> { { "Mumbai", new GeoCoordinate(19.07609, 72.877426) }, { "Hong Kong", new GeoCoordinate(22.302711, 114.177216) }, { "Singapore", new GeoCoordinate(1.29027, 103.851959) }, { "Sydney", new GeoCoordinate(-33.865143, 151.209900) } },
                 "jp" => new Dictionary<string, GeoCoordinate> { { "Tokyo", new GeoCoordinate(35.652832, 139.839478) } },
@@ -135,8 +133,6 @@ namespace Common.Services.HostingProviderServices
                 "kr" => new Dictionary<string, GeoCoordinate> { { "Seoul", new GeoCoordinate(37.532600, 127.024612) } },
                 _ => new Dictionary<string, GeoCoordinate>()
             };
-
-            return result;
         }
     }
 }

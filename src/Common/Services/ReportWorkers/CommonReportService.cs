@@ -292,7 +292,7 @@ public class CommonReportService
                 .Where(x => unityIds.Contains(x.UnityUserId))
                 .ToListAsync(cancellationToken);
 
-            var adRevenueTransactionsReports = adRevenueTransactions
+            return adRevenueTransactions
                 .Select(x => new AdRevenueTransactionReportCommonDto
                 {
                     UtcCreated = x.UtcCreated,
@@ -310,8 +310,6 @@ public class CommonReportService
                         currencyRates),
                 })
                 .ToList();
-
-            return adRevenueTransactionsReports;
         }
     }
 

@@ -41,7 +41,7 @@ namespace Common.Data.Entities.GameContext
         /// </summary>
         public AccountLoadoutRequest GetAccountLoadoutRequest()
         {
-            var result = new AccountLoadoutRequest
+            return new AccountLoadoutRequest
             {
                 Weapon = Weapon,
                 CharacterId = CharacterId,
@@ -57,7 +57,6 @@ namespace Common.Data.Entities.GameContext
                 FrameIconId = FrameIconId,
                 PortraitIconId = PortraitIconId
             };
-            return result;
         }
 
     }

@@ -17,14 +17,13 @@ namespace Common.Data.Entities.GameContext
 
         public Dto.AdPlacementCloudData CreateCloudData()
         {
-            var data = new Common.Dto.AdPlacementCloudData 
+            return new Common.Dto.AdPlacementCloudData 
             { 
                 AccountId = AccountId,
                 PlacementId = PlacementId,
                 Amount = Amount,
                 ChangedUTC = ChangedUTC
             };
-            return data;
         }
         /// <summary>
         /// Any change of UTC calendar day resets the count. For example, a count of 5 stamped at

@@ -23,7 +23,7 @@ namespace Common.Data.Entities.GameContext
         /// </summary>
         public Dto.ChallengeEventCloudData CreateCloudData()
         {
-            var data = new Common.Dto.ChallengeEventCloudData
+            return new Common.Dto.ChallengeEventCloudData
             {
                 AccountId = AccountId,
                 EventId = EventId,
@@ -33,7 +33,6 @@ namespace Common.Data.Entities.GameContext
                 ChangedUTC = ChangedUTC
 
             };
-            return data;
         }
     }
 }

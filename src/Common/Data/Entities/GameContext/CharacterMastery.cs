@@ -20,7 +20,7 @@ namespace Common.Data.Entities.GameContext
         /// </summary>
         public Dto.CharacterMasteryCloudData CreateCloudData()
         {
-            var data = new Common.Dto.CharacterMasteryCloudData
+            return new Common.Dto.CharacterMasteryCloudData
             {
                 AccountId = AccountId,
                 CharacterId = CharacterId,
@@ -28,7 +28,6 @@ namespace Common.Data.Entities.GameContext
                 ChangedUTC = ChangedUTC
 
             };
-            return data;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Common.Data.Entities.GameContext
         /// </summary>
         public Dto.CharacterMasteryMissionCloudData CreateCloudData()
         {
-            var data = new Common.Dto.CharacterMasteryMissionCloudData
+            return new Common.Dto.CharacterMasteryMissionCloudData
             {
                 AccountId = AccountId,
                 CharacterId = CharacterId,
@@ -30,7 +30,6 @@ namespace Common.Data.Entities.GameContext
                 ChangedUTC = ChangedUTC
 
             };
-            return data;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Common.Data.Entities.GameContext
         /// </summary>
         public Dto.MissionEventCloudData CreateCloudData()
         {
-            var data = new Common.Dto.MissionEventCloudData
+            return new Common.Dto.MissionEventCloudData
             {
                 AccountId = AccountId,
                 EventId = EventId,
@@ -29,7 +29,6 @@ namespace Common.Data.Entities.GameContext
                 ChangedUTC = ChangedUTC
 
             };
-            return data;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Common.Data.Entities.GameContext
         /// </summary>
         public Dto.MissionEventMissionCloudData CreateCloudData()
         {
-            var data = new Common.Dto.MissionEventMissionCloudData
+            return new Common.Dto.MissionEventMissionCloudData
             {
                 AccountId = AccountId,
                 EventId = EventId,
@@ -32,7 +32,6 @@ namespace Common.Data.Entities.GameContext
                 IsRewarded = IsRewarded,
                 ChangedUTC = ChangedUTC
             };
-            return data;
         }
     }
 }

@@ -139,7 +139,7 @@ public class MonetizationCampaignReportService
 
     private List<ValueRange> ReportMapToRangeData(UaMonetizationCampaignReport item, int rowId)
     {
-        var result = new List<ValueRange>()
+        return new List<ValueRange>()
         {
             new ()
             {
@@ -283,8 +283,6 @@ public class MonetizationCampaignReportService
             },
 
         };
-
-        return result;
     }
 
     /// <summary>
