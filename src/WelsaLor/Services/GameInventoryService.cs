@@ -406,7 +406,7 @@ namespace WelsaLor.Services
             {
                 result.IsError = true;
                 result.Message = e.Message;
-                logger.LogError($"RollEachPoolItem: {e.Message}");
+                logger.LogError($"ChooseOnePoolItem: {e.Message}");
             }
 
             return result;

@@ -263,7 +263,7 @@ public partial class StoreService
         }
         catch (Exception ex)
         {
-            logger.LogError($"WeaponsChangeDatas exception: {ex}");
+            logger.LogError($"UpdateCharactersToken exception: {ex}");
             
             result.ErrorCode         = "SR_DataOrServiceError";
             result.MessageParameters = new[] { ex.Message };

@@ -567,7 +567,7 @@ namespace WelsaLor.Services
 
                 if (storeResult.IsError())
                 {
-                    logger.LogWarning("UpgradeWeapon " + storeResult.GetErrorMessage());
+                    logger.LogWarning("ForgeWeapon " + storeResult.GetErrorMessage());
 
                     return new ForgeWeaponResponse { ErrorCode = storeResult.ErrorCode, MessageParameters = storeResult.MessageParameters };
                 }
