@@ -133,10 +133,12 @@ public class InboxMissionTests
         Assert.Null((await inbox.GetReadInboxMessage(accountId, mine))?.ClaimDate);
 
         // Claiming grants the item and the pool through the store; the expired and foreign
-        // messages give nothing, and a second claim grants nothing more.
-        var claim = await inbox.ClaimInboxMessages(accountId, new List<int> { mine, expired, foreign });
-        Assert.False(claim.IsError());
-        Assert.Single(claim.ReadMessages);
+        // messages give nothing, and a claim at the same time or later grants nothing more.
+        using var second = await program.GameScope(version);
+        var claims = await Task.WhenAll(inbox.ClaimInboxMessages(accountId, new List<int> { mine, expired, foreign }),
+            second.Service<InboxService>().ClaimInboxMessages(accountId, new List<int> { mine }));
+        Assert.All(claims, x => Assert.False(x.IsError()));
+        Assert.Single(claims.SelectMany(x => x.ReadMessages));
         Assert.Equal((5m, 7m), (await program.Quantity(accountId, "Gem"), await program.Quantity(accountId, "Gold")));
         Assert.NotNull((await inbox.GetReadInboxMessage(accountId, mine))?.ClaimDate);
         Assert.True(await program.WithGame(db => db.Transactions.AnyAsync(x => x.AccountId == accountId && x.Type == EnumTransactionType.ClaimInboxMessageReward && x.Param2 == mine.ToString())));

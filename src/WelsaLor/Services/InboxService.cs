@@ -7,6 +7,7 @@ using Common.Dto.Store;
 using WelsaLor.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using RedLockNet.SERedis;
 
 namespace WelsaLor.Services
 {
@@ -15,13 +16,15 @@ namespace WelsaLor.Services
         private readonly StoreService storeService;
         private readonly ILogger<InboxService> logger;
         private readonly GameContext dbContext;
+        private readonly RedLockFactory redLockFactory;
 
 
-        public InboxService(StoreService storeService, ILogger<InboxService> logger, GameContext dbContext)
+        public InboxService(StoreService storeService, ILogger<InboxService> logger, GameContext dbContext, RedLockFactory redLockFactory)
         {
             this.storeService = storeService;
             this.logger = logger;
             this.dbContext = dbContext;
+            this.redLockFactory = redLockFactory;
         }
 
         /// <summary>
@@ -127,6 +130,12 @@ namespace WelsaLor.Services
 
         public async Task<ClaimInboxMessageResponse> ClaimInboxMessages(string accountId, List<int> messageIds)
         {
+            // Held until the claim is saved, so a second claim of the same account reads the
+            // messages only after this one has stamped them as claimed.
+            await using var redLock = await redLockFactory.CreateLockAsync(Locks.RedisKeyCreator.GetLockAccountPlayer(accountId), TimeSpan.FromSeconds(20), TimeSpan.FromSeconds(10), TimeSpan.FromMilliseconds(500));
+            if (redLock.IsAcquired == false)
+                return new ClaimInboxMessageResponse { ErrorCode = "SR_ResourceLocked" };
+
             var readInboxMessages = await GetReadInboxMessages(accountId, messageIds);
             // A message counts as claimed only when its ClaimDate is set; a row with only ReadDate
             // (read but not claimed) still lets the rewards be claimed here.
