@@ -66,7 +66,8 @@ public class WeaponTests
         {
             EventID = "Forge1", IsEnabled = true, EventSetups = new()
             {
-                new() { StatType = "event_forge_rewardPoolID", StatValue = "ForgePool" }, new() { StatType = "event_forge_priceID_x10", StatValue = "ForgePrice10" }
+                new() { StatType = "event_forge_rewardPoolID", StatValue = "ForgePool" }, new() { StatType = "event_forge_priceID_x10", StatValue = "ForgePrice10" },
+                new() { StatType = "event_forge_priceID_1", StatValue = "ForgePrice" }, new() { StatType = "event_forge_dailyFreePriceID", StatValue = "ForgeAd" }
             }
         };
         await ((GameDataService)scope.ServiceProvider.GetRequiredService<IGameDataService>()).RedisDB
@@ -188,6 +189,9 @@ public class WeaponTests
         Assert.Equal("SR_WeaponForge_OnlyOneVideoPerDay", (await Forge("ForgeAd")).ErrorCode);
         Assert.Equal(1m, await Quantity(player, "Ad"));
         Assert.Equal("SR_Weapons_ForgeEventNotFound", (await Forge("ForgePrice", "Nowhere")).ErrorCode);
+        // A price that the event does not name forges nothing.
+        Assert.Equal("SR_DataOrServiceError", (await Forge("FreeUp")).ErrorCode);
+        Assert.Equal(11m, await Quantity(player, "Gem"));
     }
 
     [Fact]

@@ -509,11 +509,19 @@ namespace WelsaLor.Services
                     return new ForgeWeaponResponse { ErrorCode = "SR_DataOrServiceError" };
                 }
 
+                // Only a price that the event's setups name may pay for this forge.
+                var forgePriceTypes = new[] { EconomyConstants.event_forge_dailyFreePriceID, EconomyConstants.event_forge_priceID_1, EconomyConstants.event_forge_priceID_2,
+                    EconomyConstants.event_forge_priceID_x10, EconomyConstants.event_forge_priceID_x10_2 };
+                if (!eventSetup.Data.Any(x => forgePriceTypes.Contains(x.StatType) && x.StatValue == args.PriceId))
+                {
+                    return new ForgeWeaponResponse { ErrorCode = "SR_DataOrServiceError" };
+                }
+
                 int iterations = 1;
 
                 var tenItemsSetup = eventSetup.Data.FirstOrDefault(x => x.StatType == "event_forge_priceID_x10");
                 // If either x10 price id matches, the reward pool is rolled 10 times while the
-                // price is charged once. Any other price id gives a single roll.
+                // price is charged once. The event's other price ids give a single roll.
                 if(tenItemsSetup != null && args.PriceId == tenItemsSetup.StatValue)
                 {
                     iterations = 10;
