@@ -51,7 +51,7 @@ public class CharacterTests
                     new { ID = "NFT_Ape_Gold", Level = 3, Health = 150, TalentPoints = 3, CrownEarnRate = 2m },
                     new { ID = knight, Level = 1 }),
                 GameSeed.Table<Skins>(new { CharacterType = knight, SkinID = "Red" }, new { CharacterType = knight, SkinID = "Blue" },
-                    new { CharacterType = knight, SkinID = "Future", VisibleStartDate = DateTime.UtcNow.AddDays(5).ToString("o") }),
+                    new { CharacterType = knight, SkinID = "Future", VisibleStartDate = DateTime.UtcNow.AddDays(5).ToString("o") }, new { CharacterType = "NFT_Ghost", SkinID = "Red" }),
                 GameSeed.Table<Talent>(new { ID = "Strength", Category = 1 }, new { ID = "Speed", Category = 2 }),
                 GameSeed.Table<TalentUpgrade>(new { LearnCount = 1, FreePriceID = "FreeTalent", NFTPriceID = "NftTalent" },
                     new { LearnCount = 2, FreePriceID = "FreeTalent", NFTPriceID = "NftTalent" },
@@ -192,6 +192,10 @@ public class CharacterTests
         var selected = await program.WithGame(db => db.AccountCharacters.Where(x => x.IsSelected && (x.AccountId == w.Owner || x.AccountId == w.Borrower))
             .Select(x => x.Character.InternalId).ToListAsync());
         Assert.Equal(new[] { w.Knight, w.Lent.Id }.Order(), selected.Order());
+
+        // A stored NFT that has neither a lend record nor static data is refused, not played.
+        await program.WithGame(db => db.CharactersDatas.Where(x => x.CharacterId == w.Nft.Id).ExecuteDeleteAsync());
+        Assert.Equal("SR_DataOrServiceError", (await characters.GetCharacter(w.Owner, w.Nft.Id)).ErrorCode);
     }
 
     [Fact]
@@ -219,6 +223,13 @@ public class CharacterTests
         var skins = await program.WithGame(db => db.AccountCharacterSkins.Where(x => x.AccountId == w.Owner).OrderBy(x => x.SkinId)
             .Select(x => new { x.SkinId, x.IsSelected, x.Owned }).ToListAsync());
         Assert.Equal(new[] { ("Blue", true, true), ("Red", false, true) }, skins.Select(x => (x.SkinId, x.IsSelected, x.Owned)));
+        // A stored NFT whose ownership the API cannot tell gets no skin.
+        await program.WithGame(db =>
+        {
+            db.AccountCharacters.Add(new AccountCharacter { AccountId = w.Owner, Character = new Character { InternalId = "NFT_Ghost", UniqueId = GameSeed.Id("NFT_Ghost"), IsNft = true } });
+            return db.SaveChangesAsync();
+        });
+        Assert.Equal("SR_CheckCharacterOwnerFailed", (await characters.AddCharacterSkin(w.Owner, "NFT_Ghost", "Red")).ErrorCode);
 
         // Talents by tier: only talents whose minimum tier the character's perk-2 tier reaches.
         await program.WithGame(async db =>

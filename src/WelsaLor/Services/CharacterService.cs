@@ -329,6 +329,11 @@ public class CharacterService : ICharacterService {
             string characterId,
             VerkoSdk.VerkoClient.NFTCharacterData nftData,
             HashSet<EnumNftOwnershipStatus>? userNftAllowedStatuses) {
+        // A stored NFT without a current lend record and without enabled static data has no data
+        // to check.
+        if (nftData == null)
+            return new BaseResponse<VerkoSdk.VerkoClient.NFTCharacterData> { ErrorCode = "SR_DataOrServiceError" };
+
         // A null ownership status means the API call failed or returned an undefined value. It is
         // reported as a check failure, not as "not affiliated".
         var ownershipStatus = await CheckNftOwnershipStatus(accountId, characterId);
@@ -521,8 +526,8 @@ public class CharacterService : ICharacterService {
 
         var staticData = await dbContext.CharactersDatas.FirstOrDefaultAsync(x => x.CharacterId == character.InternalId);
 
-        // Without static data, or with it disabled, the result is null. Callers pass that null on
-        // to NftDataValidityCheck.
+        // Without static data, or with it disabled, the result is null. NftDataValidityCheck
+        // answers that null with an error.
         if (staticData == null) {
             var error = $"Character data not found for character {character.InternalId} and account {accountId}";
             logger.LogError("FreeCharacterToCharacterData error: " + error);
@@ -589,11 +594,12 @@ public class CharacterService : ICharacterService {
                 }
             }
             else {
-                // The ownership status is not null-checked here; with a caller-given set, a failed
-                // API call reaches the Value access on the next check.
                 var ownershipStatus = await CheckNftOwnershipStatus(accountId, characterId);
                 if (characterId.StartsWith("CRCHAMPS-d0265d-"))
                     return new BaseResponse<Entities.AccountCharacter> { ErrorCode = "SR_DataOrServiceError" };
+                // A failed API call or an undefined value is a check failure.
+                if (ownershipStatus == null)
+                    return new BaseResponse<Entities.AccountCharacter> { ErrorCode = "SR_CheckCharacterOwnerFailed" };
                 if (!allowedStatuses.Contains(ownershipStatus!.Value)) {
                     logger.LogWarning(
                             $"CreateIfNotExists character {characterId} for account {accountId} in not allowed status: {ownershipStatus}");
