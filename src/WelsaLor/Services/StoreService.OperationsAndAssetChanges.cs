@@ -72,7 +72,7 @@ public partial class StoreService
             Status      = EnumOperationStatus.Failed,
             Type        = opType,
             Result      = resultData
-        });
+        }).ToList();
         
         dto.Operations.AddRange(operations);
         return operations;
@@ -453,7 +453,15 @@ public partial class StoreService
 
                         // The error message may hold a JSON error body. When it parses, its inner
                         // message replaces the raw text. When it does not, the raw text is kept.
-                        var unpackedError = JsonConvert.DeserializeObject<GameApiErrorResponse>(mintResult.Message);
+                        GameApiErrorResponse unpackedError = null;
+                        try
+                        {
+                            unpackedError = JsonConvert.DeserializeObject<GameApiErrorResponse>(mintResult.Message);
+                        }
+                        catch (JsonReaderException)
+                        {
+                            // Plain text: the raw message is kept.
+                        }
                         mintResult.Message   = unpackedError?.metadata?.message ?? mintResult.Message;
                         
                         // Only this exact message maps to the minting-disabled code. Any other
