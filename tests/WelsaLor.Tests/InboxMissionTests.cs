@@ -284,9 +284,10 @@ public class InboxMissionTests
     public async Task MasteryBadgeRaisesTheLevelOnlyWhenEveryMissionOfTheLevelIsDone()
     {
         var version = await program.AddTables(
-            LiveSeed.Table(Characters.Masteries.TableName, "CharacterType,Level,MissionID,LevelReq", "chA,1,k1,1", "chA,1,k2,1", "chA,2,k3,5"),
+            LiveSeed.Table(Characters.Masteries.TableName, "CharacterType,Level,MissionID,LevelReq", "chA,1,k1,1", "chA,1,k2,1", "chA,2,k3,5", "chB,1,k4,1"),
             LiveSeed.Table(Mission.Data.TableName, "CategoryID,MissionID,MissionTypeID,Target,TargetReachType,SortIndex,ParentMissionID,RewardPoolID,ResChType,ResChRaceID,ResChNFTOnly,ResWpType,ResWpClass,ResWpCollectionID,ResGameModeID,ResEventType",
-                "mastery,k1,ingame_kill,5,sum,1,,,,,,,,,,", "mastery,k2,ingame_win_match,2,sum,1,,,,,,,,,,", "mastery,k3,ingame_kill,9,sum,1,,,,,,,,,,"));
+                "mastery,k1,ingame_kill,5,sum,1,,,,,,,,,,", "mastery,k2,ingame_win_match,2,sum,1,,,,,,,,,,", "mastery,k3,ingame_kill,9,sum,1,,,,,,,,,,",
+                "mastery,k4,ingame_kill,1,sum,1,,,,,,,,,,"));
         var accountId = await program.NewAccount();
         var characterId = LiveSeed.Id("char-");
         using var scope = await program.GameScope(version);

@@ -196,8 +196,14 @@ namespace Common.Services
                 };
             }
 
-            var characterMasteryDatas = (await gameDataService.GetCharacterMasteries()).Where(x => x.Level == characterMastery.MasteryLevel);
-            if (characterMasteryDatas == null)
+            var characterMasteryMissions = await GetCharacterMasteryMissions(accountId, characterId);
+
+            // Mission rows are made only for the character's own type, so their missions tell
+            // which type's entries of the current level have to be done.
+            var allMasteryDatas = await gameDataService.GetCharacterMasteries();
+            var characterTypes = allMasteryDatas.Where(x => characterMasteryMissions.Any(m => m.MissionID == x.MissionID)).Select(x => x.CharacterType).ToList();
+            var characterMasteryDatas = allMasteryDatas.Where(x => x.Level == characterMastery.MasteryLevel && characterTypes.Contains(x.CharacterType)).ToList();
+            if (characterMasteryDatas == null || characterMasteryDatas.Count == 0)
             {
                 return new ClaimMasteryBadgeResponse()
                 {
@@ -206,8 +212,6 @@ namespace Common.Services
             }
 
             var missionDatas = await gameDataService.GetMissionDatas();
-
-            var characterMasteryMissions = await GetCharacterMasteryMissions(accountId, characterId);
 
             foreach (var masteryData in characterMasteryDatas)
             {
