@@ -72,7 +72,7 @@ public class GameDataTests
         var start = new DateTime(2026, 5, 1, 12, 0, 0);
         var version = await program.AddTables(
             ("Shop", TestGameData.Csv(ShopHeader, ShopTypes, "offer-1,Chests,price-1,reward-1,3,1.5,2026-05-01 12:00:00,7,name,desc,web3,0,100,,,,TRUE,50,true")),
-            ("Weapon.Data", "sep=;\n" + TestGameData.Csv(
+            ("Weapon.Data", "sep=;\r\n" + TestGameData.Csv(
                 "WeaponType;CollectionID;StarLevel;IsNFT;DamageIncrease;StatType;StatValue;FusePriceID;FuseRewardPoolID;FuseItemCount;DismantleRewardPoolID;SacrificeXPMultiplier;NameID;DescriptionID;ID;ImageName;TokenID;NFTName",
                 "string;string;int;bool;decimal;string;decimal;string;string;int;string;decimal;string;string;string;string;string;string",
                 "Sword;col-1;2;false;0.25;crit;;fuse-1;pool-1;;pool-2;1.5;n;d;w-1;img;;")),
@@ -104,7 +104,7 @@ public class GameDataTests
     public async Task GameDatasGiveEachTableAsJsonOfItsTypeRow()
     {
         var version = await program.AddTables(
-            ("Stats", "sep=;\nStatID;Level;Mult;On;At;Note\nstring;int;decimal;bool;datetime;text\ns1;3;1.5;true;2026-05-01 12:00:00;\ns2; ;-1.5;FALSE;2026-05-02 00:00:00;7"),
+            ("Stats", "sep=;\r\nStatID;Level;Mult;On;At;Note\nstring;int;decimal;bool;datetime;text\ns1;3;1.5;true;2026-05-01 12:00:00;\ns2; ;-1.5;FALSE;2026-05-02 00:00:00;7\n"),
             ("Shop", TestGameData.Csv("StoreItemID", "string")),
             ("Localization", TestGameData.Csv("ID,EN", "string,string", "hi,Hi")));
         using var scope = await program.GameScope(version);

@@ -143,11 +143,13 @@ namespace Common.Repositories
             {
                 // Entries live for a month unless a channel message evicts them first.
                 cacheEntry.AbsoluteExpiration = DateTime.Now.AddMonths(1);
+                var gameData = await ParseGameDataFromDb<T>(key, version,gameDataContext);
                 // Recorded inside the factory, so only keys this instance actually filled are
-                // tracked.
+                // tracked, and after the load, so an eviction during the load cannot untrack the
+                // value stored next.
                 cacheKeys[gameDataKey] = true;
                 
-                return await ParseGameDataFromDb<T>(key, version,gameDataContext);
+                return gameData;
             });
         }
 
@@ -158,10 +160,11 @@ namespace Common.Repositories
             return await cache.GetOrCreateAsync(key, async cacheEntry =>
             {
                 cacheEntry.AbsoluteExpiration = DateTime.Now.AddMonths(1);
-                cacheKeys[key] = true;
                 
                 // Localization is stored in the same table but is left out of the key list.
-                return await gameDataContext.GameDatas.Where(x => x.Version == version && x.Key != "Localization").Select(x => x.Key).ToArrayAsync();
+                var keys = await gameDataContext.GameDatas.Where(x => x.Version == version && x.Key != "Localization").Select(x => x.Key).ToArrayAsync();
+                cacheKeys[key] = true;
+                return keys;
             });
         }
 
@@ -172,11 +175,12 @@ namespace Common.Repositories
             return await cache.GetOrCreateAsync(rawKey, async cacheEntry =>
             {
                 cacheEntry.AbsoluteExpiration = DateTime.Now.AddMonths(1);
-                cacheKeys[rawKey] = true;
                 
                 logger.LogWarning($"GetGameData getting data from db - {key}, {version}");
                 
-                return await GetGameDataJsonFromDb(key, version, gameDataContext);
+                var gameDataJson = await GetGameDataJsonFromDb(key, version, gameDataContext);
+                cacheKeys[rawKey] = true;
+                return gameDataJson;
             });
         }
 
@@ -287,12 +291,12 @@ namespace Common.Repositories
                 
                 var separator = ",";
                 
-                // A first line such as "sep=;" sets the delimiter to everything after "sep=", here
-                // ";". That line is then removed before CSV parsing.
+                // A first line such as "sep=;" sets the delimiter to the rest of that line without
+                // a line-ending CR, here ";". That line is then removed before CSV parsing.
                 if (value.StartsWith("sep="))
                 {
                     var arrayValues = value.Split("\n");
-                    separator = arrayValues[0].Substring(4);
+                    separator = arrayValues[0].Substring(4).TrimEnd('\r');
                     
                     value = arrayValues.Skip(1).Aggregate((x, y) => x + "\n" + y);
                 }
@@ -362,7 +366,7 @@ namespace Common.Repositories
 
                 if (lines[0].StartsWith("sep="))
                 {
-                    separator = lines[0].Substring(4);
+                    separator = lines[0].Substring(4).TrimEnd('\r');
                     lines = lines.Skip(1).ToArray();
                 }
 
@@ -383,7 +387,8 @@ namespace Common.Repositories
                 }
 
                 writer.WriteStartArray();
-                foreach (string line in lines.Skip(2))
+                // Empty lines, such as the one after a final newline, hold no row.
+                foreach (string line in lines.Skip(2).Where(x => x != ""))
                 {
                     writer.WriteStartObject();
                     string[] values = line.Split(separator);
