@@ -8,7 +8,7 @@ namespace WelsaLor.Migrations
     {
         /// <summary>
         /// Renames keep each column's type and stored values; only the label changes. For example,
-        /// the old PvpKills values in WeaponsNftsInfo become the PlayerSessionId values.
+        /// the old PvpKills values in WeaponsNftsInfo become the Kills values.
         /// </summary>
         protected override void Up(MigrationBuilder migrationBuilder)
         {
@@ -47,37 +47,34 @@ namespace WelsaLor.Migrations
             migrationBuilder.RenameColumn(
                 name: "TotalDamageDone",
                 table: "WeaponsNftsInfo",
-                newName: "SecondsPlayed");
+                newName: "Damage");
 
             migrationBuilder.RenameColumn(
                 name: "TotalAttacks",
                 table: "WeaponsNftsInfo",
-                newName: "Damage");
+                newName: "Attacks");
 
             migrationBuilder.RenameColumn(
                 name: "TimePlayedInSeconds",
                 table: "WeaponsNftsInfo",
-                newName: "Attacks");
+                newName: "SecondsPlayed");
 
-            // After this rename, every existing weapon row keeps its old PvpKills value as its
-            // PlayerSessionId. Each of those values must match an Id in PlayersInfo, or the
-            // foreign key added at the end fails.
             migrationBuilder.RenameColumn(
                 name: "PvpKills",
                 table: "WeaponsNftsInfo",
-                newName: "PlayerSessionId");
+                newName: "Kills");
 
-            // This runs after PvpKills has been renamed, so the name Kills is free by now. Within
-            // one table, every new name must be unused at the moment its rename runs.
+            // Existing weapon rows keep their player links, so the foreign key added at the end
+            // holds. Within one table, every new name must be unused at the moment its rename runs.
             migrationBuilder.RenameColumn(
                 name: "PlayerInfoId",
                 table: "WeaponsNftsInfo",
-                newName: "Kills");
+                newName: "PlayerSessionId");
 
             migrationBuilder.RenameColumn(
                 name: "PvpKills",
                 table: "CharactersNftsInfo",
-                newName: "SecondsPlayed");
+                newName: "Kills");
 
             // Existing values carry over unchanged as player links. Only the name changes, so the
             // index can simply be renamed below.
@@ -87,15 +84,14 @@ namespace WelsaLor.Migrations
                 newName: "PlayerSessionId");
 
             // Renaming the index keeps the existing index instead of rebuilding it. The weapons
-            // table rebuilds its index instead, because its key column changed.
+            // table drops its index above and builds it again below.
             migrationBuilder.RenameIndex(
                 name: "IX_CharactersNftsInfo_PlayerInfoId",
                 table: "CharactersNftsInfo",
                 newName: "IX_CharactersNftsInfo_PlayerSessionId");
 
-            // The old SessionId column is kept, and the model still maps it. Existing rows get 0
-            // here, so the foreign key added below needs a SessionsInfo row with Id 0 unless
-            // PlayersInfo is empty.
+            // The old SessionId column is kept, and the model still maps it. Existing rows get
+            // their SessionId copied here, so the foreign key added below links the same sessions.
             migrationBuilder.AddColumn<int>(
                 name: "SessionSessionId",
                 table: "PlayersInfo",
@@ -103,7 +99,9 @@ namespace WelsaLor.Migrations
                 nullable: false,
                 defaultValue: 0);
 
-            // Existing character rows start with 0 deaths and 0 kills.
+            migrationBuilder.Sql("UPDATE \"PlayersInfo\" SET \"SessionSessionId\" = \"SessionId\";");
+
+            // Existing character rows start with 0 deaths and 0 seconds played.
             migrationBuilder.AddColumn<int>(
                 name: "Deaths",
                 table: "CharactersNftsInfo",
@@ -112,7 +110,7 @@ namespace WelsaLor.Migrations
                 defaultValue: 0);
 
             migrationBuilder.AddColumn<int>(
-                name: "Kills",
+                name: "SecondsPlayed",
                 table: "CharactersNftsInfo",
                 type: "integer",
                 nullable: false,
@@ -183,7 +181,8 @@ namespace WelsaLor.Migrations
                 name: "IX_PlayersInfo_SessionSessionId",
                 table: "PlayersInfo");
 
-            // Dropping these columns discards their data, so running Up again resets them to 0.
+            // Dropping these columns discards their data; running Up again starts deaths and seconds
+            // played at 0 and copies the session links again.
             migrationBuilder.DropColumn(
                 name: "SessionSessionId",
                 table: "PlayersInfo");
@@ -193,7 +192,7 @@ namespace WelsaLor.Migrations
                 table: "CharactersNftsInfo");
 
             migrationBuilder.DropColumn(
-                name: "Kills",
+                name: "SecondsPlayed",
                 table: "CharactersNftsInfo");
 
             migrationBuilder.RenameColumn(
@@ -207,36 +206,33 @@ namespace WelsaLor.Migrations
                 newName: "TotalHits");
 
             migrationBuilder.RenameColumn(
-                name: "SecondsPlayed",
+                name: "Damage",
                 table: "WeaponsNftsInfo",
                 newName: "TotalDamageDone");
-
-            // This must run before Kills is renamed to PlayerInfoId, matching the order used in
-            // Up.
-            migrationBuilder.RenameColumn(
-                name: "PlayerSessionId",
-                table: "WeaponsNftsInfo",
-                newName: "PvpKills");
 
             migrationBuilder.RenameColumn(
                 name: "Kills",
                 table: "WeaponsNftsInfo",
-                newName: "PlayerInfoId");
+                newName: "PvpKills");
 
             migrationBuilder.RenameColumn(
-                name: "Damage",
+                name: "PlayerSessionId",
                 table: "WeaponsNftsInfo",
-                newName: "TotalAttacks");
+                newName: "PlayerInfoId");
 
             migrationBuilder.RenameColumn(
                 name: "Attacks",
                 table: "WeaponsNftsInfo",
-                newName: "TimePlayedInSeconds");
+                newName: "TotalAttacks");
 
-            // The seconds-played values go back into a column named PvpKills, because Up created
-            // this column from PvpKills.
             migrationBuilder.RenameColumn(
                 name: "SecondsPlayed",
+                table: "WeaponsNftsInfo",
+                newName: "TimePlayedInSeconds");
+
+            // The kill values go back into PvpKills, the column Up renamed to Kills.
+            migrationBuilder.RenameColumn(
+                name: "Kills",
                 table: "CharactersNftsInfo",
                 newName: "PvpKills");
 

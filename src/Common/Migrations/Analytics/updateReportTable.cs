@@ -9,7 +9,7 @@ public partial class updateReportTable : Migration
 {
     /// <summary>
     /// Renames keep existing values: old iOS gross becomes iOS organic net, old Android gross
-    /// becomes iOS in-app net. No values are converted.
+    /// becomes Android organic net. No values are converted.
     /// </summary>
     protected override void Up(MigrationBuilder migrationBuilder)
     {
@@ -18,14 +18,12 @@ public partial class updateReportTable : Migration
             table: "UaMonetizationCampaignReports",
             newName: "IosD30OrganicNetRev");
 
-        // The Android gross column is repurposed as an iOS column, so Android rows need the new
-        // columns added below.
         migrationBuilder.RenameColumn(
             name: "AndroidD30Gross",
             table: "UaMonetizationCampaignReports",
-            newName: "IosD30IapNetRev");
+            newName: "AndroidD30OrganicNetRev");
 
-        // Non-nullable with default 0 so existing rows get a value; Android net revenue reads 0
+        // Non-nullable with default 0 so existing rows get a value; in-app net revenue reads 0
         // until populated.
         migrationBuilder.AddColumn<decimal>(
             name: "AndroidD30IapNetRev",
@@ -35,7 +33,7 @@ public partial class updateReportTable : Migration
             defaultValue: 0m);
 
         migrationBuilder.AddColumn<decimal>(
-            name: "AndroidD30OrganicNetRev",
+            name: "IosD30IapNetRev",
             table: "UaMonetizationCampaignReports",
             type: "numeric",
             nullable: false,
@@ -44,13 +42,13 @@ public partial class updateReportTable : Migration
 
     protected override void Down(MigrationBuilder migrationBuilder)
     {
-        // Down drops the Android columns before renaming back, losing their data.
+        // Down drops the in-app columns before renaming back, losing their data.
         migrationBuilder.DropColumn(
             name: "AndroidD30IapNetRev",
             table: "UaMonetizationCampaignReports");
 
         migrationBuilder.DropColumn(
-            name: "AndroidD30OrganicNetRev",
+            name: "IosD30IapNetRev",
             table: "UaMonetizationCampaignReports");
 
         migrationBuilder.RenameColumn(
@@ -59,7 +57,7 @@ public partial class updateReportTable : Migration
             newName: "IosD30Gross");
 
         migrationBuilder.RenameColumn(
-            name: "IosD30IapNetRev",
+            name: "AndroidD30OrganicNetRev",
             table: "UaMonetizationCampaignReports",
             newName: "AndroidD30Gross");
     }
