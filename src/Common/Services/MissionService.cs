@@ -199,11 +199,12 @@ namespace Common.Services
             var characterMasteryMissions = await GetCharacterMasteryMissions(accountId, characterId);
 
             // Mission rows are made only for the character's own type, so their missions tell
-            // which type's entries of the current level have to be done.
+            // which type's entries of the current level have to be done. Without rows, every entry
+            // of the level counts, and the first one without a row refuses the claim.
             var allMasteryDatas = await gameDataService.GetCharacterMasteries();
             var characterTypes = allMasteryDatas.Where(x => characterMasteryMissions.Any(m => m.MissionID == x.MissionID)).Select(x => x.CharacterType).ToList();
-            var characterMasteryDatas = allMasteryDatas.Where(x => x.Level == characterMastery.MasteryLevel && characterTypes.Contains(x.CharacterType)).ToList();
-            if (characterMasteryDatas == null || characterMasteryDatas.Count == 0)
+            var characterMasteryDatas = allMasteryDatas.Where(x => x.Level == characterMastery.MasteryLevel && (characterTypes.Count == 0 || characterTypes.Contains(x.CharacterType)));
+            if (characterMasteryDatas == null)
             {
                 return new ClaimMasteryBadgeResponse()
                 {
