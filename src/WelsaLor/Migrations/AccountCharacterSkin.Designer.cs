@@ -9,8 +9,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace WelsaLor.Migrations
 {
-    [DbContext(typeof(GameContext))]
-    [Migration("20240311133153_AccountCharacterSkin")]
     public partial class AccountCharacterSkin : Migration
     {
     }

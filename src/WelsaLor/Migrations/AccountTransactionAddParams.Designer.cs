@@ -8,8 +8,6 @@ using WelsaLor.Data;
 
 namespace WelsaLor.Migrations
 {
-    [DbContext(typeof(GameContext))]
-    [Migration("20231012101533_AccountTransactionAddParams")]
     public partial class AccountTransactionAddParams : Migration
     {
     }

@@ -6,7 +6,5 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace WelsaLor.Migrations;
 
 /// <inheritdoc />
-[DbContext(typeof(global::WelsaLor.Data.GameContext))]
-[Migration("20230904132147_AddTimeDiffAfterLastUpdateMs")]
 public partial class AddTimeDiffAfterLastUpdateMs : Migration {
 }

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore;
 
 namespace WelsaLor.Migrations
 {
-    [DbContext(typeof(GameContext))]
-    [Migration("20240223150616_CharacterHatchingRarity")]
     public partial class CharacterHatchingRarity : Migration
     {
         /// <summary>

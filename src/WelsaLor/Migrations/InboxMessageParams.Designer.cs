@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace WelsaLor.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(WelsaLor.Data.GameContext))]
-    [Migration("20231019111500_InboxMessageParams")]
     public partial class InboxMessageParams : Migration
     {
     }

@@ -8,8 +8,6 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace WelsaLor.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(GameContext))]
-    [Migration("20231019113430_InboxMessageReward_Id")]
     public partial class InboxMessageReward_Id : Migration
     {
     }

@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace WelsaLor.Migrations;
 
-[DbContext(typeof(GameContext))]
-[Migration("20231108103558_IsOnMaintenanceGameVersions")]
 public partial class IsOnMaintenanceGameVersions : Migration
 {
 }

@@ -9,8 +9,6 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 namespace WelsaLor.Migrations
 {
-    [DbContext(typeof(GameContext))]
-    [Migration("20240214122111_PlayerProfileInitialize")]
     public partial class PlayerProfileInitialize : Migration
     {
 

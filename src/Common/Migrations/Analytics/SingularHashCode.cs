@@ -2,8 +2,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Common.Migrations.Analytics;
 
-[Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(SingularContext.AnalyticsContext))]
-[Microsoft.EntityFrameworkCore.Migrations.Migration("20231129132626_SingularHashCode")]
 public partial class SingularHashCode : Migration {
     /// <summary>
     /// Existing rows get 0 because the column is NOT NULL; without the default, adding it to a

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Common.Migrations.Analytics
 {
     /// <inheritdoc />
-    [DbContext(typeof(AnalyticsContext))]
-    [Migration("20231114124210_reworkReportsModels")]
     public partial class reworkReportsModels : Migration
     {
     }
